@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Tether;
 using UnityEngine.Purchasing;
 
 public class Attribution

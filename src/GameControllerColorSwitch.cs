@@ -680,7 +680,7 @@ public class GameControllerColorSwitch : GameController, IGameControllerDelegate
 		}
 
 		// Level flags are recorded only in level modes, and only for items that carry one.
-		if (!GameModeModel.isEndless(AppModel.ActiveMode) && item.levelFlag != Collectible.CompletionFlag.None) {
+		if (!GameModeModel.isEndless(AppModel.ActiveMode) && item.levelFlag != ProgressModel.LevelStatus.Locked) {
             ProgressModel.Instance.setLevelFlag(AppModel.ActiveMode, AppModel.ActiveDifficulty, AppModel.ActiveLevel, item.levelFlag);
 		}
 

@@ -231,7 +231,7 @@ public class GameModeControllerStar : GameModeController
 
     private GameObject replaceThis(Collectible item)
     {
-        if(item.levelFlag != ProgressModel.LevelStatus.None)
+        if(item.levelFlag != ProgressModel.LevelStatus.Locked)
         {
             if (ProgressModel.Instance.getLevelFlag(AppModel.ActiveMode, AppModel.ActiveDifficulty, AppModel.ActiveLevel, item.levelFlag))
             {

@@ -7,7 +7,7 @@ using UnityEngine.Purchasing;
 using UnityEngine.Purchasing.Security;
 using UnityEngine.Analytics;
 
-using Tether.Inventory; // InventoryItem
+using static Tether.Inventory; // InventoryItem
 using System.Linq;
 
 using Tether;
@@ -293,7 +293,7 @@ public class IAPController : MonoBehaviour, IStoreListener {
                 analyticsTrackPurchasedProduct(args.purchasedProduct, nominalPrice);
 
                 initiatedPurchaseId = null;
-            } else if(AppModel.ActiveEnv == AppModel.Env.Publish) {
+            } else if(AppModel.ActiveEnv == AppModel.Environment.Production) {
                 // skip analytics tracking as to not double up
                 Attribution.trackPurchasedProduct(args.purchasedProduct);
             }

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Tether;
-using Credentials;
-using Tether.UI;
 using AOT;
 
 

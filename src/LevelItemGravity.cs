@@ -42,7 +42,7 @@ public class LevelItemGravity : Tether.LevelItem {
         initReferences();
         if(collectibles != null) {
             for(int i = 0; i < collectibles.Length; ++i) {
-                if(collectibles[i].type == Tether.Collectible.Type.ColorChange) {
+                if(collectibles[i].type == Tether.Collectible.Type.ColorSwitch) {
                     // Each collectible is despawned first and then has autoSpawn turned off, so it
                     // does not come back on its own.
                     collectibles[i].despawnItem();
@@ -59,7 +59,7 @@ public class LevelItemGravity : Tether.LevelItem {
     public void enableSwitchers() {
         if(collectibles != null) {
             for(int i = 0; i < collectibles.Length; ++i) {
-                if(collectibles[i].type == Tether.Collectible.Type.ColorChange) {
+                if(collectibles[i].type == Tether.Collectible.Type.ColorSwitch) {
                     collectibles[i].autoSpawn = true;
                     collectibles[i].spawnItem();
                 }
@@ -77,7 +77,7 @@ public class LevelItemGravity : Tether.LevelItem {
             // of 4.
             float distSqr = dist * dist;
             for(int i = 0; i < collectibles.Length; ++i) {
-                if(collectibles[i].type == Tether.Collectible.Type.ColorChange) {
+                if(collectibles[i].type == Tether.Collectible.Type.ColorSwitch) {
                     if((collectibles[i].mTransform.position - pos).sqrMagnitude <= distSqr) {
                         collectibles[i].despawnItem();
                         collectibles[i].autoSpawn = false;

@@ -62,7 +62,7 @@ public class LevelItemLaunch : Tether.LevelItem {
             }
             if(needsSwitch) {
                 for(int i = 0; i < collects.Length; ++i) {
-                    if(collects[i].type == Tether.Collectible.Type.ColorChange) {
+                    if(collects[i].type == Tether.Collectible.Type.ColorSwitch) {
                         collectSwitch = collects[i];
                         break;
                     }

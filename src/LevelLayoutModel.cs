@@ -882,7 +882,7 @@ public class LevelLayoutModel : MonoBehaviour, ILevelItemManager {
 			for (int i = afterIndex + 1; i < activeItems.Count; i++) {
 				if (activeItems[i] is Tether.Collectible) {
 					Tether.Collectible c = (Tether.Collectible)activeItems[i];
-					if (c.type == Tether.Collectible.Type.Switcher) {
+					if (c.type == Tether.Collectible.Type.ColorSwitch) {
 						return c;
 					}
 				}
@@ -919,7 +919,7 @@ public class LevelLayoutModel : MonoBehaviour, ILevelItemManager {
 			for (int i = activeItems.Count, j = afterIndex + 1; j < i; j++) {
 				if (activeItems[j] is Tether.Collectible) {
 					Tether.Collectible c = (Tether.Collectible)activeItems[j];
-					if (c.type == Tether.Collectible.Type.Switcher) {
+					if (c.type == Tether.Collectible.Type.ColorSwitch) {
 						// Found the switcher, return the color
 						if (c.colorTypes.Length >= 4) {
 							return ColorModel.Preset.Random;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Tether;
 using System;
 using System.Globalization;
 
@@ -99,7 +100,7 @@ public class SettingsModel
         // Settings and dev tools only show up in a game built from the Dev env
         // Launch a Dev-env build, then open up some new functionality
         // With E2E should get to pick what you play and the target environment with no fuss (or even at once)
-        return (AppModel.ActiveEnv == EnvModel.Env.Dev3) ? true : false;
+        return (AppModel.ActiveEnv == AppModel.Environment.Sandbox) ? true : false;
     }
 
     public void toggleGravity()
@@ -178,7 +179,7 @@ public class SettingsModel
         markCheckpoint("Mode-" + mode.ToString() + "-" + suffix);
     }
 
-    public static bool checkCheckpoint(string label, bool mark)
+    public static bool checkCheckpoint(string label, bool mark = false)
     {
         // A checkpoint counts as set when its "-DateTime" key holds a non-empty string.
         string key = label + "-DateTime";
@@ -196,12 +197,12 @@ public class SettingsModel
         return true;        // was already stored
     }
 
-    public static bool checkCheckpoint(AppModel.Mode mode, bool mark)
+    public static bool checkCheckpoint(AppModel.Mode mode, bool mark = false)
     {
         return checkCheckpoint("Mode-" + mode.ToString(), mark);
     }
 
-    public static bool checkCheckpoint(AppModel.Mode mode, string suffix, bool mark)
+    public static bool checkCheckpoint(AppModel.Mode mode, string suffix, bool mark = false)
     {
         return checkCheckpoint("Mode-" + mode.ToString() + "-" + suffix, mark);
     }

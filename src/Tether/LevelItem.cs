@@ -478,6 +478,13 @@ public class LevelItem : MonoBehaviour {
 		}
 	}
 
+	public void getBounds(out Vector2 min, out Vector2 max) {
+		Bounds b = new Bounds(transform.position, Vector3.zero);
+		foreach (Renderer r in GetComponentsInChildren<Renderer>()) b.Encapsulate(r.bounds);
+		foreach (Collider2D c in GetComponentsInChildren<Collider2D>()) b.Encapsulate(c.bounds);
+		min = b.min; max = b.max;
+	}
+
 	public bool containsPosition(Vector3 pos) {
 		// A full 3D distance that must be under half the size, so it is a circle test rather than
 		// a band.

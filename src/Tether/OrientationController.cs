@@ -25,7 +25,7 @@ namespace Tether
 		/// The landscape flags are cleared before Screen.orientation is set. Upside-down portrait
 		/// needs AutoRotation, because a fixed Portrait would stop the device from flipping.
 		/// </summary>
-		public static void ForcePortrait(bool allowUpsideDown)
+		public static void ForcePortrait(bool allowUpsideDown = false)
 		{
 			Screen.autorotateToLandscapeLeft = false;
 			Screen.autorotateToLandscapeRight = false;

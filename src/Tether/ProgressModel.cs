@@ -580,7 +580,7 @@ public class ProgressModel
         // Sums only modes that are endless and not Classic, then rounds; 10.4 + 20.3 gives 31.
         for (int i = 0; i < modeData.Count; ++i) {
             ModeData entry = modeData[i];
-            if (entry.id != AppModel.Mode.Classic  &&  GameModeModel.isEndless(entry.id)) {
+            if (entry.id != AppModel.Mode.ClassicEndless  &&  GameModeModel.isEndless(entry.id)) {
                 scoreTotal += entry.getTopScore();
             }
         }

@@ -1,0 +1,83 @@
+// The player's `show`: the screen as text (scene, dialogs, texts, buttons, and in the game scene the ball, score and obstacles).
+using System.Collections.Generic;
+using System.Globalization;
+using System.Text;
+using Tether;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class ScreenText
+{
+	static IEnumerable<T> Active<T>()
+	{
+		foreach (GameObject root in EngineLoop.AllRoots()) {
+			foreach (T c in root.GetComponentsInChildren<T>()) {
+				yield return c;
+			}
+		}
+	}
+
+	public static Button FindButton(string name)
+	{
+		foreach (Button b in Active<Button>()) {
+			if (b.enabled && b.interactable && b.gameObject.name == name) {
+				return b;
+			}
+		}
+		return null;
+	}
+
+	public static string Describe()
+	{
+		StringBuilder s = new StringBuilder();
+		s.AppendLine("scene: " + EngineLoop.CurrentSceneName);
+
+		List<string> dialogs = new List<string>();
+		foreach (AlertDialog d in Active<AlertDialog>()) {
+			dialogs.Add(d.gameObject.name);
+		}
+		foreach (AudioPanel p in Active<AudioPanel>()) {
+			dialogs.Add(p.gameObject.name);
+		}
+		s.AppendLine("dialogs: " + (dialogs.Count > 0 ? string.Join(", ", dialogs) : "(none)"));
+
+		foreach (Text t in Active<Text>()) {
+			if (t.enabled && !string.IsNullOrEmpty(t.text)) {
+				s.AppendLine("text " + t.gameObject.name + ": " + t.text.Replace("\n", " / "));
+			}
+		}
+
+		List<string> buttons = new List<string>();
+		foreach (Button b in Active<Button>()) {
+			if (b.enabled && b.interactable) {
+				buttons.Add(b.gameObject.name);
+			}
+		}
+		s.AppendLine("buttons: " + (buttons.Count > 0 ? string.Join(", ", buttons) : "(none)"));
+
+		GameControllerColorSwitch game = GameControllerColorSwitch.instance;
+		if (game != null && game.activeMode != null) {
+			ColorBall ball = game.activeMode.activeBall;
+			if (ball != null) {
+				Vector3 p = ball.transform.position;
+				s.AppendLine(string.Format(CultureInfo.InvariantCulture, "ball: ({0:0.00}, {1:0.00}) colour {2} state {3}{4}",
+					p.x, p.y, ball.colorType, ball.getState(), ball.gameObject.activeInHierarchy ? "" : " (hidden)"));
+			}
+			if (game.game != null) {
+				s.AppendLine(string.Format(CultureInfo.InvariantCulture, "score: {0}  stars: {1}  mode: {2}", game.game.score, game.game.stars, AppModel.ActiveMode));
+			}
+			Camera cam = Camera.main;
+			if (cam != null) {
+				float camY = cam.transform.position.y;
+				List<string> near = new List<string>();
+				foreach (LevelItem item in LevelItem.ActiveItems) {
+					if (item != null && Mathf.Abs(item.transform.position.y - camY) < 12f) {
+						near.Add(string.Format(CultureInfo.InvariantCulture, "{0}@{1:0.0}", item.gameObject.name, item.transform.position.y));
+					}
+				}
+				s.AppendLine(string.Format(CultureInfo.InvariantCulture, "camera y {0:0.00}; obstacles near: {1}", camY, near.Count > 0 ? string.Join(", ", near) : "(none)"));
+			}
+		}
+		return s.ToString();
+	}
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// The effect a mode plays when a level is finished.
+/// </summary>
+public enum FinishEffectType {
+	None
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Told when the audio panel opens and closes.
+/// </summary>
+public interface IAudioPanelDelegate {
+	void audioPanelShown();
+	void audioPanelHidden();
+}

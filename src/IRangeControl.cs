@@ -1,0 +1,7 @@
+/// <summary>
+/// Told by its LevelItem when the item comes within range of the camera and when it leaves.
+/// </summary>
+public interface IRangeControl {
+	void setInRange();
+	void setOutOfRange();
+}
