@@ -125,8 +125,9 @@ namespace Tether
             GameObject go = new GameObject(coverName, typeof(RectTransform));
             RectTransform rt = (RectTransform)go.transform;
             rt.SetParent(transform, false);
+            // Fills the screen (UI positions are screen pixels), wherever the view itself sits.
             rt.sizeDelta = new Vector2(Screen.width, Screen.height);
-            rt.localPosition = Vector3.zero;
+            rt.position = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f);
             Image cover = go.AddComponent<Image>();
             cover.color = color;
             cover.raycastTarget = blocksInput;
@@ -471,6 +472,8 @@ namespace Tether
         {
             try
             {
+                // The files go straight into the data folder, which may not exist yet.
+                System.IO.Directory.CreateDirectory(Application.persistentDataPath);
                 ProgressModel.Instance.save();
             }
             catch (Exception ex)
