@@ -103,6 +103,8 @@ public static class Commands
 					output.Write(ScreenText.Describe());
 					break;
 				case "quit":
+					// A phone app is sent to the background before it is closed.
+					EngineLoop.Broadcast("OnApplicationPause", true);
 					return false;
 				default:
 					output.WriteLine("error: unknown command '" + w[0] + "' (tap, drag, press, key, pause, resume, wait, show, quit)");

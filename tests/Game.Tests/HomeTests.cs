@@ -25,6 +25,7 @@ public class HomeTests
 			Assert.True(second.Contains("dialogs: (none)"), second);
 			Assert.Contains("text VersionText: " + AppModel.BuildVersion, second);
 			Assert.Contains("Test", second);
+			play.NoExceptions();
 		}
 	}
 
@@ -49,6 +50,7 @@ public class HomeTests
 			// Marked once: the next start shows no prompt.
 			play.Restart();
 			Assert.Contains("dialogs: (none)", play.Do("wait 1.5\nshow"));
+			play.NoExceptions();
 		}
 	}
 
@@ -76,6 +78,7 @@ public class HomeTests
 
 			Assert.Contains("application quit", play.Do("key escape"));
 			Assert.True(Application.QuitRequested);
+			play.NoExceptions();
 		}
 	}
 
@@ -97,6 +100,7 @@ public class HomeTests
 			string output = Play.RunPlayer(play.Data, "press Settings\npress Audio\nshow\nquit\n");
 			Assert.Contains("text SoundLabel: SOUND OFF", output);
 			Assert.Contains("text MusicLabel: MUSIC OFF", output);
+			play.NoExceptions();
 		}
 	}
 
@@ -113,6 +117,7 @@ public class HomeTests
 			Assert.Equal(42f, ProgressModel.Instance.getTopScore(AppModel.Mode.StarEndless));
 			// The tutorial checkpoint was written to PlayerPrefs by the first start.
 			Assert.Contains("dialogs: (none)", play.Do("wait 1.5\nshow"));
+			play.NoExceptions();
 		}
 	}
 }

@@ -7,6 +7,7 @@ using System.IO;
 using System.Reflection;
 using Tether;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -47,6 +48,12 @@ public sealed class Play : IDisposable
 	public string Show()
 	{
 		return ScreenText.Describe();
+	}
+
+	/// <summary>Fails when a script threw since the start (the engine logs those and goes on).</summary>
+	public void NoExceptions()
+	{
+		Assert.True(Debug.Exceptions.Count == 0, Debug.Exceptions.Count == 0 ? "" : Debug.Exceptions[0].ToString());
 	}
 
 	public void Dispose()

@@ -23,7 +23,9 @@ namespace UnityEngine
         public static void LogError(object message, Object context) => LogError(message);
         public static void LogErrorFormat(string format, params object[] args) => Write("Error: ", string.Format(CultureInfo.InvariantCulture, format, args));
         public static void LogErrorFormat(Object context, string format, params object[] args) => LogErrorFormat(format, args);
-        public static void LogException(Exception exception) => Write("Exception: ", exception?.ToString());
+        // Stand-in addition: the exceptions scripts threw (the engine logs them and goes on), for tests to check.
+        public static readonly System.Collections.Generic.List<Exception> Exceptions = new System.Collections.Generic.List<Exception>();
+        public static void LogException(Exception exception) { Exceptions.Add(exception); Write("Exception: ", exception?.ToString()); }
         public static void LogException(Exception exception, Object context) => LogException(exception);
 
         public static void Assert(bool condition) { if (!condition) LogError("Assertion failed"); }

@@ -128,6 +128,7 @@ namespace UnityEngine
             Input.ResetState();
             Application.OpenedUrls.Clear();
             Application.QuitRequested = false;
+            Debug.Exceptions.Clear();
         }
 
         internal static void LoadSceneNow(string name, Action build)
