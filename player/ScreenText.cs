@@ -66,16 +66,29 @@ public static class ScreenText
 			if (game.game != null) {
 				s.AppendLine(string.Format(CultureInfo.InvariantCulture, "score: {0}  stars: {1}  mode: {2}", game.game.score, game.game.stars, AppModel.ActiveMode));
 			}
+			List<string> paused = new List<string>();
+			foreach (TimeModel.Channel c in new[] { TimeModel.Channel.Level, TimeModel.Channel.Player }) {
+				if (TimeModel.Instance.isPaused(c)) {
+					paused.Add(c.ToString().ToLowerInvariant());
+				}
+			}
+			s.AppendLine("input " + (game.isInputActive() ? "on" : "off") + ", timer " + (game.timeFlowing ? "on" : "off")
+				+ ", paused: " + (paused.Count > 0 ? string.Join(", ", paused) : "none"));
 			Camera cam = Camera.main;
 			if (cam != null) {
+				// Level items (stars and switchers too) from just below the view to above it, lowest first.
 				float camY = cam.transform.position.y;
+				List<LevelItem> items = new List<LevelItem>(Object.FindObjectsOfType<LevelItem>());
+				items.Sort((a, b) => a.transform.position.y.CompareTo(b.transform.position.y));
 				List<string> near = new List<string>();
-				foreach (LevelItem item in LevelItem.ActiveItems) {
-					if (item != null && Mathf.Abs(item.transform.position.y - camY) < 12f) {
-						near.Add(string.Format(CultureInfo.InvariantCulture, "{0}@{1:0.0}", item.gameObject.name, item.transform.position.y));
+				foreach (LevelItem item in items) {
+					float y = item.transform.position.y;
+					if (y > camY - 8f && y < camY + 14f) {
+						near.Add(string.Format(CultureInfo.InvariantCulture, "{0}@{1:0.0}", item.gameObject.name.Replace("(Clone)", ""), y));
 					}
 				}
-				s.AppendLine(string.Format(CultureInfo.InvariantCulture, "camera y {0:0.00}; obstacles near: {1}", camY, near.Count > 0 ? string.Join(", ", near) : "(none)"));
+				s.AppendLine(string.Format(CultureInfo.InvariantCulture, "camera y {0:0.00}; live items {1}; near: {2}", camY, items.Count,
+					near.Count > 0 ? string.Join(", ", near) : "(none)"));
 			}
 		}
 		return s.ToString();

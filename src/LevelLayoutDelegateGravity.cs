@@ -9,73 +9,16 @@ using Tether;
 /// go by distance from the camera instead of by height, and items keep their chain order.
 /// Sections carry their own stars, switches and gravity triggers.
 /// </summary>
-public class LevelLayoutDelegateGravity : LevelLayoutDelegate {
-	/// <summary>
-	/// A new endless section is added once the track's end is within the camera's visible radius
-	/// plus this distance.
-	/// </summary>
-	public float spawnAhead = 4f;
+public class LevelLayoutDelegateGravity : LevelLayoutDelegateLaunch {
 	/// <summary>
 	/// Old sections are removed once they are farther than the visible radius plus this.
 	/// </summary>
 	public float removeBeyond = 5f;
 
-	private LevelItem lastPlaced = null;
-	private Vector3 heading = Vector3.up;
-
-	public override void init(bool flag = false) {
-		lastPlaced = null;
-		heading = Vector3.up;
-	}
-
-	public override void resetToStart() {
-		lastPlaced = null;
-		heading = Vector3.up;
-	}
-
 	/// <summary>
-	/// Moves the item so its start meets the end of the item before it. The item before is the
-	/// previous entry of placed when the item is in it (the editor passes every item), otherwise
-	/// the last entry (the layout model passes the items placed so far).
+	/// A new endless section is added once the track's end is within the camera's visible radius
+	/// plus spawnAhead.
 	/// </summary>
-	public override void placeNextItem(LevelItem item, List<LevelItem> placed, int index, int total) {
-		if (item == null) {
-			return;
-		}
-		if (item.mTransform == null) {
-			item.mTransform = item.transform;
-		}
-		LevelItem prev = findPrevious(item, placed);
-		Vector3 dir = heading;
-		if (prev != null) {
-			Vector3 joint = prev.getPositionEnd(dir);
-			Vector3 offset = item.mTransform.position - item.getPositionStart(dir);
-			item.mTransform.position = joint + offset;
-		}
-		heading = headingOf(item, dir);
-		lastPlaced = item;
-	}
-
-	public override bool forceSavePos() {
-		return false;
-	}
-
-	public override bool autoSpawnStar() {
-		return false;
-	}
-
-	public override bool autoSpawnSwitcher() {
-		return false;
-	}
-
-	public override bool autoSpawnGaps() {
-		return false;
-	}
-
-	public override bool checkOutOfRangeObstacles() {
-		return true;
-	}
-
 	public override bool readyForNewEndlessItem(ColorSwitchCamera cam) {
 		if (lastPlaced == null || cam == null) {
 			return true;
@@ -128,32 +71,5 @@ public class LevelLayoutDelegateGravity : LevelLayoutDelegate {
 		float lenSqr = ab.sqrMagnitude;
 		float t = (lenSqr > 0f) ? Mathf.Clamp01(Vector2.Dot(ap, ab) / lenSqr) : 0f;
 		return (ap - ab * t).magnitude;
-	}
-
-	private static LevelItem findPrevious(LevelItem item, List<LevelItem> placed) {
-		if (placed == null || placed.Count == 0) {
-			return null;
-		}
-		int at = placed.IndexOf(item);
-		if (at == 0) {
-			return null;
-		}
-		if (at > 0) {
-			return placed[at - 1];
-		}
-		return placed[placed.Count - 1];
-	}
-
-	/// <summary>
-	/// The direction from the item's start to its end: a gravity section's own up, or the given
-	/// direction for items that follow the layout direction. A zero-length item keeps it.
-	/// </summary>
-	private static Vector3 headingOf(LevelItem item, Vector3 dir) {
-		Vector3 span = item.getPositionEnd(dir) - item.getPositionStart(dir);
-		span.z = 0f;
-		if (span.sqrMagnitude < 0.000001f) {
-			return dir;
-		}
-		return span.normalized;
 	}
 }

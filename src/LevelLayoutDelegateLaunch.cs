@@ -16,8 +16,8 @@ public class LevelLayoutDelegateLaunch : LevelLayoutDelegate {
 	/// </summary>
 	public float spawnAhead = 4f;
 
-	private LevelItem lastPlaced = null;
-	private Vector3 heading = Vector3.up;
+	protected LevelItem lastPlaced = null;
+	protected Vector3 heading = Vector3.up;
 
 	public override void init(bool flag = false) {
 		lastPlaced = null;

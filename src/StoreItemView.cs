@@ -27,6 +27,7 @@ public class StoreItemView : MonoBehaviour
     {
         storeDelegate = del;
         itemID = newItemID;
+        gameObject.name = newItemID;   // the slot goes by its ball's id
 
         if (ballImage != null) {
             ballImage.sprite = sprite;

@@ -12,6 +12,10 @@ public static partial class SceneBuilders {
 	public static void RegisterAll() {
 		SceneManager.RegisterScene(AppModel.SplashScene, BuildSplash);
 		SceneManager.RegisterScene(AppModel.HomeScene, BuildHome);
+		SceneManager.RegisterScene(AppModel.ModeSelectScene, BuildModeSelect);
+		SceneManager.RegisterScene(AppModel.EndlessModeSelectScene, BuildEndlessSelect);
+		SceneManager.RegisterScene(AppModel.GameScene, BuildGame);
+		SceneManager.RegisterScene(AppModel.StoreScene, BuildStore);
 	}
 
 	/// <summary>
@@ -30,6 +34,8 @@ public static partial class SceneBuilders {
 		audioController.buttonTap.transform.SetParent(audio.transform);
 
 		new GameObject("IAPController").AddComponent<IAPController>();
+		Attribution.init();
+		BuildBallCatalog(new GameObject("CustomBallModel").AddComponent<CustomBallModel>());
 
 		GameObject push = new GameObject("PushNotifController");
 		push.AddComponent<PushNotifController>();

@@ -97,6 +97,15 @@ namespace Tether
             DeviceMonitor.update();
         }
 
+        // Pending stats and progress are written when the app goes to the background, in any scene.
+        void OnApplicationPause(bool paused)
+        {
+            if (paused && _instance == this)
+            {
+                saveIfNeeded();
+            }
+        }
+
         void setup()
         {
             if (blockerGroup != null)

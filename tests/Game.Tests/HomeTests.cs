@@ -71,11 +71,6 @@ public class HomeTests
 			play.Do("press Rate\npress Facebook");
 			Assert.Equal(new[] { AppModel.AppTrackingLink(), AppModel.FacebookPageURL() }, Application.OpenedUrls.ToArray());
 
-			// A scene that is not there yet: the load is reported and home stays usable.
-			play.Do("press Modes\nwait 1");
-			Assert.Contains("scene: switchHomeScene", play.Do("press Credits\nshow"));
-			play.Do("press CloseCredits\nwait 1");
-
 			Assert.Contains("application quit", play.Do("key escape"));
 			Assert.True(Application.QuitRequested);
 			play.NoExceptions();

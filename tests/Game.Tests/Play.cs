@@ -31,6 +31,7 @@ public sealed class Play : IDisposable
 	{
 		EngineLoop.Reset();
 		ResetStatics();
+		UnityEngine.Random.InitState(0x5EED);
 		Commands.Start(Data, env);
 	}
 
