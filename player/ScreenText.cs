@@ -72,23 +72,20 @@ public static class ScreenText
 					paused.Add(c.ToString().ToLowerInvariant());
 				}
 			}
+			int effects = FX.instance != null ? FX.instance.GetComponentsInChildren<DisableFuse>().Length : 0;
 			s.AppendLine("input " + (game.isInputActive() ? "on" : "off") + ", timer " + (game.timeFlowing ? "on" : "off")
-				+ ", paused: " + (paused.Count > 0 ? string.Join(", ", paused) : "none"));
+				+ ", paused: " + (paused.Count > 0 ? string.Join(", ", paused) : "none") + ", effect balls: " + effects);
 			Camera cam = Camera.main;
 			if (cam != null) {
-				// Level items (stars and switchers too) from just below the view to above it, lowest first.
-				float camY = cam.transform.position.y;
+				// The live level items (stars and switchers too), lowest first.
 				List<LevelItem> items = new List<LevelItem>(Object.FindObjectsOfType<LevelItem>());
 				items.Sort((a, b) => a.transform.position.y.CompareTo(b.transform.position.y));
-				List<string> near = new List<string>();
+				List<string> live = new List<string>();
 				foreach (LevelItem item in items) {
-					float y = item.transform.position.y;
-					if (y > camY - 8f && y < camY + 14f) {
-						near.Add(string.Format(CultureInfo.InvariantCulture, "{0}@{1:0.0}", item.gameObject.name.Replace("(Clone)", ""), y));
-					}
+					live.Add(string.Format(CultureInfo.InvariantCulture, "{0}@{1:0.0}", item.gameObject.name.Replace("(Clone)", ""), item.transform.position.y));
 				}
-				s.AppendLine(string.Format(CultureInfo.InvariantCulture, "camera y {0:0.00}; live items {1}; near: {2}", camY, items.Count,
-					near.Count > 0 ? string.Join(", ", near) : "(none)"));
+				s.AppendLine(string.Format(CultureInfo.InvariantCulture, "camera y {0:0.00}; items: {1}", cam.transform.position.y,
+					live.Count > 0 ? string.Join(", ", live) : "(none)"));
 			}
 		}
 		return s.ToString();

@@ -66,14 +66,6 @@ public class LevelLayoutDelegateStackVert : LevelLayoutDelegate {
 		hasTop = false;
 	}
 
-	/// <summary>
-	/// The stack is built bottom to top, so the spawn order is already the height order, with the
-	/// start item first; the layout model's own sort would put the highest item first.
-	/// </summary>
-	public override bool shouldSortItemsByHeight() {
-		return false;
-	}
-
 	public override bool controlEndlessRemove() {
 		return true;
 	}

@@ -252,6 +252,7 @@ public static partial class SceneBuilders {
 		summary.starLabel = UiKit.Label(go.transform, "StarsLabel", "", 0, 0);
 		UiKit.Button(go.transform, "Exit", 240, -300, () => summary.exitGame(true));
 		summary.rewardBtn = UiKit.Button(go.transform, "Video", 0, -550, summary.watchRewardVideo).gameObject;
+		UiKit.Button(go.transform, "ViewStore", 0, -750, () => GameControllerColorSwitch.instance.viewStore());
 		GameObject star = UiKit.Node(go.transform, "StarSprite", 0, 0, 40, 40);
 		star.AddComponent<Image>().raycastTarget = false;
 		star.SetActive(false);
