@@ -55,15 +55,19 @@ public static class ScreenText
 		}
 		s.AppendLine("buttons: " + (buttons.Count > 0 ? string.Join(", ", buttons) : "(none)"));
 
+		// The game scene's controller, or the editor's physics test controller.
 		GameControllerColorSwitch game = GameControllerColorSwitch.instance;
-		if (game != null && game.activeMode != null) {
-			ColorBall ball = game.activeMode.activeBall;
+		TestControllerColorSwitch test = TestControllerColorSwitch.instance;
+		GameController ctrl = game != null ? (GameController)game : test;
+		GameModeController mode = game != null ? game.activeMode : (test != null ? test.activeMode : null);
+		if (ctrl != null && mode != null) {
+			ColorBall ball = mode.activeBall;
 			if (ball != null) {
 				Vector3 p = ball.transform.position;
 				s.AppendLine(string.Format(CultureInfo.InvariantCulture, "ball: ({0:0.00}, {1:0.00}) colour {2} state {3}{4}",
 					p.x, p.y, ball.colorType, ball.getState(), ball.gameObject.activeInHierarchy ? "" : " (hidden)"));
 			}
-			if (game.game != null) {
+			if (game != null && game.game != null) {
 				s.AppendLine(string.Format(CultureInfo.InvariantCulture, "score: {0}  stars: {1}  mode: {2}", game.game.score, game.game.stars, AppModel.ActiveMode));
 			}
 			List<string> paused = new List<string>();
@@ -73,7 +77,7 @@ public static class ScreenText
 				}
 			}
 			int effects = FX.instance != null ? FX.instance.GetComponentsInChildren<DisableFuse>().Length : 0;
-			s.AppendLine("input " + (game.isInputActive() ? "on" : "off") + ", timer " + (game.timeFlowing ? "on" : "off")
+			s.AppendLine("input " + (ctrl.isInputActive() ? "on" : "off") + ", timer " + (ctrl.timeFlowing ? "on" : "off")
 				+ ", paused: " + (paused.Count > 0 ? string.Join(", ", paused) : "none") + ", effect balls: " + effects);
 			Camera cam = Camera.main;
 			if (cam != null) {

@@ -8,7 +8,7 @@ using Tether;
 /// hitsMax hits breaks. Breaking the last brick completes the level; in endless the wall comes
 /// back instead.
 /// </summary>
-public class GameModeControllerBrick : GameModeController, ICollideGameDelegate {
+public class GameModeControllerBrick : GameModeController, ICollideGameDelegate, IBallSpeedDelegate {
 	/// <summary>
 	/// Set in init; LevelItemBrick falls back to it when it has no delegate of its own.
 	/// </summary>
@@ -19,6 +19,23 @@ public class GameModeControllerBrick : GameModeController, ICollideGameDelegate 
 	public float sameContactTime = 0.1f;
 	public float summaryDelayTime = 1.3f;
 
+	[Header("Ball")]
+	[Tooltip("Slide speed of the launched ball at speed step 0; each step adds speedStepIncrease")]
+	public float ballSpeed = 7f;
+	public float speedStepIncrease = 1f;
+	public int maxSpeedSteps = 3;
+	[Tooltip("Launch direction, degrees from straight up toward the right")]
+	public float launchAngle = 30f;
+
+	[Header("Powerups")]
+	[Tooltip("Dropped by a breaking brick that forces a powerup, or by chance")]
+	public CollectiblePowerup powerupPrefab;
+	[Tooltip("One sprite per brick powerup type, from BrickPowerupGrow on")]
+	public Sprite[] powerupSprites;
+	[Range(0f, 1f)]
+	public float powerupChance = 0f;
+	private PrefabPool powerupPool;
+
 	private HashSet<LevelItemBrick> brokenBricks = new HashSet<LevelItemBrick>();
 	private LevelItemBrick lastHitBrick;
 	private float lastHitTime;
@@ -26,6 +43,7 @@ public class GameModeControllerBrick : GameModeController, ICollideGameDelegate 
 	protected override void init() {
 		base.init();
 		instance = this;
+		powerupPool = new PrefabPool(transform);
 	}
 
 	void OnDestroy() {
@@ -42,18 +60,80 @@ public class GameModeControllerBrick : GameModeController, ICollideGameDelegate 
 		base.reset();
 		brokenBricks.Clear();
 		lastHitBrick = null;
+		if (powerupPrefab != null) {
+			powerupPool.deactivateAll(powerupPrefab.gameObject);
+		}
 		LevelItemBrick.setAllDelegates(this);
 		LevelItemBrick.respawnAll();
+	}
+
+	/// <summary>
+	/// The board stays in view: the camera does not follow the ball.
+	/// </summary>
+	public override void beginGame() {
+		base.beginGame();
+		gameCamera.trackObject(null);
+	}
+
+	/// <summary>
+	/// The first tap launches the resting ball, sliding at launchAngle; later taps turn a falling
+	/// ball back up.
+	/// </summary>
+	public override bool tapStart(Vector2 inputPos) {
+		if (!gameActive || activeBall == null) {
+			return false;
+		}
+		if (activeBall.getState() == ColorBall.BallState.Sliding) {
+			Vector2 vel = activeBall.mRB.velocity;
+			if (vel.y >= 0f) {
+				return false;
+			}
+			activeBall.slideTo(new Vector3(vel.x, -vel.y, 0f).normalized);
+			spawnTapFX(activeBall);
+			return true;
+		}
+		if (activeBall.getState() != ColorBall.BallState.Resting) {
+			return false;
+		}
+		activeBall.ballSpeedDelegate = this;
+		activeBall.startSimulation();
+		activeBall.setSlideSpeedStep(0);
+		float rad = launchAngle * Mathf.Deg2Rad;
+		activeBall.slideTo(new Vector3(Mathf.Sin(rad), Mathf.Cos(rad), 0f));
+		spawnTapFX(activeBall);
+		return true;
+	}
+
+	// IBallSpeedDelegate
+	public int limitSpeedSteps(int step) {
+		return Mathf.Clamp(step, 0, maxSpeedSteps);
+	}
+
+	// IBallSpeedDelegate
+	public float getSpeedForStep(int step) {
+		return ballSpeed + speedStepIncrease * limitSpeedSteps(step);
+	}
+
+	/// <summary>
+	/// Brick powerups are taken by the ball or the paddle, besides stars and switches.
+	/// </summary>
+	public override bool canCollectItem(GameSessionColorSwitch game, Collectible item, ColorBall withBall, ColorPaddle withPaddle) {
+		if (item.type >= Collectible.Type.BrickPowerupGrow && item.type <= Collectible.Type.BrickPowerupReset) {
+			return true;
+		}
+		return base.canCollectItem(game, item, withBall, withPaddle);
 	}
 
 	// ICollideGameDelegate
 	public void ballHitBoundary(ColorBall ball, LevelItemBrick brick) {
 		// Walls only turn the ball, which ColorBall does itself; they take no damage. An internal
 		// boundary goes on to report the brick hit as well.
+		keepBallOutside(ball, brick);
 	}
 
 	// ICollideGameDelegate
 	public void ballHitBrick(ColorBall ball, LevelItemBrick brick) {
+		keepBallOutside(ball, brick);
 		if (isSameContact(brick)) {
 			return;
 		}
@@ -81,6 +161,26 @@ public class GameModeControllerBrick : GameModeController, ICollideGameDelegate 
 		return brick == lastHitBrick && (Time.time - lastHitTime) < sameContactTime;
 	}
 
+	/// <summary>
+	/// A ball that bounced off a brick (it now moves away from it) is set just outside the brick,
+	/// so its next sweep starts clear of it; a ball passing through (invincible) is left alone.
+	/// </summary>
+	private void keepBallOutside(ColorBall ball, LevelItemBrick brick) {
+		Collider2D col = brick.GetComponentInChildren<Collider2D>();
+		if (col == null || ball.mRB == null) {
+			return;
+		}
+		Vector2 centre = ball.mRB.position;
+		Vector2 closest = col.bounds.ClosestPoint(centre);
+		Vector2 away = centre - closest;
+		float dist = away.magnitude;
+		float radius = ball.getSize();
+		if (dist < 1e-5f || dist >= radius || Vector2.Dot(ball.mRB.velocity, away) < 0f) {
+			return;
+		}
+		ball.mRB.position = closest + away / dist * (radius + 0.001f);
+	}
+
 	private void applyHit(LevelItemBrick brick, int damage, bool kill) {
 		lastHitBrick = brick;
 		lastHitTime = Time.time;
@@ -90,8 +190,30 @@ public class GameModeControllerBrick : GameModeController, ICollideGameDelegate 
 		if (brick.addHit(kill, Mathf.Max(1, damage))) {
 			brick.forceKill();
 			brokenBricks.Add(brick);
+			dropPowerup(brick);
 			checkAllBroken();
 		}
+	}
+
+	/// <summary>
+	/// A breaking brick that forces a powerup (or wins the powerupChance roll) leaves one where it
+	/// was: one of its allowed types, or any brick powerup when it allows all.
+	/// </summary>
+	private void dropPowerup(LevelItemBrick brick) {
+		if (powerupPrefab == null || (!brick.forcePowerup && RandomModel.Value() >= powerupChance)) {
+			return;
+		}
+		Collectible.Type type;
+		if (brick.limitPowerupTypes != null && brick.limitPowerupTypes.Length > 0) {
+			type = brick.limitPowerupTypes[RandomModel.Range(0, brick.limitPowerupTypes.Length)];
+		} else {
+			type = (Collectible.Type)RandomModel.Range((int)Collectible.Type.BrickPowerupGrow, (int)Collectible.Type.BrickPowerupReset + 1);
+		}
+		int spriteIndex = type - Collectible.Type.BrickPowerupGrow;
+		Sprite sprite = (powerupSprites != null && spriteIndex >= 0 && spriteIndex < powerupSprites.Length) ? powerupSprites[spriteIndex] : null;
+		GameObject obj = powerupPool.getInstance(powerupPrefab.gameObject);
+		obj.transform.position = brick.getBrickPosition();
+		obj.GetComponent<CollectiblePowerup>().setPowerup(type, sprite);
 	}
 
 	private void checkAllBroken() {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Collections.Generic;
 using Tether;
 
 /// <summary>
@@ -24,6 +25,76 @@ public class GameModeControllerLaunch : GameModeController {
 
 	public override void setupLayoutDelegate() {
 		layoutDelegate = new LevelLayoutDelegateLaunch();
+	}
+
+	private HashSet<LevelItemLaunch> enteredSections = new HashSet<LevelItemLaunch>();
+	private HashSet<LevelItemLaunch> passedSections = new HashSet<LevelItemLaunch>();
+
+	public override void reset() {
+		base.reset();
+		enteredSections.Clear();
+		passedSections.Clear();
+	}
+
+	/// <summary>
+	/// The level's fireball spawners watch the camera, so they fire faster while it climbs.
+	/// </summary>
+	public override void beginGame() {
+		base.beginGame();
+		if (LevelLayoutModel.Instance != null) {
+			foreach (BallisticSpawner spawner in LevelLayoutModel.Instance.GetComponentsInChildren<BallisticSpawner>()) {
+				spawner.trackCamera(gameCamera);
+			}
+		}
+	}
+
+	/// <summary>
+	/// A section's star timer starts when the ball enters it (passes its start along the section's
+	/// up); once the ball reaches the section's target node, the section's obstacles are consumed.
+	/// </summary>
+	void Update() {
+		if (!gameActive || activeBall == null || !activeBall.gameObject.activeSelf) {
+			return;
+		}
+		Vector3 ballPos = activeBall.transform.position;
+		List<LevelItem> items = LevelItem.ActiveItems;
+		for (int i = 0; i < items.Count; i++) {
+			LevelItemLaunch section = items[i] as LevelItemLaunch;
+			if (section == null || passedSections.Contains(section)) {
+				continue;
+			}
+			Vector3 up = section.transform.up;
+			if (section.targetNode != null && Vector3.Dot(ballPos - section.targetNode.position, up) >= 0f) {
+				passedSections.Add(section);
+				section.consumeObstacle();
+			} else if (!enteredSections.Contains(section) && Vector3.Dot(ballPos - section.transform.position, up) >= 0f) {
+				enteredSections.Add(section);
+				section.beginStarTimer();
+			}
+		}
+	}
+
+	/// <summary>
+	/// Fireballs from a BallisticSpawner are taken by the ball, besides stars and switches.
+	/// </summary>
+	public override bool canCollectItem(GameSessionColorSwitch game, Collectible item, ColorBall withBall, ColorPaddle withPaddle) {
+		if (item.type == Collectible.Type.PhoenixFireball) {
+			return withBall != null;
+		}
+		return base.canCollectItem(game, item, withBall, withPaddle);
+	}
+
+	/// <summary>
+	/// A star taken in time stops its section's timer.
+	/// </summary>
+	public override void itemCollected(Collectible item, ColorBall withBall, ColorPaddle withPaddle) {
+		base.itemCollected(item, withBall, withPaddle);
+		if (item.type == Collectible.Type.Star) {
+			LevelItemLaunch section = item.GetComponentInParent<LevelItemLaunch>();
+			if (section != null) {
+				section.stopStarFade(item);
+			}
+		}
 	}
 
 	/// <summary>

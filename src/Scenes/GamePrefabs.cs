@@ -304,4 +304,26 @@ public static partial class SceneBuilders {
 			return go;
 		});
 	}
+
+	/// <summary>
+	/// The level title laid over the start and end items: a sprite backdrop and, on a "Canvas"
+	/// child, one text per letter of the mode name (ten slots) and the three level digits.
+	/// </summary>
+	public static GameObject LevelTitlePrefab() {
+		return GamePrefab("LevelTitle", () => {
+			GameObject go = EngineLoop.NewPrefab("LevelTitle");
+			ModeTitleView title = go.AddComponent<ModeTitleView>();
+			title.sprites = new SpriteRenderer[] { SpriteChild(go.transform, "Backdrop", Vector3.zero).GetComponent<SpriteRenderer>() };
+			Transform canvas = UiKit.Node(go.transform, "Canvas", 0, 0, 6, 2).transform;
+			title.letters = new Text[10];
+			for (int i = 0; i < title.letters.Length; i++) {
+				title.letters[i] = UiKit.Label(canvas, "TitleLetter", "", -2.25f + 0.5f * i, 0.4f, 0.5f, 0.6f);
+			}
+			title.digits = new Text[3];
+			for (int i = 0; i < title.digits.Length; i++) {
+				title.digits[i] = UiKit.Label(canvas, "TitleDigit", "", -0.5f + 0.5f * i, -0.4f, 0.5f, 0.6f);
+			}
+			return go;
+		});
+	}
 }

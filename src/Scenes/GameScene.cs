@@ -109,6 +109,7 @@ public static partial class SceneBuilders {
 		GameModeController mode = NewModeController<GameModeController>(parent, "ClassicMode",
 			AppModel.Mode.ClassicEndless, AppModel.Mode.ClassicChallenge);
 		mode.obstacleCatalogPrefabs = new GameObject[] { ClassicCatalogPrefab() };
+		mode.levelTitlePrefab = LevelTitlePrefab();
 
 		ModeLevelCatalog levels = mode.gameObject.AddComponent<ModeLevelCatalog>();
 		GameModeSettings.ModeRules rules = GameModeModel.Settings.getRules(AppModel.Mode.ClassicChallenge);
@@ -169,6 +170,7 @@ public static partial class SceneBuilders {
 		go.transform.SetParent(parent, false);
 		AudioSource source = go.AddComponent<AudioSource>();
 		source.clip = new AudioClip();
+		source.playOnAwake = false;
 		return source;
 	}
 

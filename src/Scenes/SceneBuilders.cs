@@ -12,6 +12,7 @@ public static partial class SceneBuilders {
 	public static void RegisterAll() {
 		SceneManager.RegisterScene(AppModel.SplashScene, BuildSplash);
 		SceneManager.RegisterScene(AppModel.HomeScene, BuildHome);
+		SceneManager.RegisterScene(AppModel.PhysicsTestScene, BuildPhysicsTest);
 		SceneManager.RegisterScene(AppModel.ModeSelectScene, BuildModeSelect);
 		SceneManager.RegisterScene(AppModel.EndlessModeSelectScene, BuildEndlessSelect);
 		SceneManager.RegisterScene(AppModel.GameScene, BuildGame);

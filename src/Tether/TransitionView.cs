@@ -169,7 +169,12 @@ namespace Tether
 
             saveIfNeeded();
 
-            lastSceneName = activeSceneName();
+            // Reloading the same scene (the next level) keeps the scene it was entered from.
+            string active = activeSceneName();
+            if (active != scene)
+            {
+                lastSceneName = active;
+            }
             currentSceneName = scene;
 
             if (view != null && view.gameObject.activeInHierarchy)
