@@ -79,6 +79,13 @@ public static class ScreenText
 			int effects = FX.instance != null ? FX.instance.GetComponentsInChildren<DisableFuse>().Length : 0;
 			s.AppendLine("input " + (ctrl.isInputActive() ? "on" : "off") + ", timer " + (ctrl.timeFlowing ? "on" : "off")
 				+ ", paused: " + (paused.Count > 0 ? string.Join(", ", paused) : "none") + ", effect balls: " + effects);
+			// A mode's aim line, while it is drawn.
+			foreach (LineRenderer line in mode.GetComponentsInChildren<LineRenderer>()) {
+				if (line.enabled && line.positionCount > 1) {
+					Vector3 a = line.GetPosition(0), b = line.GetPosition(line.positionCount - 1);
+					s.AppendLine(string.Format(CultureInfo.InvariantCulture, "aim line: ({0:0.00}, {1:0.00}) -> ({2:0.00}, {3:0.00})", a.x, a.y, b.x, b.y));
+				}
+			}
 			Camera cam = Camera.main;
 			if (cam != null) {
 				// The live level items (stars and switchers too), lowest first.

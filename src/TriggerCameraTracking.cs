@@ -68,6 +68,11 @@ public class TriggerCameraTracking : MonoBehaviour {
 		if (ball == null || !ball.gameObject.activeInHierarchy) {
 			return null;
 		}
+		// A zone enabled after the last reset (an endless section) has no delegate yet: it
+		// reports to the most recently set-up ocean controller.
+		if (trackingDelegate == null) {
+			trackingDelegate = GameModeControllerSummer.instance;
+		}
 		return ball;
 	}
 }

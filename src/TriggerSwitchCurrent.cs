@@ -58,6 +58,11 @@ public class TriggerSwitchCurrent : MonoBehaviour {
 		if (ball == null || !ball.gameObject.activeInHierarchy) {
 			return null;
 		}
+		// A current enabled after the last reset (an endless section) has no delegate yet: it
+		// reports to the most recently set-up ocean controller.
+		if (flowDelegate == null) {
+			flowDelegate = GameModeControllerSummer.instance;
+		}
 		return ball;
 	}
 }

@@ -60,6 +60,11 @@ public class TriggerSwitchGravity : MonoBehaviour {
 		if (ball == null || !ball.gameObject.activeInHierarchy) {
 			return;
 		}
+		// A switch enabled after the last reset (an endless section) has no delegate yet: it
+		// reports to the most recently set-up ocean controller.
+		if (gravityDelegate == null) {
+			gravityDelegate = GameModeControllerSummer.instance;
+		}
 		if (gravityDelegate != null) {
 			gravityDelegate.ballEnteredGravity(ball, this);
 		}

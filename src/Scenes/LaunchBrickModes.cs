@@ -276,7 +276,7 @@ public static partial class SceneBuilders {
 			powerup.item = SpriteChild(powerup.transform, "Item", Vector3.zero);
 			powerup.sprite = powerup.item.GetComponent<SpriteRenderer>();
 			CircleCollider2D col = powerup.gameObject.AddComponent<CircleCollider2D>();
-			col.radius = 0.35f;
+			col.radius = 0.15f;
 			col.isTrigger = true;
 			return powerup.gameObject;
 		});

@@ -109,7 +109,7 @@ public class EditorTests
 			Assert.Contains("state Ballistic", play.Do("tap\nwait 0.1\nshow"));
 			play.Do("press Pause\nwait 0.5\npress PauseHome\nwait 2");
 			Assert.Contains("scene: switchHomeScene", play.Show());
-			Assert.Empty(TimeModel.Instance.isPaused(TimeModel.Channel.Level) ? new[] { 1 } : new int[0]);
+			Assert.False(TimeModel.Instance.isPaused(TimeModel.Channel.Level) || TimeModel.Instance.isPaused(TimeModel.Channel.Player));
 			play.NoExceptions();
 		}
 	}
@@ -182,6 +182,10 @@ public class EditorTests
 			Assert.Equal(Path.Combine(folder, "classicchallenge-2.json"), editor.currentLevelFile);
 			editor.loadLevelLayout();
 			Assert.Equal(1.5f, Item<LevelItem>("CircleObstacle").speed);
+			// A grid layout keeps positions, so they are saved too.
+			Organizer.setExternalLayoutDelegate(new LevelLayoutDelegateGrid());
+			editor.saveLevelLayout(false);
+			Assert.Equal(new Vector3(0, 2, 0), LevelLayoutLoader.Instance.loadObstacles(new TextAsset(File.ReadAllText(editor.currentLevelFile)))[0].pos.Value);
 
 			// Clearing keeps start and end unless asked, and drops the file: nothing to save into.
 			editor.clearLayout(false);
