@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -80,6 +81,37 @@ public static class ExtensionMethods {
 			return Mathf.Lerp(b, a, (tOff - startOff) / blendOff);
 		}
 		return b;
+	}
+
+	/// <summary>Adds item to the list unless it is there already (the trigger registries).</summary>
+	public static void AddUnique<T>(this List<T> list, T item) {
+		if (!list.Contains(item)) {
+			list.Add(item);
+		}
+	}
+
+	/// <summary>
+	/// The ball on obj or, failing that, the first one GetComponentInParent finds (obj and its
+	/// parents active in the hierarchy); null when there is none.
+	/// </summary>
+	public static ColorBall findBall(this GameObject obj) {
+		ColorBall ball = obj.GetComponent<ColorBall>();
+		if (ball == null) {
+			ball = obj.GetComponentInParent<ColorBall>();
+		}
+		return ball;
+	}
+
+	/// <summary>
+	/// The ball that other belongs to (see findBall), or null when there is none or it is not
+	/// active in the hierarchy.
+	/// </summary>
+	public static ColorBall findActiveBall(this Collider2D other) {
+		ColorBall ball = other.gameObject.findBall();
+		if (ball == null || !ball.gameObject.activeInHierarchy) {
+			return null;
+		}
+		return ball;
 	}
 
 	public static void ForEach<T>(this T[] array, Action<T> action) {

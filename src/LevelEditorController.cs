@@ -28,44 +28,20 @@ public class LevelEditorController : MonoBehaviour
 
     public void loadNextLevel()
     {
-        // The level files of targetMode are its mode's ModeLevelCatalog: easy, medium, hard, then
-        // secret, each file once.
-        LevelEditorOrganizer organizer = gameObject.GetComponent<LevelEditorOrganizer>();
-        GameModeController mode = (organizer != null) ? organizer.getMode(targetMode) : null;
-        ModeLevelCatalog catalog = (mode != null) ? mode.GetComponent<ModeLevelCatalog>() : null;
-        List<TextAsset> files = new List<TextAsset>();
-        if (catalog != null)
-        {
-            foreach (TextAsset[] group in new TextAsset[][] { catalog.easyLevels, catalog.mediumLevels, catalog.hardLevels, catalog.secretLevels })
-            {
-                if (group == null)
-                {
-                    continue;
-                }
-                foreach (TextAsset file in group)
-                {
-                    if (file != null && !files.Exists(f => f.name == file.name))
-                    {
-                        files.Add(file);
-                    }
-                }
-            }
-        }
-        if (files.Count == 0)
-        {
-            Debug.LogWarningFormat("No level files for mode {0}", targetMode);
-            return;
-        }
 
-        // The current file is found by name (a saved copy keeps the name of its level).
-        string current = System.IO.Path.GetFileNameWithoutExtension(currentLevelFile);
-        int index = files.FindIndex(f => f.name == current);
-        // Without a current level the first comes next; past the last it wraps to the first.
-        index = (index < 0) ? 0 : (index + 1) % files.Count;
-        loadLevelLayoutFromAsset(files[index]);
+        loadLevelBeside(1);
     }
 
     public void loadPrevLevel()
+    {
+
+        loadLevelBeside(-1);
+    }
+
+    /// <summary>
+    /// Loads the level file step places (1 or -1) from the current one among targetMode's files.
+    /// </summary>
+    private void loadLevelBeside(int step)
     {
         // The level files of targetMode are its mode's ModeLevelCatalog: easy, medium, hard, then
         // secret, each file once.
@@ -99,8 +75,8 @@ public class LevelEditorController : MonoBehaviour
         // The current file is found by name (a saved copy keeps the name of its level).
         string current = System.IO.Path.GetFileNameWithoutExtension(currentLevelFile);
         int index = files.FindIndex(f => f.name == current);
-        // Without a current level the last comes before; before the first it wraps to the last.
-        index = (index < 0) ? files.Count - 1 : (index + files.Count - 1) % files.Count;
+        // Without a current level the first comes next (the last before); past either end it wraps.
+        index = (index < 0) ? (step > 0 ? 0 : files.Count - 1) : (index + files.Count + step) % files.Count;
         loadLevelLayoutFromAsset(files[index]);
     }
 

@@ -40,9 +40,7 @@ public class PhysicalObstacle : MonoBehaviour {
 	}
 
 	void OnEnable() {
-		if (!ActiveObstacles.Contains(this)) {
-			ActiveObstacles.Add(this);
-		}
+		ActiveObstacles.AddUnique(this);
 	}
 
 	void OnDisable() {
@@ -74,20 +72,12 @@ public class PhysicalObstacle : MonoBehaviour {
 
 	void OnCollisionEnter2D(Collision2D coll) {
 		if (coll.gameObject != null) {
-			pushBy(findBall(coll.gameObject));
+			pushBy(coll.gameObject.findBall());
 		}
 	}
 
 	void OnTriggerEnter2D(Collider2D other) {
-		pushBy(findBall(other.gameObject));
-	}
-
-	private ColorBall findBall(GameObject obj) {
-		ColorBall ball = obj.GetComponent<ColorBall>();
-		if (ball == null) {
-			ball = obj.GetComponentInParent<ColorBall>();
-		}
-		return ball;
+		pushBy(other.gameObject.findBall());
 	}
 
 	/// <summary>

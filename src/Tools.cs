@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
+using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -83,6 +85,22 @@ public static class Tools {
 	/// <summary>
 	/// data[key], or def when the data or the key is missing.
 	/// </summary>
+	/// <summary>
+	/// The JSON file at path read as a T: null when there is no such file, or when it cannot be
+	/// read (the exception is logged).
+	/// </summary>
+	public static T readJsonFile<T>(string path) where T : class {
+		if (!File.Exists(path)) {
+			return null;
+		}
+		try {
+			return JsonConvert.DeserializeObject<T>(File.ReadAllText(path));
+		} catch (Exception ex) {
+			Debug.LogException(ex);
+			return null;
+		}
+	}
+
 	public static int getInt(string key, IDictionary<string, int> data, int def) {
 		int value;
 		if (data != null && key != null && data.TryGetValue(key, out value)) {

@@ -52,9 +52,7 @@ public class TriggerBoostPower : MonoBehaviour {
 	}
 
 	void OnEnable() {
-		if (!ActiveTriggers.Contains(this)) {
-			ActiveTriggers.Add(this);
-		}
+		ActiveTriggers.AddUnique(this);
 		if (boostDelegate == null) {
 			boostDelegate = sharedDelegate;
 		}
@@ -69,11 +67,8 @@ public class TriggerBoostPower : MonoBehaviour {
 		if (!enabled || used || boostDelegate == null) {
 			return;
 		}
-		ColorBall ball = other.GetComponent<ColorBall>();
+		ColorBall ball = other.findActiveBall();
 		if (ball == null) {
-			ball = other.GetComponentInParent<ColorBall>();
-		}
-		if (ball == null || !ball.gameObject.activeInHierarchy) {
 			return;
 		}
 		if (singleUse) {

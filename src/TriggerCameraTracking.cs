@@ -34,9 +34,7 @@ public class TriggerCameraTracking : MonoBehaviour {
 	}
 
 	void OnEnable() {
-		if (!ActiveTriggers.Contains(this)) {
-			ActiveTriggers.Add(this);
-		}
+		ActiveTriggers.AddUnique(this);
 	}
 
 	void OnDisable() {
@@ -61,16 +59,10 @@ public class TriggerCameraTracking : MonoBehaviour {
 		if (!enabled) {
 			return null;
 		}
-		ColorBall ball = other.GetComponent<ColorBall>();
-		if (ball == null) {
-			ball = other.GetComponentInParent<ColorBall>();
-		}
-		if (ball == null || !ball.gameObject.activeInHierarchy) {
-			return null;
-		}
+		ColorBall ball = other.findActiveBall();
 		// A zone enabled after the last reset (an endless section) has no delegate yet: it
 		// reports to the most recently set-up ocean controller.
-		if (trackingDelegate == null) {
+		if (ball != null && trackingDelegate == null) {
 			trackingDelegate = GameModeControllerSummer.instance;
 		}
 		return ball;

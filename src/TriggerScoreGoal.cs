@@ -28,9 +28,7 @@ public class TriggerScoreGoal : MonoBehaviour {
 	}
 
 	void OnEnable() {
-		if (!ActiveTriggers.Contains(this)) {
-			ActiveTriggers.Add(this);
-		}
+		ActiveTriggers.AddUnique(this);
 		if (goalDelegate == null) {
 			goalDelegate = sharedDelegate;
 		}
@@ -44,10 +42,7 @@ public class TriggerScoreGoal : MonoBehaviour {
 		if (!enabled || goalDelegate == null) {
 			return;
 		}
-		ColorBall ball = other.GetComponent<ColorBall>();
-		if (ball == null) {
-			ball = other.GetComponentInParent<ColorBall>();
-		}
+		ColorBall ball = other.gameObject.findBall();
 		if (ball != null) {
 			if (ball.gameObject.activeInHierarchy) {
 				goalDelegate.ballEnteredGoal(ball, gameObject, goalPlayer, goalAI);

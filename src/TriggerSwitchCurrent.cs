@@ -24,9 +24,7 @@ public class TriggerSwitchCurrent : MonoBehaviour {
 	}
 
 	void OnEnable() {
-		if (!ActiveTriggers.Contains(this)) {
-			ActiveTriggers.Add(this);
-		}
+		ActiveTriggers.AddUnique(this);
 	}
 
 	void OnDisable() {
@@ -51,16 +49,10 @@ public class TriggerSwitchCurrent : MonoBehaviour {
 		if (!enabled) {
 			return null;
 		}
-		ColorBall ball = other.GetComponent<ColorBall>();
-		if (ball == null) {
-			ball = other.GetComponentInParent<ColorBall>();
-		}
-		if (ball == null || !ball.gameObject.activeInHierarchy) {
-			return null;
-		}
+		ColorBall ball = other.findActiveBall();
 		// A current enabled after the last reset (an endless section) has no delegate yet: it
 		// reports to the most recently set-up ocean controller.
-		if (flowDelegate == null) {
+		if (ball != null && flowDelegate == null) {
 			flowDelegate = GameModeControllerSummer.instance;
 		}
 		return ball;

@@ -38,9 +38,7 @@ public class TriggerSwitchGravity : MonoBehaviour {
 	}
 
 	void OnEnable() {
-		if (!ActiveTriggers.Contains(this)) {
-			ActiveTriggers.Add(this);
-		}
+		ActiveTriggers.AddUnique(this);
 	}
 
 	void OnDisable() {
@@ -53,11 +51,8 @@ public class TriggerSwitchGravity : MonoBehaviour {
 		if (!enabled) {
 			return;
 		}
-		ColorBall ball = other.GetComponent<ColorBall>();
+		ColorBall ball = other.findActiveBall();
 		if (ball == null) {
-			ball = other.GetComponentInParent<ColorBall>();
-		}
-		if (ball == null || !ball.gameObject.activeInHierarchy) {
 			return;
 		}
 		// A switch enabled after the last reset (an endless section) has no delegate yet: it

@@ -31,9 +31,7 @@ public class TriggerTeleport : MonoBehaviour {
 	}
 
 	void OnEnable() {
-		if (!ActiveTriggers.Contains(this)) {
-			ActiveTriggers.Add(this);
-		}
+		ActiveTriggers.AddUnique(this);
 		if (teleportDelegate == null) {
 			teleportDelegate = sharedDelegate;
 		}
@@ -47,11 +45,8 @@ public class TriggerTeleport : MonoBehaviour {
 		if (!enabled || destination == null) {
 			return;
 		}
-		ColorBall ball = other.GetComponent<ColorBall>();
-		if (ball == null) {
-			ball = other.GetComponentInParent<ColorBall>();
-		}
-		if (ball == null || !ball.gameObject.activeInHierarchy || !ball.canEnterTeleporter()) {
+		ColorBall ball = other.findActiveBall();
+		if (ball == null || !ball.canEnterTeleporter()) {
 			return;
 		}
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 using Tether;
 
@@ -24,24 +25,7 @@ public static partial class SceneBuilders {
 	const float GameCameraDepth = 10f;
 
 	static void BuildGame() {
-		// The camera, with the four screen edges as children (left, right, top, bottom) and the
-		// kill edges (left, right, top) that modes may turn on. The bottom edge kills.
-		Camera cam = UiKit.MainCamera(new Vector3(0, 0, -GameCameraDepth));
-		ColorSwitchCamera gameCamera = cam.gameObject.AddComponent<ColorSwitchCamera>();
-		gameCamera.moveDir = Vector3.up;
-		gameCamera.useSmoothTarget = true;
-		gameCamera.smoothTime = 0.25f;
-		gameCamera.boundaries = new Transform[] {
-			Edge(cam.transform, "BoundaryLeft", Vector2.left, false),
-			Edge(cam.transform, "BoundaryRight", Vector2.right, false),
-			Edge(cam.transform, "BoundaryTop", Vector2.up, false),
-			Edge(cam.transform, "BoundaryBottom", Vector2.down, true),
-		};
-		gameCamera.killBoundaries = new Transform[] {
-			Edge(cam.transform, "KillLeft", Vector2.left, true),
-			Edge(cam.transform, "KillRight", Vector2.right, true),
-			Edge(cam.transform, "KillTop", Vector2.up, true),
-		};
+		ColorSwitchCamera gameCamera = BuildGameCamera();
 
 		// The layout model starts before the game controller, which asks it for the level.
 		GameObject obstacles = new GameObject("Obstacles");
@@ -66,14 +50,48 @@ public static partial class SceneBuilders {
 		game.gameContinueView = BuildContinueView(root);
 		game.gameSummaryView = BuildSummaryView(root);
 
-		game.pauseMenu = UiKit.Dialog<AlertDialog>(root, "PauseMenu");
-		Transform pause = game.pauseMenu.dialogTransform;
-		UiKit.Label(pause, "PauseTitle", "PAUSED", 0, 400);
-		UiKit.Button(pause, "Resume", 0, 100, game.requestUnpauseGame);
-		UiKit.Button(pause, "PauseHome", 0, -100, () => game.exitGame(true));
+		game.pauseMenu = PauseMenu(root, game, game.requestUnpauseGame);
 
+		game.allModeControllers = BuildModes(controllerObject.transform);
+	}
+
+	/// <summary>
+	/// The camera, with the four screen edges as children (left, right, top, bottom) and the kill
+	/// edges (left, right, top) that modes may turn on. The bottom edge kills.
+	/// </summary>
+	static ColorSwitchCamera BuildGameCamera() {
+		Camera cam = UiKit.MainCamera(new Vector3(0, 0, -GameCameraDepth));
+		ColorSwitchCamera gameCamera = cam.gameObject.AddComponent<ColorSwitchCamera>();
+		gameCamera.moveDir = Vector3.up;
+		gameCamera.useSmoothTarget = true;
+		gameCamera.smoothTime = 0.25f;
+		gameCamera.boundaries = new Transform[] {
+			Edge(cam.transform, "BoundaryLeft", Vector2.left, false),
+			Edge(cam.transform, "BoundaryRight", Vector2.right, false),
+			Edge(cam.transform, "BoundaryTop", Vector2.up, false),
+			Edge(cam.transform, "BoundaryBottom", Vector2.down, true),
+		};
+		gameCamera.killBoundaries = new Transform[] {
+			Edge(cam.transform, "KillLeft", Vector2.left, true),
+			Edge(cam.transform, "KillRight", Vector2.right, true),
+			Edge(cam.transform, "KillTop", Vector2.up, true),
+		};
+		return gameCamera;
+	}
+
+	/// <summary>The pause menu: resume, or leave the game for home.</summary>
+	static AlertDialog PauseMenu(Transform root, GameController game, UnityAction resume) {
+		AlertDialog menu = UiKit.Dialog<AlertDialog>(root, "PauseMenu");
+		UiKit.Label(menu.dialogTransform, "PauseTitle", "PAUSED", 0, 400);
+		UiKit.Button(menu.dialogTransform, "Resume", 0, 100, resume);
+		UiKit.Button(menu.dialogTransform, "PauseHome", 0, -100, () => game.exitGame(true));
+		return menu;
+	}
+
+	/// <summary>The mode controllers under a "Modes" child of controller, classic first.</summary>
+	static GameModeController[] BuildModes(Transform controller) {
 		Transform modeParent = new GameObject("Modes").transform;
-		modeParent.SetParent(controllerObject.transform, false);
+		modeParent.SetParent(controller, false);
 		List<GameModeController> modes = new List<GameModeController>();
 		modes.Add(BuildClassicMode(modeParent));
 		AddStarMode(modeParent, modes);
@@ -83,7 +101,7 @@ public static partial class SceneBuilders {
 		AddWorldCupMode(modeParent, modes);
 		AddLaunchMode(modeParent, modes);
 		AddBrickMode(modeParent, modes);
-		game.allModeControllers = modes.ToArray();
+		return modes.ToArray();
 	}
 
 	/// <summary>
@@ -110,14 +128,22 @@ public static partial class SceneBuilders {
 			AppModel.Mode.ClassicEndless, AppModel.Mode.ClassicChallenge);
 		mode.obstacleCatalogPrefabs = new GameObject[] { ClassicCatalogPrefab() };
 		mode.levelTitlePrefab = LevelTitlePrefab();
-
-		ModeLevelCatalog levels = mode.gameObject.AddComponent<ModeLevelCatalog>();
-		GameModeSettings.ModeRules rules = GameModeModel.Settings.getRules(AppModel.Mode.ClassicChallenge);
-		levels.easyLevels = LevelFiles("classic-easy-", rules.easyLevels);
-		levels.mediumLevels = LevelFiles("classic-medium-", rules.mediumLevels);
-		levels.hardLevels = LevelFiles("classic-hard-", rules.hardLevels);
-		levels.secretLevels = LevelFiles("classic-hard-", rules.secretLevels);
+		ModeLevels(mode, AppModel.Mode.ClassicChallenge, "classic-easy-", "classic-medium-", "classic-hard-", "classic-hard-");
 		return mode;
+	}
+
+	/// <summary>
+	/// The mode's level layouts from the files Levels/&lt;easy&gt;N ... Levels/&lt;secret&gt;N, every
+	/// slot levelMode's rules count filled; a mode without rules in this flavour gets its first
+	/// easy level only.
+	/// </summary>
+	static void ModeLevels(GameModeController mode, AppModel.Mode levelMode, string easy, string medium, string hard, string secret) {
+		ModeLevelCatalog levels = mode.gameObject.AddComponent<ModeLevelCatalog>();
+		GameModeSettings.ModeRules rules = GameModeModel.Settings.getRules(levelMode);
+		levels.easyLevels = LevelFiles(easy, rules != null ? rules.easyLevels : 1);
+		levels.mediumLevels = LevelFiles(medium, rules != null ? rules.mediumLevels : 0);
+		levels.hardLevels = LevelFiles(hard, rules != null ? rules.hardLevels : 0);
+		levels.secretLevels = LevelFiles(secret, rules != null ? rules.secretLevels : 0);
 	}
 
 	/// <summary>

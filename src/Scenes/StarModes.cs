@@ -23,7 +23,7 @@ public static partial class SceneBuilders {
 		mode.replaceSecretLevelStars = StarCollectedPrefab();
 		// A line of stars right after the start of each run, then two more every ten stars.
 		mode.endlessStarSchedule = new EndlessStarScheduleEntry[] { StarDrop(0, 1), StarDrop(10, 2) };
-		StarModeLevels(mode, "star", AppModel.Mode.Star);
+		ModeLevels(mode, AppModel.Mode.Star, "star-easy-", "star-medium-", "star-hard-", "star-secret-");
 		modes.Add(mode);
 	}
 
@@ -32,7 +32,7 @@ public static partial class SceneBuilders {
 		mode.obstacleCatalogPrefabs = new GameObject[] { ClassicCatalogPrefab() };
 		mode.audioModel = mode.gameObject.AddComponent<ModeAudioModelRetro>();
 		mode.audioModel.tapBall = Sound(mode.transform, "TapBall");
-		StarModeLevels(mode, "retro", AppModel.Mode.Retro);
+		ModeLevels(mode, AppModel.Mode.Retro, "retro-easy-", "retro-medium-", "retro-hard-", "retro-secret-");
 		modes.Add(mode);
 	}
 
@@ -41,21 +41,8 @@ public static partial class SceneBuilders {
 		mode.obstacleCatalogPrefabs = new GameObject[] { ClassicCatalogPrefab() };
 		mode.audioModel = mode.gameObject.AddComponent<ModeAudioModelSpring>();
 		mode.audioModel.tapBall = Sound(mode.transform, "TapBall");
-		StarModeLevels(mode, "spring", AppModel.Mode.Spring);
+		ModeLevels(mode, AppModel.Mode.Spring, "spring-easy-", "spring-medium-", "spring-hard-", "spring-secret-");
 		modes.Add(mode);
-	}
-
-	/// <summary>
-	/// The level layouts Levels/&lt;prefix&gt;-&lt;difficulty&gt;-N, every slot the mode's rules
-	/// count filled; a mode without rules in this flavour gets its first easy level only.
-	/// </summary>
-	static void StarModeLevels(GameModeController mode, string prefix, AppModel.Mode levelMode) {
-		ModeLevelCatalog levels = mode.gameObject.AddComponent<ModeLevelCatalog>();
-		GameModeSettings.ModeRules rules = GameModeModel.Settings.getRules(levelMode);
-		levels.easyLevels = LevelFiles(prefix + "-easy-", rules != null ? rules.easyLevels : 1);
-		levels.mediumLevels = LevelFiles(prefix + "-medium-", rules != null ? rules.mediumLevels : 0);
-		levels.hardLevels = LevelFiles(prefix + "-hard-", rules != null ? rules.hardLevels : 0);
-		levels.secretLevels = LevelFiles(prefix + "-secret-", rules != null ? rules.secretLevels : 0);
 	}
 
 	/// <summary>An endless schedule entry: its star line may drop repeats times each time the spawned stars pass a multiple of modulus (0: once a run).</summary>
@@ -70,35 +57,16 @@ public static partial class SceneBuilders {
 	/// <summary>The Star mode's own items, beside the classic catalog: the big star and the star line.</summary>
 	static GameObject StarCatalogPrefab() {
 		return GamePrefab("StarCatalog", () => {
-			GameObject go = EngineLoop.NewPrefab("StarCatalog");
-			ObstacleCatalog catalog = go.AddComponent<ObstacleCatalog>();
-			catalog.obstacles = new CatalogEntry[0];
+			ObstacleCatalog catalog = CatalogPrefab("StarCatalog");
 			catalog.collectibles = new CatalogEntry[] { Entry("BigStar", BigStarPrefab()), Entry("StarLine", StarLinePrefab()) };
-			catalog.gaps = new CatalogEntry[0];
-			return go;
+			return catalog.gameObject;
 		});
-	}
-
-	/// <summary>A star collectible on the object go: trigger circle, the visible item as a child.</summary>
-	static Collectible StarCollectible(GameObject go, string name) {
-		Collectible star = go.AddComponent<Collectible>();
-		star.spawnName = name;
-		star.size = 0f;
-		star.type = Collectible.Type.Star;
-		star.activeParticles = new ParticleSystem[0];
-		star.item = SpriteChild(go.transform, "Item", Vector3.zero);
-		star.sprite = star.item.GetComponent<SpriteRenderer>();
-		star.endlessCanReverse = false;
-		CircleCollider2D col = go.AddComponent<CircleCollider2D>();
-		col.radius = 0.35f;
-		col.isTrigger = true;
-		return star;
 	}
 
 	/// <summary>The big star of a star level: collecting it flags the level; once flagged it shows collected.</summary>
 	static GameObject BigStarPrefab() {
 		return GamePrefab("BigStar", () => {
-			Collectible star = StarCollectible(EngineLoop.NewPrefab("BigStar"), "BigStar");
+			Collectible star = CollectiblePrefab("BigStar", Collectible.Type.Star, 0f);
 			star.levelFlag = ProgressModel.LevelStatus.Star;
 			star.replaceIfCollected = StarCollectedPrefab();
 			return star.gameObject;
@@ -130,10 +98,7 @@ public static partial class SceneBuilders {
 			line.endlessAvailable = false;
 			line.endlessForceStar = false;
 			for (int i = 0; i < 3; i++) {
-				GameObject star = new GameObject("Star");
-				star.transform.SetParent(line.transform, false);
-				star.transform.localPosition = new Vector3(0, (i - 1) * 1.2f, 0);
-				StarCollectible(star, "Star");
+				StarChild(line.transform, "Star", new Vector3(0, (i - 1) * 1.2f, 0));
 			}
 			return line.gameObject;
 		});
@@ -142,11 +107,8 @@ public static partial class SceneBuilders {
 	/// <summary>The starry background the mode puts under the main camera.</summary>
 	static GameObject StarBackgroundPrefab() {
 		return GamePrefab("StarBackground", () => {
-			GameObject go = EngineLoop.NewPrefab("StarBackground");
-			go.AddComponent<SpriteRenderer>().sprite = new Sprite();
-			GameObject field = new GameObject("Starfield");
-			field.transform.SetParent(go.transform, false);
-			field.AddComponent<ParticleSystem>();
+			GameObject go = SpritePrefab("StarBackground");
+			Child(go.transform, "Starfield", Vector3.zero).AddComponent<ParticleSystem>();
 			return go;
 		});
 	}
@@ -157,21 +119,11 @@ public static partial class SceneBuilders {
 	/// </summary>
 	static GameObject StarTitlePrefab() {
 		return GamePrefab("StarTitle", () => {
-			GameObject go = EngineLoop.NewPrefab("StarTitle");
-			ModeTitleView title = go.AddComponent<ModeTitleView>();
-			title.sprites = new SpriteRenderer[] { SpriteChild(go.transform, "Backdrop", Vector3.zero).GetComponent<SpriteRenderer>() };
-			Transform canvas = UiKit.Node(go.transform, "Canvas", 0, 0, 6, 2).transform;
-			title.letters = new Text[10];
-			for (int i = 0; i < title.letters.Length; i++) {
-				title.letters[i] = UiKit.Label(canvas, "TitleLetter", "", -2.25f + 0.5f * i, 0.4f, 0.5f, 0.6f);
-			}
-			title.digits = new Text[3];
-			for (int i = 0; i < title.digits.Length; i++) {
-				title.digits[i] = UiKit.Label(canvas, "TitleDigit", "", -0.5f + 0.5f * i, -0.4f, 0.5f, 0.6f);
-			}
+			ModeTitleView title = TitlePrefab("StarTitle");
+			Transform canvas = title.transform.Find("Canvas");
 			UiKit.Node(canvas, "stars-active", 1.5f, -0.4f, 0.5f, 0.5f).AddComponent<Image>().raycastTarget = false;
 			UiKit.Node(canvas, "stars-collected", 1.5f, -0.4f, 0.5f, 0.5f).AddComponent<Image>().raycastTarget = false;
-			return go;
+			return title.gameObject;
 		});
 	}
 }

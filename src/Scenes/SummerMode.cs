@@ -24,33 +24,16 @@ public static partial class SceneBuilders {
 		if (canvas != null) {
 			mode.UIParent = canvas.transform;
 		}
-
-		ModeLevelCatalog levels = mode.gameObject.AddComponent<ModeLevelCatalog>();
-		GameModeSettings.ModeRules rules = GameModeModel.Settings.getRules(AppModel.Mode.Summer);
-		levels.easyLevels = LevelFiles("summer-easy-", rules.easyLevels);
-		levels.mediumLevels = LevelFiles("summer-medium-", rules.mediumLevels);
-		levels.hardLevels = LevelFiles("summer-hard-", rules.hardLevels);
-		levels.secretLevels = LevelFiles("summer-hard-", rules.secretLevels);
+		ModeLevels(mode, AppModel.Mode.Summer, "summer-easy-", "summer-medium-", "summer-hard-", "summer-hard-");
 		modes.Add(mode);
 	}
 
 	/// <summary>The ball of the mode: as the shared one, but a tap makes it float.</summary>
 	static GameObject SummerBallPrefab() {
 		return GamePrefab("SummerBall", () => {
-			GameObject go = EngineLoop.NewPrefab("SummerBall");
-			go.layer = LayerModel.BallsLayer;
-			SpriteRenderer sprite = go.AddComponent<SpriteRenderer>();
-			sprite.sprite = new Sprite();
-			Rigidbody2D body = go.AddComponent<Rigidbody2D>();
-			CircleCollider2D col = go.AddComponent<CircleCollider2D>();
-			col.radius = 0.25f;
-			ColorBall ball = go.AddComponent<ColorBall>();
-			ball.sprite = sprite;
-			ball.mRB = body;
-			ball.mCol = col;
-			ball.mTransform = go.transform;
+			ColorBall ball = NewBall("SummerBall");
 			ball.tapState = ColorBall.BallState.Floating;
-			return go;
+			return ball.gameObject;
 		});
 	}
 
@@ -61,33 +44,24 @@ public static partial class SceneBuilders {
 	/// </summary>
 	static GameObject SummerCatalogPrefab() {
 		return GamePrefab("SummerCatalog", () => {
-			GameObject go = EngineLoop.NewPrefab("SummerCatalog");
-			ObstacleCatalog catalog = go.AddComponent<ObstacleCatalog>();
+			ObstacleCatalog catalog = CatalogPrefab("SummerCatalog");
 			catalog.obstacles = new CatalogEntry[] {
 				Entry("OceanRing", OceanRingPrefab()),
 				Entry("OceanBars", OceanBarsPrefab()),
 				Entry("OceanCurrent", OceanCurrentPrefab()),
 				Entry("GravityTurn", GravityTurnPrefab()),
 			};
-			catalog.collectibles = new CatalogEntry[0];
-			catalog.gaps = new CatalogEntry[0];
 			catalog.startPrefab = SummerStartPrefab();
 			catalog.endPrefab = EndPrefab();
 			catalog.highScorePrefab = HighScorePrefab();
-			return go;
+			return catalog.gameObject;
 		});
 	}
 
 	/// <summary>The start: down gravity, no current, the camera tracking up from the ball.</summary>
 	static GameObject SummerStartPrefab() {
 		return GamePrefab("SummerStart", () => {
-			LevelItemStartSummer item = ItemPrefab<LevelItemStartSummer>("Start", 4f);
-			item.isSafe = true;
-			item.endlessCanReverse = false;
-			item.endlessAvailable = false;
-			item.ballOffset = new Vector3(0, -1, 0);
-			item.titleOffset = new Vector3(0, 1, 0);
-			item.titleParent = SpriteChild(item.transform, "Title", item.titleOffset);
+			LevelItemStartSummer item = StartItem<LevelItemStartSummer>();
 			item.gravityDirection = Vector2.down;
 			item.gravityScale = 1f;
 			item.slideDirection = Vector2.right;
@@ -106,60 +80,25 @@ public static partial class SceneBuilders {
 		return section;
 	}
 
-	/// <summary>A star in a section: trigger circle on the star, the visible item as a child.</summary>
-	static Collectible OceanStar(Transform section, Vector3 localPos) {
-		GameObject go = new GameObject("Star");
-		go.transform.SetParent(section, false);
-		go.transform.localPosition = localPos;
-		Collectible star = go.AddComponent<Collectible>();
-		star.spawnName = "Star";
-		star.size = 0f;
-		star.type = Collectible.Type.Star;
-		star.endlessCanReverse = false;
-		star.activeParticles = new ParticleSystem[0];
-		star.item = SpriteChild(go.transform, "Item", Vector3.zero);
-		star.sprite = star.item.GetComponent<SpriteRenderer>();
-		CircleCollider2D col = go.AddComponent<CircleCollider2D>();
-		col.radius = 0.35f;
-		col.isTrigger = true;
-		return star;
-	}
-
 	/// <summary>
 	/// A four-colour switcher in a section; its trigger is a child on the obstacles layer, where a
 	/// continue looks for switchers to clear.
 	/// </summary>
 	static Collectible OceanSwitcher(Transform section, Vector3 localPos) {
-		GameObject go = new GameObject("Switcher");
-		go.transform.SetParent(section, false);
-		go.transform.localPosition = localPos;
-		Collectible switcher = go.AddComponent<Collectible>();
-		switcher.spawnName = "Switch4";
-		switcher.size = 0f;
-		switcher.type = Collectible.Type.ColorSwitch;
+		GameObject go = Child(section, "Switcher", localPos);
+		Collectible switcher = CollectibleOn<Collectible>(go, "Switch4", Collectible.Type.ColorSwitch, 0f);
 		switcher.colorTypes = fourColors;
-		switcher.endlessCanReverse = false;
-		switcher.activeParticles = new ParticleSystem[0];
-		switcher.item = SpriteChild(go.transform, "Item", Vector3.zero);
-		switcher.sprite = switcher.item.GetComponent<SpriteRenderer>();
-		GameObject hit = new GameObject("Hit");
+		GameObject hit = Child(go.transform, "Hit", Vector3.zero);
 		hit.layer = LayerModel.ObstaclesLayer;
-		hit.transform.SetParent(go.transform, false);
-		CircleCollider2D col = hit.AddComponent<CircleCollider2D>();
-		col.radius = 0.35f;
-		col.isTrigger = true;
+		AddTriggerCircle(hit, 0.35f);
 		hit.AddComponent<CollectibleTrigger>();
 		return switcher;
 	}
 
 	/// <summary>A trigger box child of a section, centred at localPos.</summary>
 	static GameObject TriggerBox(Transform section, string name, Vector3 localPos, Vector2 size) {
-		GameObject go = new GameObject(name);
-		go.transform.SetParent(section, false);
-		go.transform.localPosition = localPos;
-		BoxCollider2D box = go.AddComponent<BoxCollider2D>();
-		box.size = size;
-		box.isTrigger = true;
+		GameObject go = Child(section, name, localPos);
+		AddTriggerBox(go, size);
 		return go;
 	}
 
@@ -167,17 +106,8 @@ public static partial class SceneBuilders {
 	static GameObject OceanRingPrefab() {
 		return GamePrefab("OceanRing", () => {
 			LevelItemGravity section = OceanSection("OceanRing", 8f);
-			GameObject ring = new GameObject("Ring");
-			ring.transform.SetParent(section.transform, false);
-			ring.transform.localPosition = new Vector3(0, 4, 0);
-			for (int i = 0; i < 8; i++) {
-				float angle = 22.5f + 45f * i;
-				float rad = angle * Mathf.Deg2Rad;
-				Piece(ring.transform, "Arc" + i, fourColors[i / 2], new Vector3(Mathf.Cos(rad), Mathf.Sin(rad), 0) * 2f,
-					new Vector2(1.6f, 0.3f), angle + 90f);
-			}
-			ObstacleAnim<ObstacleAnimSpin>(ring, new Vector2(4f, 3.5f), new Vector2(3.2f, 2.8f), new Vector2(2.5f, 2f));
-			OceanStar(section.transform, new Vector3(0, 4, 0));
+			Ring(section.transform, new Vector3(0, 4, 0));
+			StarChild(section.transform, "Star", new Vector3(0, 4, 0));
 			OceanSwitcher(section.transform, new Vector3(0, 7.2f, 0));
 			return section.gameObject;
 		});
@@ -187,17 +117,8 @@ public static partial class SceneBuilders {
 	static GameObject OceanBarsPrefab() {
 		return GamePrefab("OceanBars", () => {
 			LevelItemGravity section = OceanSection("OceanBars", 6f);
-			GameObject bar = new GameObject("Bar");
-			bar.transform.SetParent(section.transform, false);
-			bar.transform.localPosition = new Vector3(0, 3, 0);
-			for (int i = 0; i < 8; i++) {
-				Piece(bar.transform, "Segment" + i, fourColors[i % 4], new Vector3(-5.6f + 1.6f * i, 0, 0), new Vector2(1.6f, 0.3f), 0);
-			}
-			ObstacleAnimMove move = ObstacleAnim<ObstacleAnimMove>(bar, new Vector2(5f, 4.5f), new Vector2(4f, 3.5f), new Vector2(3f, 2.5f));
-			move.animMin = new Vector3(-3.2f, 3, 0);
-			move.animMax = new Vector3(3.2f, 3, 0);
-			move.animReflected = true;
-			OceanStar(section.transform, new Vector3(0, 4.5f, 0));
+			Bar(section.transform, 3f);
+			StarChild(section.transform, "Star", new Vector3(0, 4.5f, 0));
 			return section.gameObject;
 		});
 	}
@@ -211,7 +132,7 @@ public static partial class SceneBuilders {
 			current.slideDirection = Vector2.right;
 			current.slideSpeed = 1.5f;
 			current.disableOnExit = true;
-			OceanStar(section.transform, new Vector3(0, 3, 0));
+			StarChild(section.transform, "Star", new Vector3(0, 3, 0));
 			return section.gameObject;
 		});
 	}
@@ -233,7 +154,7 @@ public static partial class SceneBuilders {
 			gravity.slideSpeed = 0f;
 			TriggerCameraTracking tracking = TriggerBox(section.transform, "CameraTurn", Vector3.zero, new Vector2(4f, 4f)).AddComponent<TriggerCameraTracking>();
 			tracking.direction = Vector2.up;
-			OceanStar(section.transform, new Vector3(0, 3, 0));
+			StarChild(section.transform, "Star", new Vector3(0, 3, 0));
 			return section.gameObject;
 		});
 	}
@@ -241,8 +162,7 @@ public static partial class SceneBuilders {
 	/// <summary>The splash of a jump: rides on the ball for half a second, then back to the pool.</summary>
 	static GameObject WaterJumpPrefab() {
 		return GamePrefab("WaterJump", () => {
-			GameObject go = EngineLoop.NewPrefab("WaterJump");
-			go.AddComponent<SpriteRenderer>().sprite = new Sprite();
+			GameObject go = SpritePrefab("WaterJump");
 			go.AddComponent<ParticleSystem>();
 			go.AddComponent<FollowTrackedObject>().lifeTime = 0.5f;
 			return go;
@@ -251,11 +171,7 @@ public static partial class SceneBuilders {
 
 	/// <summary>The water backdrop; the mode turns it toward gravity.</summary>
 	static GameObject OceanBackgroundPrefab() {
-		return GamePrefab("OceanBackground", () => {
-			GameObject go = EngineLoop.NewPrefab("OceanBackground");
-			go.AddComponent<SpriteRenderer>().sprite = new Sprite();
-			return go;
-		});
+		return GamePrefab("OceanBackground", () => SpritePrefab("OceanBackground"));
 	}
 
 	/// <summary>The first-time hint, over the game and letting taps through, gone after 4 s.</summary>

@@ -30,21 +30,14 @@ public static partial class SceneBuilders {
 		// Reaching a player is the progress that earns a continue; stars are not needed.
 		mode.levelContinueMinScore = 0f;
 		mode.levelContinueScoreTarget = 20f;
-
-		ModeLevelCatalog levels = mode.gameObject.AddComponent<ModeLevelCatalog>();
-		GameModeSettings.ModeRules rules = GameModeModel.Settings.getRules(AppModel.Mode.WorldCup);
-		levels.easyLevels = LevelFiles("worldcup-easy-", rules != null ? rules.easyLevels : 1);
-		levels.mediumLevels = LevelFiles("worldcup-easy-", rules != null ? rules.mediumLevels : 0);
-		levels.hardLevels = LevelFiles("worldcup-easy-", rules != null ? rules.hardLevels : 0);
-		levels.secretLevels = LevelFiles("worldcup-easy-", rules != null ? rules.secretLevels : 0);
+		ModeLevels(mode, AppModel.Mode.WorldCup, "worldcup-easy-", "worldcup-easy-", "worldcup-easy-", "worldcup-easy-");
 		modes.Add(mode);
 	}
 
 	/// <summary>Starts (one per control mode), players, pads, teleport, the loose block and the goal.</summary>
 	static GameObject WorldCupCatalogPrefab() {
 		return GamePrefab("WorldCupCatalog", () => {
-			GameObject go = EngineLoop.NewPrefab("WorldCupCatalog");
-			ObstacleCatalog catalog = go.AddComponent<ObstacleCatalog>();
+			ObstacleCatalog catalog = CatalogPrefab("WorldCupCatalog");
 			catalog.obstacles = new CatalogEntry[] {
 				Entry("Player", WorldCupPlayerPrefab()),
 				Entry("BoostPad", BoostPadPrefab()),
@@ -54,11 +47,9 @@ public static partial class SceneBuilders {
 				Entry("KickOffDrag", KickOffPrefab("KickOffDrag", GameModeControllerWorldCup.ControlMode.Drag, false)),
 				Entry("KickOffSticky", KickOffPrefab("KickOffSticky", GameModeControllerWorldCup.ControlMode.TapHold, true)),
 			};
-			catalog.collectibles = new CatalogEntry[0];
-			catalog.gaps = new CatalogEntry[0];
 			catalog.startPrefab = KickOffPrefab("KickOff", GameModeControllerWorldCup.ControlMode.TapHold, false);
 			catalog.endPrefab = GoalPrefab();
-			return go;
+			return catalog.gameObject;
 		});
 	}
 
@@ -88,22 +79,11 @@ public static partial class SceneBuilders {
 		return GamePrefab("WorldCup/Player", () => {
 			LevelItemWorldCup player = ItemPrefab<LevelItemWorldCup>("Player", 6f);
 			player.endlessCanReverse = false;
-			GameObject node = new GameObject("Node");
+			GameObject node = Child(player.transform, "Node", new Vector3(0, 5f, 0));
 			node.layer = LayerModel.ObstaclesLayer;
-			node.transform.SetParent(player.transform, false);
-			node.transform.localPosition = new Vector3(0, 5f, 0);
 			player.targetNode = node.transform;
-			Collectible pickup = node.AddComponent<Collectible>();
-			pickup.spawnName = "Node";
-			pickup.size = 0f;
-			pickup.type = Collectible.Type.WorldCupPlayerNode;
-			pickup.activeParticles = new ParticleSystem[0];
-			pickup.endlessCanReverse = false;
-			pickup.item = SpriteChild(node.transform, "Item", Vector3.zero);
-			pickup.sprite = pickup.item.GetComponent<SpriteRenderer>();
-			CircleCollider2D col = node.AddComponent<CircleCollider2D>();
-			col.radius = 0.6f;
-			col.isTrigger = true;
+			CollectibleOn<Collectible>(node, "Node", Collectible.Type.WorldCupPlayerNode, 0f);
+			AddTriggerCircle(node, 0.6f);
 			player.unusedMarker = SpriteChild(player.transform, "Unused", new Vector3(0, 5.8f, 0));
 			return player.gameObject;
 		});
@@ -115,9 +95,7 @@ public static partial class SceneBuilders {
 			LevelItem item = ItemPrefab<LevelItem>("BoostPad", 3f);
 			item.endlessCanReverse = false;
 			GameObject pad = SpriteChild(item.transform, "Pad", Vector3.zero);
-			BoxCollider2D box = pad.AddComponent<BoxCollider2D>();
-			box.size = new Vector2(2f, 1f);
-			box.isTrigger = true;
+			AddTriggerBox(pad, new Vector2(2f, 1f));
 			pad.AddComponent<TriggerBoostPower>();
 			return item.gameObject;
 		});
@@ -129,9 +107,7 @@ public static partial class SceneBuilders {
 			LevelItem item = ItemPrefab<LevelItem>("Teleport", 8f);
 			item.endlessCanReverse = false;
 			GameObject entry = SpriteChild(item.transform, "Entry", new Vector3(0, -3f, 0));
-			CircleCollider2D col = entry.AddComponent<CircleCollider2D>();
-			col.radius = 0.5f;
-			col.isTrigger = true;
+			AddTriggerCircle(entry, 0.5f);
 			TriggerTeleport teleport = entry.AddComponent<TriggerTeleport>();
 			teleport.destination = SpriteChild(item.transform, "Exit", new Vector3(0, 3f, 0)).transform;
 			return item.gameObject;
@@ -157,14 +133,7 @@ public static partial class SceneBuilders {
 	/// <summary>The goal ending the level: the ball or a pushed block entering its mouth scores.</summary>
 	static GameObject GoalPrefab() {
 		return GamePrefab("WorldCup/Goal", () => {
-			LevelItemEnd item = ItemPrefab<LevelItemEnd>("Goal", 4f);
-			item.endlessCanReverse = false;
-			item.endlessAvailable = false;
-			item.finishLine = SpriteChild(item.transform, "Mouth", Vector3.zero).transform;
-			BoxCollider2D mouth = item.finishLine.gameObject.AddComponent<BoxCollider2D>();
-			mouth.size = new Vector2(3f, 1f);
-			mouth.isTrigger = true;
-			item.finishLine.gameObject.AddComponent<TriggerScoreGoal>();
+			LevelItemEnd item = EndItem<TriggerScoreGoal>("Goal", "Mouth", new Vector2(3f, 1f));
 			SpriteChild(item.transform, "Net", new Vector3(0, 1f, 0));
 			return item.gameObject;
 		});

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
@@ -41,26 +40,8 @@ namespace Tether
         private void load()
         {
             dataPath = Application.persistentDataPath;
-            stats = new Dictionary<string, double>();
-
-            string file = filename();
-            if (!File.Exists(file))
-            {
-                return;
-            }
-            try
-            {
-                Dictionary<string, double> loaded = JsonConvert.DeserializeObject<Dictionary<string, double>>(File.ReadAllText(file));
-                if (loaded != null)
-                {
-                    stats = loaded;
-                }
-            }
-            catch (Exception ex)
-            {
-                // An unreadable file counts as no stats yet.
-                Debug.LogException(ex);
-            }
+            // No file, or an unreadable one, counts as no stats yet.
+            stats = Tools.readJsonFile<Dictionary<string, double>>(filename()) ?? new Dictionary<string, double>();
         }
 
         // Whole part of the stat (float stats such as TimePlayed are truncated).

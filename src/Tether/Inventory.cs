@@ -58,26 +58,8 @@ namespace Tether
         private void load()
         {
             dataPath = Application.persistentDataPath;
-            data = new SaveData();
-
-            string file = filename();
-            if (!File.Exists(file))
-            {
-                return;
-            }
-            try
-            {
-                SaveData loaded = JsonConvert.DeserializeObject<SaveData>(File.ReadAllText(file));
-                if (loaded != null)
-                {
-                    data = loaded;
-                }
-            }
-            catch (Exception ex)
-            {
-                // An unreadable file counts as an empty inventory.
-                Debug.LogException(ex);
-            }
+            // No file, or an unreadable one, counts as an empty inventory.
+            data = Tools.readJsonFile<SaveData>(filename()) ?? new SaveData();
             if (data.currency == null)
             {
                 data.currency = new Dictionary<string, int>();

@@ -2,6 +2,7 @@ using System.Linq;
 using Tether;
 using UnityEngine;
 using Xunit;
+using static Play;
 
 /// <summary>
 /// The game scene from the start: Play on home opens a classic endless round.
@@ -17,9 +18,6 @@ public class GameTests
 		play.Do("press Play\nwait 1");
 		return play;
 	}
-
-	static GameControllerColorSwitch Game { get { return GameControllerColorSwitch.instance; } }
-	static ColorBall Ball { get { return Game.activeMode.activeBall; } }
 
 	static T[] Live<T>() where T : Component
 	{

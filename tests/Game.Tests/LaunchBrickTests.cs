@@ -3,26 +3,21 @@ using System.Linq;
 using Tether;
 using UnityEngine;
 using Xunit;
+using static Play;
 using Type = Tether.Collectible.Type;
 
 /// <summary>The Launch and Brick modes from the mode list: sections, bricks, fireball spawners and powerups.</summary>
 public class LaunchBrickTests
 {
-	static GameControllerColorSwitch Game { get { return GameControllerColorSwitch.instance; } }
-	static ColorBall Ball { get { return Game.activeMode.activeBall; } }
-
 	/// <summary>From the mode list to the level (the levels before it done, so it is open).</summary>
 	static Play Level(string mode, int level)
 	{
 		Play play = new Play();
 		if (level > 1) {
-			for (int i = 0; i < level - 1; i++) {
-				ProgressModel.Instance.setLevelDone((AppModel.Mode)System.Enum.Parse(typeof(AppModel.Mode), mode), GameModeModel.LevelDifficulty.Easy, i);
-			}
-			ProgressModel.Instance.save(true);
+			Saved((AppModel.Mode)System.Enum.Parse(typeof(AppModel.Mode), mode), GameModeModel.LevelDifficulty.Easy, Enumerable.Range(0, level - 1).ToArray());
 			play.Restart();
 		}
-		play.Do("wait 1.5\npress CloseTutorial\npress Modes\nwait 1\npress " + mode + "\nwait 1\npress Level" + level + "\nwait 1");
+		play.Do(ToModes + "press " + mode + "\nwait 1\npress Level" + level + "\nwait 1");
 		return play;
 	}
 

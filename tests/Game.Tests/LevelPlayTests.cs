@@ -2,13 +2,14 @@ using System.Linq;
 using Tether;
 using UnityEngine;
 using Xunit;
+using static Play;
 using Diff = GameModeModel.LevelDifficulty;
 using Mode = Tether.AppModel.Mode;
 
 /// <summary>Playing a challenge level from its layout file to the end item, and on to the next level.</summary>
 public class LevelPlayTests
 {
-	const string ToLevels = "wait 1.5\npress CloseTutorial\npress Modes\nwait 1\npress ClassicChallenge\nwait 1\n";
+	const string ToLevels = ToModes + "press ClassicChallenge\nwait 1\n";
 	const string Digits = "text TitleDigit: {0}\ntext TitleDigit: {1}\ntext TitleDigit: {2}\n";
 
 	static ModeTitleView[] Titles()

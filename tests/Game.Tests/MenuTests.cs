@@ -2,23 +2,13 @@ using System.Linq;
 using Tether;
 using UnityEngine;
 using Xunit;
+using static Play;
 using Diff = GameModeModel.LevelDifficulty;
 using Mode = Tether.AppModel.Mode;
 
 /// <summary>The mode select scene (modes, level lists, unlocks, reset) and the endless mode select scene.</summary>
 public class MenuTests
 {
-	const string ToModes = "wait 1.5\npress CloseTutorial\npress Modes\nwait 1\n";
-	const string ToEndless = "wait 1.5\npress CloseTutorial\npress Endless\nwait 1\n";
-
-	static void Saved(Mode mode, Diff diff, params int[] levels)
-	{
-		foreach (int level in levels) {
-			ProgressModel.Instance.setLevelDone(mode, diff, level);
-		}
-		ProgressModel.Instance.save(true);
-	}
-
 	[Fact]
 	public void ModeListShowsOfferedModesWithCountsAndHighlightsTheNewModeUntilSeen()
 	{

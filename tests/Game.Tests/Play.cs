@@ -20,6 +20,23 @@ public sealed class Play : IDisposable
 {
 	public readonly string Data;
 
+	/// <summary>From the start to the mode list, or to the endless mode list (the first-run tip closed).</summary>
+	public const string ToModes = "wait 1.5\npress CloseTutorial\npress Modes\nwait 1\n";
+	public const string ToEndless = "wait 1.5\npress CloseTutorial\npress Endless\nwait 1\n";
+
+	/// <summary>The game scene's controller and the active mode's ball.</summary>
+	public static GameControllerColorSwitch Game { get { return GameControllerColorSwitch.instance; } }
+	public static ColorBall Ball { get { return Game.activeMode.activeBall; } }
+
+	/// <summary>Marks those levels of the mode done and saves the progress.</summary>
+	public static void Saved(AppModel.Mode mode, GameModeModel.LevelDifficulty diff, params int[] levels)
+	{
+		foreach (int level in levels) {
+			ProgressModel.Instance.setLevelDone(mode, diff, level);
+		}
+		ProgressModel.Instance.save(true);
+	}
+
 	public Play(AppModel.Environment env = AppModel.Environment.Production, string data = null)
 	{
 		Data = data ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));

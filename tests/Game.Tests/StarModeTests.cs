@@ -2,25 +2,15 @@ using System.Linq;
 using Tether;
 using UnityEngine;
 using Xunit;
+using static Play;
 using Diff = GameModeModel.LevelDifficulty;
 using Mode = Tether.AppModel.Mode;
 
 /// <summary>The Star, Retro and Spring modes in the game scene, and the star mode's endless schedule.</summary>
 public class StarModeTests
 {
-	const string ToModes = "wait 1.5\npress CloseTutorial\npress Modes\nwait 1\n";
-	const string ToEndless = "wait 1.5\npress CloseTutorial\npress Endless\nwait 1\n";
 	const string ThreeTaps = "tap\nwait 0.3\ntap\nwait 0.3\ntap\nwait 0.3\n";
 
-	static GameControllerColorSwitch Game { get { return GameControllerColorSwitch.instance; } }
-
-	static void Saved(Mode mode, Diff diff, int count)
-	{
-		for (int level = 0; level < count; level++) {
-			ProgressModel.Instance.setLevelDone(mode, diff, level);
-		}
-		ProgressModel.Instance.save(true);
-	}
 
 	static string[] LiveNames()
 	{
@@ -31,7 +21,7 @@ public class StarModeTests
 	public void StarLevelHasItsBackgroundTitlesAndShowsCollectedStarsCollected()
 	{
 		using (Play play = new Play()) {
-			Saved(Mode.Star, Diff.Easy, 3);
+			Saved(Mode.Star, Diff.Easy, 0, 1, 2);
 			play.Restart();
 			// Level 4 is a star level: its big star floats in the gap above the start.
 			string level = play.Do(ToModes + "press Star\nwait 1\npress Level4\nwait 1\nshow");
@@ -52,9 +42,9 @@ public class StarModeTests
 			Assert.Contains("score: 0  stars: 0", play.Do(ThreeTaps + "show"));
 
 			// The secret level: each star taken counts into the mode's cookie count, and that many show collected.
-			Saved(Mode.Star, Diff.Easy, 20);
-			Saved(Mode.Star, Diff.Medium, 20);
-			Saved(Mode.Star, Diff.Hard, 20);
+			Saved(Mode.Star, Diff.Easy, Enumerable.Range(0, 20).ToArray());
+			Saved(Mode.Star, Diff.Medium, Enumerable.Range(0, 20).ToArray());
+			Saved(Mode.Star, Diff.Hard, Enumerable.Range(0, 20).ToArray());
 			play.Restart();
 			Assert.Contains("items: Start@2.0, Star@5.0, gap@5.0", play.Do(ToModes + "press Star\nwait 2\npress Level61\nwait 1\nshow"));
 			Assert.Equal(Diff.Secret, AppModel.ActiveDifficulty);

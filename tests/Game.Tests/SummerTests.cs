@@ -2,17 +2,16 @@ using System.Linq;
 using Tether;
 using UnityEngine;
 using Xunit;
+using static Play;
 using Diff = GameModeModel.LevelDifficulty;
 using Mode = Tether.AppModel.Mode;
 
 /// <summary>The Summer (Ocean) mode: a floating ball, gravity switches, currents and camera turns.</summary>
 public class SummerTests
 {
-	const string ToSummer = "wait 1.5\npress CloseTutorial\npress Modes\nwait 1\npress Summer\nwait 1\n";
+	const string ToSummer = ToModes + "press Summer\nwait 1\n";
 
-	static GameControllerColorSwitch Game { get { return GameControllerColorSwitch.instance; } }
 	static GameModeControllerSummer Summer { get { return (GameModeControllerSummer)Game.activeMode; } }
-	static ColorBall Ball { get { return Game.activeMode.activeBall; } }
 	static Vector3 RayDir { get { return Game.gameCamera.trackingRay.direction; } }
 
 	static T Live<T>(string name = null) where T : Component
@@ -70,7 +69,7 @@ public class SummerTests
 	{
 		using (Play play = new Play(AppModel.Environment.Sandbox)) {
 			ProgressModel.Instance.setTopScore(Mode.SummerEndless, 1);
-			play.Do("wait 1.5\npress CloseTutorial\npress Endless\nwait 1\npress SummerEndless\nwait 0.5");
+			play.Do(ToEndless + "press SummerEndless\nwait 0.5");
 			SettingsModel.Instance.invincLevel = SettingsModel.InvincibleLevel.On;
 			for (int i = 0; i < 6; i++) {
 				play.Do("tap 300 960\nwait 0.15\ntap 800 960\nwait 0.15");

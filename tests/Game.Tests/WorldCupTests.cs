@@ -2,6 +2,7 @@ using System.Linq;
 using Tether;
 using UnityEngine;
 using Xunit;
+using static Play;
 using Diff = GameModeModel.LevelDifficulty;
 using Mode = Tether.AppModel.Mode;
 
@@ -23,12 +24,9 @@ public class WorldCupTests
 	static Play StartLevel(int level, bool closeTutorial = true, Play play = null)
 	{
 		play = play ?? new Play(Sandbox);
-		for (int i = 0; i < level - 1; i++) {
-			ProgressModel.Instance.setLevelDone(Mode.WorldCup, Diff.Easy, i);
-		}
-		ProgressModel.Instance.save(true);
+		Saved(Mode.WorldCup, Diff.Easy, Enumerable.Range(0, level - 1).ToArray());
 		play.Restart(Sandbox);
-		play.Do("wait 1.5\npress CloseTutorial\npress Modes\nwait 1\npress WorldCup\nwait 1\npress Level" + level + "\nwait 1" + (closeTutorial ? "\npress CloseTutorial" : ""));
+		play.Do(ToModes + "press WorldCup\nwait 1\npress Level" + level + "\nwait 1" + (closeTutorial ? "\npress CloseTutorial" : ""));
 		return play;
 	}
 
