@@ -228,6 +228,9 @@ public class IAPController : MonoBehaviour, IStoreListener {
         inventoryItem.cost = 0;
 
         Inventory.Instance.grantItem(inventoryItem);
+        if(item == IAPItem.NoAds) {
+            AdModel.Instance.payOffAds();
+        }
     }
 
     private decimal getNominalPrice(IAPItem item) {

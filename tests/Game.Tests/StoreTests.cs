@@ -154,6 +154,7 @@ public class StoreTests
 			}
 			Assert.Equal((1, 1, "OK"), (done, failed, iap.GetFailureInfo()));
 			Assert.True(iap.CheckOwned(IAPItem.NoAds));
+			Assert.True(AdModel.Instance.adsPaid);
 			Assert.False(iap.CheckOwned(IAPItem.SuperPackBundle));
 			Tenjin.TransactionRecord sent = Tenjin.Transactions.Skip(tenjin).Single();
 			Assert.Equal(("USD", 0.99, "standin-signature"), (sent.currencyCode, sent.unitPrice, sent.signature));
