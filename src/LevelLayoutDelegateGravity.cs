@@ -56,10 +56,6 @@ public class LevelLayoutDelegateGravity : LevelLayoutDelegateLaunch {
 		return count;
 	}
 
-	public override bool shouldSortItemsByHeight() {
-		return false;
-	}
-
 	/// <summary>
 	/// 2D distance from a point to the nearest point of the item's start-to-end segment.
 	/// </summary>

@@ -35,16 +35,8 @@ public class LevelLayoutDelegateGrid : LevelLayoutDelegate {
 		return false;
 	}
 
-	public override bool readyForNewEndlessItem(ColorSwitchCamera cam) {
-		return false;
-	}
-
 	public override bool controlEndlessRemove() {
 		return true;
-	}
-
-	public override int countEndlessItemsToRemove(ColorSwitchCamera cam, List<LevelItem> items) {
-		return 0;
 	}
 
 	public override bool shouldSortItemsByHeight() {

@@ -6,7 +6,8 @@ using Tether;
 /// Layout for the launch and goal modes: sections are chained, each one starting where the one
 /// before it ends, so a section turned in the level file sends the rest of the chain off at its
 /// angle. The first item stays where it is. Sections carry their own stars and switches, the
-/// level scrolls upward, and items keep their chain order.
+/// level scrolls upward (endless removal is left to the layout model's height check), and items keep
+/// their chain order.
 /// </summary>
 public class LevelLayoutDelegateLaunch : LevelLayoutDelegate {
 	/// <summary>
@@ -19,9 +20,9 @@ public class LevelLayoutDelegateLaunch : LevelLayoutDelegate {
 	protected LevelItem lastPlaced = null;
 	protected Vector3 heading = Vector3.up;
 
+
 	public override void init(bool flag = false) {
-		lastPlaced = null;
-		heading = Vector3.up;
+		resetToStart();
 	}
 
 	public override void resetToStart() {
@@ -52,10 +53,6 @@ public class LevelLayoutDelegateLaunch : LevelLayoutDelegate {
 		lastPlaced = item;
 	}
 
-	public override bool forceSavePos() {
-		return false;
-	}
-
 	public override bool autoSpawnStar() {
 		return false;
 	}
@@ -68,23 +65,12 @@ public class LevelLayoutDelegateLaunch : LevelLayoutDelegate {
 		return false;
 	}
 
-	public override bool checkOutOfRangeObstacles() {
-		return true;
-	}
-
 	public override bool readyForNewEndlessItem(ColorSwitchCamera cam) {
 		if (lastPlaced == null || cam == null) {
 			return true;
 		}
 		Vector2 visible = cam.getVisibleBounds();
 		return lastPlaced.getPositionEnd(heading).y < visible.y + spawnAhead;
-	}
-
-	/// <summary>
-	/// Removal is left to the layout model's height check, which suits an upward scroll.
-	/// </summary>
-	public override bool controlEndlessRemove() {
-		return false;
 	}
 
 	public override bool shouldSortItemsByHeight() {
