@@ -35,6 +35,7 @@ public static partial class SceneBuilders {
 		audioController.buttonTap.transform.SetParent(audio.transform);
 
 		new GameObject("IAPController").AddComponent<IAPController>();
+		SettingsModel.setFirstRun();
 		Attribution.init();
 		BuildBallCatalog(new GameObject("CustomBallModel").AddComponent<CustomBallModel>());
 
@@ -63,7 +64,7 @@ public static partial class SceneBuilders {
 		UiKit.Button(root, "Store", -260, -180, home.viewStore);
 		UiKit.Button(root, "Achievements", 260, -180, home.viewAchievements);
 		UiKit.Button(root, "Leaders", -260, -360, home.viewLeaders);
-		UiKit.Button(root, "NoAds", 260, -360, home.viewIAP);
+		Button noAds = UiKit.Button(root, "NoAds", 260, -360, home.viewIAP);
 		UiKit.Button(root, "Rate", -360, -540, home.rateApp, 300);
 		UiKit.Button(root, "Facebook", 0, -540, home.viewFacebook, 300);
 		UiKit.Button(root, "Credits", 360, -540, home.showCredits, 300);
@@ -104,6 +105,7 @@ public static partial class SceneBuilders {
 		home.iapDialog = UiKit.Dialog<AlertDialog>(root, "IAPDialog");
 		UiKit.Label(home.iapDialog.dialogTransform, "IAPTitle", "REMOVE ADS", 0, 400);
 		UiKit.Button(home.iapDialog.dialogTransform, "CloseIAP", 0, -400, () => { MasterAudioModel.playButtonTap(); home.iapDialog.hide(); });
+		BuildIAPOffers(home.iapDialog, noAds);
 
 		home.tutorialDialog = UiKit.Dialog<AlertDialog>(root, "TutorialDialog");
 		UiKit.Label(home.tutorialDialog.dialogTransform, "TutorialText", "TAP TO JUMP. PASS THROUGH YOUR OWN COLOR.", 0, 200);
@@ -113,6 +115,7 @@ public static partial class SceneBuilders {
 		UiKit.Label(home.endlessHighlightDialog.dialogTransform, "EndlessPromptText", "TRY THE ENDLESS MODES!", 0, 200);
 		UiKit.Button(home.endlessHighlightDialog.dialogTransform, "CloseEndlessPrompt", 0, -400, home.closeEndlessHighlightStage1);
 		home.endlessHighlightButtonDialog = UiKit.Button(root, "EndlessPromptArrow", 260, 120, home.closeEndlessHighlightStage2, 200, 100).gameObject;
+		home.endlessHighlightButtonDialog.SetActive(false);
 
 		// Debug features: shown only in the Sandbox flavour (SettingsModel.enableDebugFeatures).
 		GameObject debug = UiKit.Node(root, "DebugFeatures");
@@ -121,5 +124,31 @@ public static partial class SceneBuilders {
 		home.productionFeatureParents = new GameObject[0];
 		home.showVersionText = true;
 		home.versionText = UiKit.Label(debug.transform, "VersionText", "", 0, -880);
+	}
+
+	/// <summary>
+	/// The IAP dialog's offers: a buy button with its price for each product IAPController sells,
+	/// and Restore. A completed purchase or restore closes the dialog; otherwise the result shows.
+	/// </summary>
+	static void BuildIAPOffers(AlertDialog dialog, Button opener) {
+		Transform panel = dialog.dialogTransform;
+		Text result = UiKit.Label(panel, "IAPResult", "", 0, -310);
+		float y = 280;
+		foreach (IAPItem item in System.Enum.GetValues(typeof(IAPItem))) {
+			Button buy = UiKit.Button(panel, "Buy" + item, 0, y, () => {
+				MasterAudioModel.playButtonTap();
+				bool duplicate = false;
+				IAPController.instance.BuyProduct(item, () => dialog.hide(),
+					() => { if (!duplicate) result.text = IAPController.instance.GetFailureInfo(); },
+					() => { duplicate = true; result.text = item + " IS OWNED ALREADY"; });
+			}, 600, 110);
+			Text price = UiKit.Label(buy.transform, "Price" + item, "", 0, 0, 400);
+			opener.onClick.AddListener(() => { price.text = IAPController.instance.GetLocalizedPriceString(item); result.text = ""; });
+			y -= 120;
+		}
+		UiKit.Button(panel, "Restore", 0, y, () => {
+			MasterAudioModel.playButtonTap();
+			IAPController.instance.RestorePurchases(() => dialog.hide(), () => result.text = IAPController.instance.GetFailureInfo());
+		});
 	}
 }

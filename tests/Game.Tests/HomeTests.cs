@@ -44,12 +44,27 @@ public class HomeTests
 			play.Restart();
 			string shown = play.Do("wait 1.5\nshow");
 			Assert.Contains("dialogs: EndlessPromptDialog", shown);
+			Assert.DoesNotContain("EndlessPromptArrow", shown);
 			string closed = play.Do("press CloseEndlessPrompt\nwait 1\nshow");
 			Assert.Contains("EndlessPromptArrow", closed);
 
 			// Marked once: the next start shows no prompt.
 			play.Restart();
 			Assert.Contains("dialogs: (none)", play.Do("wait 1.5\nshow"));
+			play.NoExceptions();
+		}
+	}
+
+	[Fact]
+	public void TheFirstStartIsMarkedSoAdsWaitFiveMinutesFromIt()
+	{
+		using (Play play = new Play()) {
+			play.Do("wait 4");
+			Assert.True(SettingsModel.getFirstRun());
+			Assert.True(AdModel.Instance.adsNewUser);
+
+			PlayerPrefs.SetString("FirstTime-DateTime", System.DateTime.Now.AddMinutes(-6).ToString("r"));
+			Assert.Contains("MoPub: requestRewardedVideo", Play.RunPlayer(play.Data, "wait 4\nquit\n"));
 			play.NoExceptions();
 		}
 	}

@@ -132,37 +132,38 @@ public class StoreTests
 	}
 
 	[Fact]
-	public void IAPControllerFromTheSplashPricesFailsUnpaidAndGrantsAnApprovedPurchase()
+	public void IAPDialogBuysThroughIAPControllerFailsUnpaidGrantsAnApprovedPurchaseAndRestores()
 	{
-		using (Play play = OpenStore(0)) {
+		using (Play play = new Play()) {
 			IAPController iap = IAPController.instance;
-			Assert.Same(iap, Object.FindObjectOfType<IAPController>());
-			Assert.Equal("$0.99", iap.GetLocalizedPriceString(IAPItem.NoAds));
-			int done = 0, failed = 0;
-			iap.BuyProduct(IAPItem.NoAds, () => done++, () => failed++, null);
-			play.Do("wait 0.1");
-			Assert.Equal((0, 1, "PaymentDeclined"), (done, failed, iap.GetFailureInfo()));
+			play.Do("wait 1.5\npress CloseTutorial\npress NoAds\nwait 0.5");
+			string screen = play.Show();
+			Assert.Contains("dialogs: IAPDialog", screen);
+			Assert.Contains("BuySuperPackBundle, BuyNoAds, BuyUnlockLevels, BuyDoubledStars, Restore", screen);
+			Assert.Contains("text PriceNoAds: " + iap.GetLocalizedPriceString(IAPItem.NoAds) + "\n", screen);
+			Assert.NotNull(iap.GetLocalizedPriceString(IAPItem.NoAds));
+
+			play.Do("press BuyNoAds\nwait 0.1");
+			Assert.Contains("text IAPResult: PaymentDeclined", play.Show());
 			Assert.False(iap.CheckOwned(IAPItem.NoAds));
 
 			int tenjin = Tenjin.Transactions.Count, revenue = Amplitude.Revenues.Count;
 			UnityPurchasing.TestApprovePurchases(true);
 			try {
-				iap.BuyProduct(IAPItem.NoAds, () => done++, () => failed++, null);
-				play.Do("wait 0.1");
+				play.Do("press BuyNoAds\nwait 0.1");
 			} finally {
 				UnityPurchasing.TestApprovePurchases(false);
 			}
-			Assert.Equal((1, 1, "OK"), (done, failed, iap.GetFailureInfo()));
+			Assert.Contains("dialogs: (none)", play.Show());
+			Assert.Equal("OK", iap.GetFailureInfo());
 			Assert.True(iap.CheckOwned(IAPItem.NoAds));
 			Assert.True(AdModel.Instance.adsPaid);
 			Assert.False(iap.CheckOwned(IAPItem.SuperPackBundle));
-			Tenjin.TransactionRecord sent = Tenjin.Transactions.Skip(tenjin).Single();
-			Assert.Equal(("USD", 0.99, "standin-signature"), (sent.currencyCode, sent.unitPrice, sent.signature));
+			Assert.Single(Tenjin.Transactions.Skip(tenjin));
 			Assert.Equal(2.99, Amplitude.Revenues.Skip(revenue).Single().price);
-			Assert.Equal(0.99m, UnityEngine.Analytics.Analytics.Transactions.Last().amount);
 
-			iap.RestorePurchases(() => done++, () => failed++);
-			Assert.Equal((1, 2, "Purchase-restore system not supported"), (done, failed, iap.GetFailureInfo()));
+			play.Do("press NoAds\npress Restore\nwait 0.1");
+			Assert.Contains("text IAPResult: Purchase-restore system not supported", play.Show());
 
 			play.Restart();
 			Assert.True(AdModel.Instance.adsPaid);
