@@ -36,7 +36,7 @@ public static partial class SceneBuilders {
 	}
 
 	/// <summary>An endless mode row: name and best score; the button plays the mode.</summary>
-	static void EndlessRow(Transform parent, AppModel.Mode mode, float y) {
+	static GameObject EndlessRow(Transform parent, AppModel.Mode mode, float y) {
 		GameObject row = UiKit.Node(parent, mode.ToString(), 0, y, 1000, 180);
 		row.AddComponent<Image>();
 		GameModeEndlessSelectView view = row.AddComponent<GameModeEndlessSelectView>();
@@ -45,5 +45,6 @@ public static partial class SceneBuilders {
 		UiKit.Label(row.transform, "BestLabel", "BEST", 150, 0, 200);
 		view.bestScore = UiKit.Label(row.transform, "BestScore", "", 350, 0, 200);
 		row.AddComponent<Button>().onClick.AddListener(view.playMode);
+		return row;
 	}
 }

@@ -6,7 +6,7 @@ using Tether;
 /// <summary>
 /// The mode select scene: the mode list (one row per mode the rules offer, the new-mode highlight,
 /// the overall total), the level list of a level mode (rows of four level tiles, spacers, group
-/// headers, header buttons, the unlock-by-video view) and the reset dialog.
+/// headers, header buttons, the mode's endless row, the unlock-by-video view) and the reset dialog.
 /// </summary>
 public static partial class SceneBuilders {
 	static GameObject levelRowPrefab;
@@ -49,6 +49,15 @@ public static partial class SceneBuilders {
 		select.debugFeatureParents = new GameObject[] { debug };
 
 		select.levelSelect = BuildLevelSelect(root);
+		// A level mode whose endless variant is in the list too (Star and StarEndless, ClassicChallenge
+		// and ClassicEndless) hands its level list a row that plays that endless mode.
+		foreach (GameModeSelectView view in list.GetComponentsInChildren<GameModeSelectView>()) {
+			Transform endless = list.transform.Find(view.modeID.ToString().Replace("Challenge", "") + "Endless");
+			if (endless != null) {
+				view.endlessRow = EndlessRow(select.levelSelect.levelParent, endless.GetComponent<GameModeSelectView>().modeID, 0);
+				view.endlessRow.SetActive(false);
+			}
+		}
 		select.deleteDialog = ResetProgressDialog(root, select.confirmResetProgress, select.confirmResetAchievements, select.confirmResetAll);
 	}
 
@@ -90,6 +99,7 @@ public static partial class SceneBuilders {
 			levels.headerBtns[i] = UiKit.Button(header, headerNames[i], -400 + i * 200, -120, () => levels.scrollToHeader(diff), 180, 100).gameObject;
 		}
 		levels.bannerColors = new Color[] { Color.green, Color.yellow, Color.red, new Color(0.6f, 0.2f, 0.9f), Color.cyan };
+		levels.showEndlessFirst = false;
 
 		GameObject view = UiKit.Node(panel.transform, "LevelView", 0, -200, 1080, 1500);
 		GameObject table = UiKit.Node(view.transform, "Levels", 0, 0, 1080, 1500);
@@ -104,7 +114,7 @@ public static partial class SceneBuilders {
 		levels.secretRevealFxPrefab = SecretRevealFxPrefab();
 
 		// The offer to unlock a level by watching a video.
-		GameObject unlock = UiKit.Panel(root, "UnlockView").gameObject;
+		GameObject unlock = UiKit.Panel(panel.transform, "UnlockView").gameObject;
 		GameUnlockViewColorSwitch unlockView = unlock.AddComponent<GameUnlockViewColorSwitch>();
 		UiKit.Label(unlock.transform, "UnlockText", "WATCH A VIDEO TO UNLOCK THIS LEVEL?", 0, 200);
 		UiKit.Button(unlock.transform, "WatchVideo", -220, -200, unlockView.confirm);

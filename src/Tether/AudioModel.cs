@@ -55,10 +55,10 @@ namespace Tether
             }
         }
 
-        // Haptic feedback for hits and level ends. Phones without a haptic engine (and this
-        // build's engine stand-in, which has no vibration call) feel nothing.
+        // Haptic feedback for hits and level ends: the device vibrates.
         public static void TriggerImpact(Impact kind)
         {
+            Handheld.Vibrate();
         }
     }
 }

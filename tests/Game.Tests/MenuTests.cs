@@ -55,8 +55,7 @@ public class MenuTests
 			Assert.Contains("text ModeTitle: CHALLENGE\ntext LevelsDone: 1\ntext LevelsOf: /\ntext LevelsMax: 100\ntext GroupTitle: EASY\n"
 				+ "text LevelLabel: 1\ntext Done: DONE\ntext LevelLabel: 2\ntext Unlockable: VIDEO UNLOCK\ntext Lock: LOCKED\n", levels);
 			Assert.Contains("text GroupTitle: MEDIUM\ntext LevelLabel: 33\ntext Unlockable: VIDEO UNLOCK\n", levels);
-			Assert.Contains("buttons: EasyHeader, MediumHeader, HardHeader, LevelsBack, Level1, Level2,", levels);
-			Assert.DoesNotContain("ClassicEndless", levels);
+			Assert.Contains("buttons: EasyHeader, MediumHeader, HardHeader, EndlessHeader, LevelsBack, Level1, Level2,", levels);
 
 			string back = play.Do("press LevelsBack\nwait 1\nshow");
 			Assert.Contains("text Title: MODES", back);
@@ -102,7 +101,7 @@ public class MenuTests
 		using (Play play = new Play()) {
 			// A locked level that is not next to an open one only bounces.
 			Assert.DoesNotContain("WatchVideo", play.Do(ToModes + "press ClassicChallenge\nwait 1\npress Level3\nshow"));
-			Assert.Contains("Level100, WatchVideo, CancelUnlock\n", play.Do("press Level2\nshow"));
+			Assert.Contains("Level100, ClassicEndless, WatchVideo, CancelUnlock\n", play.Do("press Level2\nshow"));
 			play.Do("press CancelUnlock\npress Level2\npress WatchVideo\nwait 2");
 			Assert.True(ProgressModel.Instance.getLevelOpen(Mode.ClassicChallenge, Diff.Easy, 1));
 			Assert.Contains("text LevelLabel: 1\ntext LevelLabel: 2\ntext Unlockable: VIDEO UNLOCK\ntext Lock: LOCKED\n", play.Do("show"));
@@ -122,6 +121,34 @@ public class MenuTests
 			Assert.Equal(Diff.Medium, AppModel.ActiveDifficulty);
 			Assert.Equal(7, AppModel.ActiveLevel);
 			Assert.Equal(39, AppModel.ActiveDisplayLevel);
+			play.NoExceptions();
+		}
+	}
+
+	[Fact]
+	public void BackClosesTheUnlockOfferWithTheLevelList()
+	{
+		using (Play play = new Play()) {
+			Assert.Contains("text UnlockText: WATCH A VIDEO", play.Do(ToModes + "press ClassicChallenge\nwait 1\npress Level2\nshow"));
+			string modes = play.Do("key escape\nwait 1\nshow");
+			Assert.Contains("text Title: MODES", modes);
+			Assert.DoesNotContain("UnlockText", modes);
+			Assert.DoesNotContain("WatchVideo", modes);
+			play.NoExceptions();
+		}
+	}
+
+	[Fact]
+	public void LevelListEndsWithTheModesEndlessRowThatPlaysIt()
+	{
+		using (Play play = new Play()) {
+			string star = play.Do(ToModes + "press Star\nwait 1\nshow");
+			Assert.Contains("text GroupTitle: ENDLESS\ntext ModeName: STAR\ntext BestLabel: BEST\ntext BestScore: 0\n", star);
+			Assert.Contains("buttons: EasyHeader, MediumHeader, HardHeader, SecretHeader, EndlessHeader, LevelsBack,", star);
+			Assert.Contains("Level60, StarEndless\n", star);
+			// A mode without an endless variant shows neither.
+			Assert.DoesNotContain("Endless", play.Do("key escape\nwait 1\npress Rebound\nwait 1\nshow"));
+			Assert.Contains("mode: StarEndless", play.Do("key escape\nwait 1\npress Star\nwait 1\npress StarEndless\nwait 1\nshow"));
 			play.NoExceptions();
 		}
 	}
