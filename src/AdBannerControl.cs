@@ -3,10 +3,9 @@
 /// AdVideoControlMoPub is for videos.
 /// </summary>
 public class AdBannerControl {
+	// AdModel (first commit) passes Default: the bottom centre.
 	public enum Position {
-		Default,
-		Top,
-		Bottom
+		Default
 	}
 
 	public IAdDisplayDelegate displayDelegate;

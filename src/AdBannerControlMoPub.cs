@@ -9,17 +9,10 @@ public class AdBannerControlMoPub : AdBannerControl {
 
 	bool created;
 	bool visible;
-	Position position = Position.Default;
 
 	public override void show(Position pos) {
-		if (created && pos != position) {
-			// Moving the banner means a new one in the new place.
-			MoPub.destroyBanner(adUnits[0]);
-			created = false;
-		}
-		position = pos;
 		if (!created) {
-			MoPub.createBanner(adUnits[0], adPosition(pos));
+			MoPub.createBanner(adUnits[0], MoPub.AdPosition.BottomCenter);
 			created = true;
 		}
 		if (visible) {
@@ -58,16 +51,7 @@ public class AdBannerControlMoPub : AdBannerControl {
 		}
 		bool wasVisible = visible;
 		MoPub.destroyBanner(adUnits[0]);
-		MoPub.createBanner(adUnits[0], adPosition(position));
+		MoPub.createBanner(adUnits[0], MoPub.AdPosition.BottomCenter);
 		MoPub.showBanner(adUnits[0], wasVisible);
-	}
-
-	static MoPub.AdPosition adPosition(Position pos) {
-		switch (pos) {
-			case Position.Top:
-				return MoPub.AdPosition.TopCenter;
-			default:
-				return MoPub.AdPosition.BottomCenter;
-		}
 	}
 }

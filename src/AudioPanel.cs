@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using Tether;
 
 /// <summary>
-/// The sound and music switches. Buttons call show, hide or toggle (open/close the panel) and
+/// The sound and music switches. Buttons call show or hide (open/close the panel) and
 /// toggleSound / toggleMusic; each switch is saved at once. The panel is open while its object is
 /// active.
 /// </summary>
@@ -58,14 +58,6 @@ public class AudioPanel : MonoBehaviour {
 		gameObject.SetActive(false);
 		if (del != null) {
 			del.audioPanelHidden();
-		}
-	}
-
-	public void toggle() {
-		if (gameObject.activeSelf) {
-			hide();
-		} else {
-			show();
 		}
 	}
 

@@ -2,5 +2,4 @@
 /// The effect a mode plays when a level is finished.
 /// </summary>
 public enum FinishEffectType {
-	None
 }

@@ -20,7 +20,6 @@ public class LevelLayoutDelegateLaunch : LevelLayoutDelegate {
 	protected LevelItem lastPlaced = null;
 	protected Vector3 heading = Vector3.up;
 
-
 	public override void init(bool flag = false) {
 		resetToStart();
 	}

@@ -5,10 +5,10 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 /// <summary>
-/// Reads level layout files. A layout is JSON: either a list of entries or an object whose
-/// "obstacles" member is that list. Each entry names a catalog prefab ("name") and may set any
-/// ObstacleEntry field; vectors are [x, y, z] (or {"x":..}), forceColor is a preset name such as
-/// "Blue" (or its number), customParams an object of plain values. Entries are spawned in order.
+/// Reads level layout files. A layout is a JSON object whose "obstacles" member is a list of
+/// entries. Each entry names a catalog prefab ("name") and may set any ObstacleEntry field;
+/// vectors are [x, y, z], forceColor is a preset name such as "Blue", customParams an object of
+/// plain values. Entries are spawned in order.
 /// Example: {"obstacles": [{"name": "Start"}, {"name": "CircleObstacle", "speed": 0.5}, {"name": "End"}]}
 /// </summary>
 public class LevelLayoutLoader {
@@ -63,11 +63,7 @@ public class LevelLayoutLoader {
 
 		JArray list;
 		try {
-			JToken root = JToken.Parse(layout.text);
-			list = root as JArray;
-			if (list == null && root is JObject) {
-				list = root["obstacles"] as JArray;
-			}
+			list = (JToken.Parse(layout.text) as JObject)?["obstacles"] as JArray;
 		} catch (JsonException e) {
 			Debug.LogErrorFormat("Level layout {0} is not valid JSON: {1}", layout.name, e.Message);
 			return entries;
@@ -132,25 +128,16 @@ public class LevelLayoutLoader {
 	}
 
 	/// <summary>
-	/// [x, y, z, w] or {"x": .., "y": ..}; missing parts are 0.
+	/// [x, y, z, w]; missing parts are 0.
 	/// </summary>
 	private static Vector4? readVector(JToken token) {
-		if (token == null || token.Type == JTokenType.Null) {
+		JArray arr = token as JArray;
+		if (arr == null) {
 			return null;
 		}
 		float[] parts = new float[4];
-		if (token is JArray) {
-			JArray arr = (JArray)token;
-			for (int i = 0; i < arr.Count && i < 4; i++) {
-				parts[i] = (float)arr[i];
-			}
-		} else if (token is JObject) {
-			string[] keys = { "x", "y", "z", "w" };
-			for (int i = 0; i < 4; i++) {
-				parts[i] = (float?)token[keys[i]] ?? 0f;
-			}
-		} else {
-			return null;
+		for (int i = 0; i < arr.Count && i < 4; i++) {
+			parts[i] = (float)arr[i];
 		}
 		return new Vector4(parts[0], parts[1], parts[2], parts[3]);
 	}
@@ -158,9 +145,6 @@ public class LevelLayoutLoader {
 	private static ColorModel.Preset? readPreset(JToken token) {
 		if (token == null || token.Type == JTokenType.Null) {
 			return null;
-		}
-		if (token.Type == JTokenType.Integer) {
-			return (ColorModel.Preset)(int)token;
 		}
 		ColorModel.Preset preset;
 		if (Enum.TryParse((string)token, true, out preset)) {

@@ -46,7 +46,7 @@ public class ObstacleAnimBase : MonoBehaviour, ISpeedControl, IRangeControl {
 
 	protected float curLocalTime;
 	protected float cycleLocalTime;
-	protected float startTime;
+	protected float startTime;		// set by some subclasses; not read
 	protected float controlSpeed = 1f;
 	protected float cycleTime = 1f;
 	protected int stopMotionSkipFrameRemain;
@@ -69,7 +69,6 @@ public class ObstacleAnimBase : MonoBehaviour, ISpeedControl, IRangeControl {
 		inRange = !waitToTrigger;
 		curLocalTime = startingOffset;
 		cycleLocalTime = 0f;
-		startTime = TimeModel.Instance.fixedTimeSinceLoad(timeChannel);
 		updateCycleTime();
 	}
 
@@ -136,7 +135,6 @@ public class ObstacleAnimBase : MonoBehaviour, ISpeedControl, IRangeControl {
 		curLocalTime = startingOffset;
 		cycleLocalTime = 0f;
 		stopMotionSkipFrameRemain = 0;
-		startTime = TimeModel.Instance.fixedTimeSinceLoad(timeChannel);
 		if (waitToTrigger) {
 			inRange = false;
 		}

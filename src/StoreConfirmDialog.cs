@@ -25,7 +25,6 @@ public class StoreConfirmDialog : AlertDialog
             }
         }
 
-        gameObject.Activate();
         show(true);
     }
 

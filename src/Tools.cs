@@ -83,9 +83,6 @@ public static class Tools {
 	}
 
 	/// <summary>
-	/// data[key], or def when the data or the key is missing.
-	/// </summary>
-	/// <summary>
 	/// The JSON file at path read as a T: null when there is no such file, or when it cannot be
 	/// read (the exception is logged).
 	/// </summary>
@@ -101,6 +98,9 @@ public static class Tools {
 		}
 	}
 
+	/// <summary>
+	/// data[key], or def when the data or the key is missing.
+	/// </summary>
 	public static int getInt(string key, IDictionary<string, int> data, int def) {
 		int value;
 		if (data != null && key != null && data.TryGetValue(key, out value)) {

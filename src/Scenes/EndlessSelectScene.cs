@@ -12,7 +12,6 @@ public static partial class SceneBuilders {
 		Transform root = UiKit.Canvas("Canvas").transform;
 		GameModeEndlessSelectController endless = new GameObject("EndlessSelectController").AddComponent<GameModeEndlessSelectController>();
 
-		UiKit.Label(root, "Title", "ENDLESS", 0, 850);
 		UiKit.Button(root, "Back", -420, 850, endless.exit, 160, 160);
 
 		GameObject list = UiKit.Node(root, "EndlessModes", 0, 0, 1080, 1400);
@@ -42,7 +41,6 @@ public static partial class SceneBuilders {
 		GameModeEndlessSelectView view = row.AddComponent<GameModeEndlessSelectView>();
 		view.modeID = mode;
 		view.modeName = UiKit.Label(row.transform, "ModeName", "", -250, 0, 500);
-		UiKit.Label(row.transform, "BestLabel", "BEST", 150, 0, 200);
 		view.bestScore = UiKit.Label(row.transform, "BestScore", "", 350, 0, 200);
 		row.AddComponent<Button>().onClick.AddListener(view.playMode);
 		return row;

@@ -334,7 +334,7 @@ public static partial class SceneBuilders {
 
 	/// <summary>The glow on a continued ball until its first tap.</summary>
 	static GameObject ContinueEffectPrefab() {
-		return GamePrefab("ContinueEffect", () => SpritePrefab("ContinueEffect"));
+		return GamePrefab("ContinueEffect", () => EngineLoop.NewPrefab("ContinueEffect"));
 	}
 
 	/// <summary>A floating "+N" text.</summary>

@@ -82,7 +82,6 @@ public static partial class SceneBuilders {
 	/// <summary>The pause menu: resume, or leave the game for home.</summary>
 	static AlertDialog PauseMenu(Transform root, GameController game, UnityAction resume) {
 		AlertDialog menu = UiKit.Dialog<AlertDialog>(root, "PauseMenu");
-		UiKit.Label(menu.dialogTransform, "PauseTitle", "PAUSED", 0, 400);
 		UiKit.Button(menu.dialogTransform, "Resume", 0, 100, resume);
 		UiKit.Button(menu.dialogTransform, "PauseHome", 0, -100, () => game.exitGame(true));
 		return menu;
@@ -226,7 +225,6 @@ public static partial class SceneBuilders {
 		timer.score = UiKit.Label(timer.scoreTextParent.transform, "Score", "0", 0, 0, 400, 160);
 		// No digit sprites: the score always shows as text.
 		timer.scoreSprites = new Image[0];
-		timer.digitSprites = new Sprite[10];
 		timer.scoreAddPrefab = ScoreAddPrefab();
 		timer.scoreAddSpritePrefab = ScoreAddSpritePrefab();
 		timer.fxParent = UiKit.Node(go.transform, "ScoreFx").transform;
@@ -239,7 +237,6 @@ public static partial class SceneBuilders {
 		GameObject go = UiKit.Panel(root, "ContinueView").gameObject;
 		GameContinueViewColorSwitch view = go.AddComponent<GameContinueViewColorSwitch>();
 		view.countdownTime = 5;
-		UiKit.Label(go.transform, "ContinueTitle", "CONTINUE?", 0, 400);
 		view.radialFill = UiKit.Node(go.transform, "ContinueRing", 0, 100, 300, 300).AddComponent<Image>();
 		view.radialFill.raycastTarget = false;
 		view.countdownText = UiKit.Label(go.transform, "ContinueCountdown", "", 0, 100, 300, 200);
@@ -270,13 +267,10 @@ public static partial class SceneBuilders {
 
 		summary.endlessParent = UiKit.Node(go.transform, "SummaryEndless", 0, 500, 1080, 600);
 		Transform endless = summary.endlessParent.transform;
-		UiKit.Label(endless, "ScoreTitle", "SCORE", 0, 200);
 		summary.scoreLabel = UiKit.Label(endless, "ScoreLabel", "", 0, 100);
-		UiKit.Label(endless, "BestTitle", "BEST SCORE", 0, -50);
 		summary.highScoreLabel = UiKit.Label(endless, "BestLabel", "", 0, -150);
 		UiKit.Button(endless, "Restart", -240, -800, summary.restartGame);
 
-		UiKit.Label(go.transform, "StarsTitle", "STARS", 0, 80);
 		summary.starLabel = UiKit.Label(go.transform, "StarsLabel", "", 0, 0);
 		UiKit.Button(go.transform, "Exit", 240, -300, () => summary.exitGame(true));
 		summary.rewardBtn = UiKit.Button(go.transform, "Video", 0, -550, summary.watchRewardVideo).gameObject;

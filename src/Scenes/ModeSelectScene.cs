@@ -25,7 +25,6 @@ public static partial class SceneBuilders {
 		// The mode list is the controller's own object: it is hidden while a level list shows.
 		GameObject modes = UiKit.Node(root, "ModeList");
 		GameModeSelectController select = modes.AddComponent<GameModeSelectController>();
-		UiKit.Label(modes.transform, "Title", "MODES", 0, 850);
 		UiKit.Button(modes.transform, "Back", -420, 850, select.exit, 160, 160);
 		select.totalCounter = UiKit.Label(modes.transform, "TotalCounter", "", 0, 720);
 
@@ -40,7 +39,7 @@ public static partial class SceneBuilders {
 			}
 		}
 		// Sits beside the rows: it finds the newest mode's row among its siblings.
-		UiKit.Label(list.transform, "NewModeBadge", "NEW MODE", 350, 0, 300, 80).gameObject.AddComponent<HighlightNewMode>();
+		UiKit.Node(list.transform, "NewModeBadge", 350, 0, 300, 80).AddComponent<HighlightNewMode>();
 		select.endSpacers = new Transform[] { UiKit.Node(list.transform, "EndSpacer", 0, 0, 1080, 200).transform };
 
 		// Debug features: resetting wipes the player's progress, so only the Sandbox flavour shows it.
@@ -70,9 +69,6 @@ public static partial class SceneBuilders {
 		view.color = modeBannerColors[((int)mode) % modeBannerColors.Length];
 		view.modeName = UiKit.Label(row.transform, "ModeName", "", -250, 0, 500);
 		GameObject stats = UiKit.Node(row.transform, "Stats", 250, 0, 500, 180);
-		if (GameModeModel.isEndless(mode)) {
-			UiKit.Label(stats.transform, "BestLabel", "ENDLESS BEST", 0, 30, 500, 60);
-		}
 		view.levelCount = UiKit.Label(stats.transform, "LevelCount", "", 0, 30, 500, 60);
 		view.levelPct = UiKit.Label(stats.transform, "LevelPct", "", 0, -30, 500, 60);
 		row.AddComponent<Button>().onClick.AddListener(view.playMode);
@@ -87,7 +83,6 @@ public static partial class SceneBuilders {
 		Transform header = levels.titleBG.transform;
 		levels.title = UiKit.Label(header, "ModeTitle", "", 0, 90);
 		levels.levelDone = UiKit.Label(header, "LevelsDone", "", -120, 0, 200);
-		UiKit.Label(header, "LevelsOf", "/", 0, 0, 40);
 		levels.levelMax = UiKit.Label(header, "LevelsMax", "", 120, 0, 200);
 		UiKit.Button(panel.transform, "LevelsBack", -420, 850, levels.hide, 160, 160);
 
@@ -116,7 +111,6 @@ public static partial class SceneBuilders {
 		// The offer to unlock a level by watching a video.
 		GameObject unlock = UiKit.Panel(panel.transform, "UnlockView").gameObject;
 		GameUnlockViewColorSwitch unlockView = unlock.AddComponent<GameUnlockViewColorSwitch>();
-		UiKit.Label(unlock.transform, "UnlockText", "WATCH A VIDEO TO UNLOCK THIS LEVEL?", 0, 200);
 		UiKit.Button(unlock.transform, "WatchVideo", -220, -200, unlockView.confirm);
 		UiKit.Button(unlock.transform, "CancelUnlock", 220, -200, unlockView.cancel);
 		unlock.SetActive(false);
@@ -185,11 +179,10 @@ public static partial class SceneBuilders {
 		return levelHeaderPrefab;
 	}
 
-	/// <summary>The burst on a secret level as it is revealed; it hands itself back to the pool.</summary>
+	/// <summary>The effect on a secret level as it is revealed; it hands itself back to the pool.</summary>
 	static GameObject SecretRevealFxPrefab() {
 		if (secretRevealFxPrefab == null) {
 			secretRevealFxPrefab = EngineLoop.NewPrefab("SecretRevealFX", typeof(RectTransform));
-			secretRevealFxPrefab.AddComponent<ParticleSystem>();
 			secretRevealFxPrefab.AddComponent<DisableFuse>().fuseTime = 1f;
 		}
 		return secretRevealFxPrefab;
@@ -199,7 +192,6 @@ public static partial class SceneBuilders {
 	static AlertDialog ResetProgressDialog(Transform root, UnityAction progress, UnityAction achievements, UnityAction all) {
 		AlertDialog dialog = UiKit.Dialog<AlertDialog>(root, "ResetDialog");
 		Transform panel = dialog.dialogTransform;
-		UiKit.Label(panel, "ResetText", "RESET WHAT?", 0, 400);
 		UiKit.Button(panel, "ConfirmResetProgress", 0, 200, progress);
 		UiKit.Button(panel, "ConfirmResetAchievements", 0, 0, achievements);
 		UiKit.Button(panel, "ConfirmResetAll", 0, -200, all);

@@ -57,7 +57,6 @@ public static partial class SceneBuilders {
 		HomeController home = new GameObject("HomeController").AddComponent<HomeController>();
 		home.audioModel = home.gameObject.AddComponent<HomeAudioModel>();
 
-		UiKit.Label(root, "Title", "COLOR BALL", 0, 700);
 		UiKit.Button(root, "Play", 0, 300, home.playGame, 500, 300);
 		UiKit.Button(root, "Modes", -260, 0, home.viewModes);
 		UiKit.Button(root, "Endless", 260, 0, home.viewEndlessModes);
@@ -75,7 +74,6 @@ public static partial class SceneBuilders {
 		// Settings: the gear opens the settings dialog, whose Audio button opens the audio panel.
 		home.settingsDialog = UiKit.Dialog<AlertDialog>(root, "SettingsDialog");
 		Transform settings = home.settingsDialog.dialogTransform;
-		UiKit.Label(settings, "SettingsTitle", "SETTINGS", 0, 400);
 		UiKit.Button(settings, "CloseSettings", 0, -400, () => { MasterAudioModel.playButtonTap(); home.settingsDialog.hide(); });
 
 		home.audioPanel = UiKit.Panel(root, "AudioPanel", 0, -700, 1000, 400).gameObject.AddComponent<AudioPanel>();
@@ -88,31 +86,25 @@ public static partial class SceneBuilders {
 
 		home.creditsDialog = UiKit.Dialog<AlertDialog>(root, "CreditsDialog");
 		Transform credits = home.creditsDialog.dialogTransform;
-		UiKit.Label(credits, "CreditsText", "CREDITS", 0, 400);
 		MusicDownloadController music = credits.gameObject.AddComponent<MusicDownloadController>();
 		UiKit.Button(credits, "ITunes", -220, 0, music.downloadITunes);
 		UiKit.Button(credits, "Spotify", 220, 0, music.downloadSpotify);
 		UiKit.Button(credits, "CloseCredits", 0, -400, home.hideCredits);
 
 		home.achieveDialog = UiKit.Dialog<AlertDialog>(root, "AchievementsDialog");
-		UiKit.Label(home.achieveDialog.dialogTransform, "AchievementsTitle", "ACHIEVEMENTS", 0, 400);
 		UiKit.Button(home.achieveDialog.dialogTransform, "CloseAchievements", 0, -400, home.hideAchievements);
 
 		home.leaderDialog = UiKit.Dialog<AlertDialog>(root, "LeadersDialog");
-		UiKit.Label(home.leaderDialog.dialogTransform, "LeadersTitle", "LEADERBOARDS", 0, 400);
 		UiKit.Button(home.leaderDialog.dialogTransform, "CloseLeaders", 0, -400, home.hideLeaders);
 
 		home.iapDialog = UiKit.Dialog<AlertDialog>(root, "IAPDialog");
-		UiKit.Label(home.iapDialog.dialogTransform, "IAPTitle", "REMOVE ADS", 0, 400);
 		UiKit.Button(home.iapDialog.dialogTransform, "CloseIAP", 0, -400, () => { MasterAudioModel.playButtonTap(); home.iapDialog.hide(); });
 		BuildIAPOffers(home.iapDialog, noAds);
 
 		home.tutorialDialog = UiKit.Dialog<AlertDialog>(root, "TutorialDialog");
-		UiKit.Label(home.tutorialDialog.dialogTransform, "TutorialText", "TAP TO JUMP. PASS THROUGH YOUR OWN COLOR.", 0, 200);
 		UiKit.Button(home.tutorialDialog.dialogTransform, "CloseTutorial", 0, -400, () => { MasterAudioModel.playButtonTap(); home.tutorialDialog.hide(); });
 
 		home.endlessHighlightDialog = UiKit.Dialog<AlertDialog>(root, "EndlessPromptDialog");
-		UiKit.Label(home.endlessHighlightDialog.dialogTransform, "EndlessPromptText", "TRY THE ENDLESS MODES!", 0, 200);
 		UiKit.Button(home.endlessHighlightDialog.dialogTransform, "CloseEndlessPrompt", 0, -400, home.closeEndlessHighlightStage1);
 		home.endlessHighlightButtonDialog = UiKit.Button(root, "EndlessPromptArrow", 260, 120, home.closeEndlessHighlightStage2, 200, 100).gameObject;
 		home.endlessHighlightButtonDialog.SetActive(false);

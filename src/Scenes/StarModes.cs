@@ -106,11 +106,7 @@ public static partial class SceneBuilders {
 
 	/// <summary>The starry background the mode puts under the main camera.</summary>
 	static GameObject StarBackgroundPrefab() {
-		return GamePrefab("StarBackground", () => {
-			GameObject go = SpritePrefab("StarBackground");
-			Child(go.transform, "Starfield", Vector3.zero).AddComponent<ParticleSystem>();
-			return go;
-		});
+		return GamePrefab("StarBackground", () => EngineLoop.NewPrefab("StarBackground"));
 	}
 
 	/// <summary>

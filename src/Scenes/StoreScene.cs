@@ -43,7 +43,6 @@ public static partial class SceneBuilders {
 		store.unitRowPrefab = StoreRowPrefab();
 		store.purchaseFX = PurchaseFxPrefab();
 
-		UiKit.Label(root, "Title", "BALLS", 0, 850);
 		UiKit.Button(root, "Back", -420, 850, store.exit, 160, 160);
 		store.totalCounter = UiKit.Label(root, "OwnedCounter", "", -270, 720, 400);
 		store.starBalance = UiKit.Label(root, "StarBalance", "", 270, 720, 400);
@@ -62,7 +61,6 @@ public static partial class SceneBuilders {
 
 		store.deleteDialog = UiKit.Dialog<AlertDialog>(root, "ResetItemsDialog");
 		Transform reset = store.deleteDialog.dialogTransform;
-		UiKit.Label(reset, "ResetText", "DELETE ALL OWNED ITEMS?", 0, 200);
 		UiKit.Button(reset, "ConfirmReset", -220, -400, store.confirmResetItems);
 		UiKit.Button(reset, "CancelReset", 220, -400, () => { MasterAudioModel.playButtonTap(); store.deleteDialog.hide(); });
 
@@ -101,13 +99,12 @@ public static partial class SceneBuilders {
 		return storeRowPrefab;
 	}
 
-	/// <summary>The burst shown on a ball just bought; it hands itself back to the pool after a second.</summary>
+	/// <summary>The effect shown on a ball just bought; it hands itself back to the pool after a second.</summary>
 	static GameObject PurchaseFxPrefab() {
 		if (purchaseFxPrefab != null) {
 			return purchaseFxPrefab;
 		}
 		purchaseFxPrefab = EngineLoop.NewPrefab("PurchaseFX", typeof(RectTransform));
-		purchaseFxPrefab.AddComponent<ParticleSystem>();
 		purchaseFxPrefab.AddComponent<DisableFuse>().fuseTime = 1f;
 		return purchaseFxPrefab;
 	}

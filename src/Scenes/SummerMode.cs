@@ -162,8 +162,7 @@ public static partial class SceneBuilders {
 	/// <summary>The splash of a jump: rides on the ball for half a second, then back to the pool.</summary>
 	static GameObject WaterJumpPrefab() {
 		return GamePrefab("WaterJump", () => {
-			GameObject go = SpritePrefab("WaterJump");
-			go.AddComponent<ParticleSystem>();
+			GameObject go = EngineLoop.NewPrefab("WaterJump");
 			go.AddComponent<FollowTrackedObject>().lifeTime = 0.5f;
 			return go;
 		});
@@ -171,16 +170,13 @@ public static partial class SceneBuilders {
 
 	/// <summary>The water backdrop; the mode turns it toward gravity.</summary>
 	static GameObject OceanBackgroundPrefab() {
-		return GamePrefab("OceanBackground", () => SpritePrefab("OceanBackground"));
+		return GamePrefab("OceanBackground", () => EngineLoop.NewPrefab("OceanBackground"));
 	}
 
-	/// <summary>The first-time hint, over the game and letting taps through, gone after 4 s.</summary>
+	/// <summary>The first-time hint over the game, gone after 4 s.</summary>
 	static GameObject OceanTutorialPrefab() {
 		return GamePrefab("OceanTutorial", () => {
 			GameObject go = EngineLoop.NewPrefab("OceanTutorial", typeof(RectTransform));
-			((RectTransform)go.transform).sizeDelta = new Vector2(1080, 600);
-			go.transform.localPosition = new Vector3(0, -300, 0);
-			UiKit.Label(go.transform, "OceanTutorialText", "TAP LEFT OR RIGHT OF THE BALL TO SWIM THAT WAY", 0, 0);
 			go.AddComponent<DisableFuse>().fuseTime = 4f;
 			return go;
 		});

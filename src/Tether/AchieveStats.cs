@@ -13,12 +13,12 @@ namespace Tether
     {
         private static AchieveStats _instance = null;
 
-        // Loaded on first use, and again if the persistent data path has changed.
+        // Loaded on first use.
         public static AchieveStats Instance
         {
             get
             {
-                if (_instance == null || _instance.dataPath != Application.persistentDataPath)
+                if (_instance == null)
                 {
                     _instance = new AchieveStats();
                     _instance.load();
@@ -29,17 +29,15 @@ namespace Tether
 
         public bool saveNeeded;
 
-        private string dataPath;
         private Dictionary<string, double> stats = new Dictionary<string, double>();
 
         private string filename()
         {
-            return Path.Combine(dataPath, "achievestats.json");
+            return Path.Combine(Application.persistentDataPath, "achievestats.json");
         }
 
         private void load()
         {
-            dataPath = Application.persistentDataPath;
             // No file, or an unreadable one, counts as no stats yet.
             stats = Tools.readJsonFile<Dictionary<string, double>>(filename()) ?? new Dictionary<string, double>();
         }
@@ -77,7 +75,6 @@ namespace Tether
         public void save()
         {
             saveNeeded = false;
-            Directory.CreateDirectory(dataPath);
             File.WriteAllText(filename(), JsonConvert.SerializeObject(stats, Formatting.Indented));
         }
 

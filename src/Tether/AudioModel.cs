@@ -9,9 +9,7 @@ namespace Tether
     {
         public enum Impact
         {
-            Light,
-            Medium,
-            Heavy
+            Medium
         }
 
         private const string SoundKey = "Settings-sound";

@@ -31,12 +31,12 @@ namespace Tether
 
         private static Inventory _instance = null;
 
-        // Loaded on first use, and again if the persistent data path has changed.
+        // Loaded on first use.
         public static Inventory Instance
         {
             get
             {
-                if (_instance == null || _instance.dataPath != Application.persistentDataPath)
+                if (_instance == null)
                 {
                     _instance = new Inventory();
                     _instance.load();
@@ -45,19 +45,15 @@ namespace Tether
             }
         }
 
-        public bool saveNeeded;
-
-        private string dataPath;
         private SaveData data = new SaveData();
 
         private string filename()
         {
-            return Path.Combine(dataPath, "inventory.json");
+            return Path.Combine(Application.persistentDataPath, "inventory.json");
         }
 
         private void load()
         {
-            dataPath = Application.persistentDataPath;
             // No file, or an unreadable one, counts as an empty inventory.
             data = Tools.readJsonFile<SaveData>(filename()) ?? new SaveData();
             if (data.currency == null)
@@ -72,24 +68,7 @@ namespace Tether
 
         public void save()
         {
-            saveNeeded = false;
-            Directory.CreateDirectory(dataPath);
             File.WriteAllText(filename(), JsonConvert.SerializeObject(data, Formatting.Indented));
-        }
-
-        private void changed()
-        {
-            saveNeeded = true;
-            try
-            {
-                save();
-            }
-            catch (Exception ex)
-            {
-                // Left marked, so the next saveIfNeeded tries again.
-                Debug.LogException(ex);
-                saveNeeded = true;
-            }
         }
 
         public bool checkItemOwned(string itemID)
@@ -111,7 +90,7 @@ namespace Tether
             }
             // The balance never drops below zero.
             data.currency[c.ToString()] = Mathf.Max(0, getCurrency(c) + amount);
-            changed();
+            save();
         }
 
         // Pays the item's cost and marks it owned. False (and nothing spent) when the balance is
@@ -133,7 +112,7 @@ namespace Tether
             }
             data.currency[c.ToString()] = balance - Mathf.Max(0, item.cost);
             data.owned.Add(item.itemID);
-            changed();
+            save();
             return true;
         }
 
@@ -145,14 +124,14 @@ namespace Tether
                 return;
             }
             data.owned.Add(item.itemID);
-            changed();
+            save();
         }
 
         // Forgets every owned item; currency balances stay.
         public void deleteAllItems()
         {
             data.owned.Clear();
-            changed();
+            save();
         }
 
         public List<string> getOwnedItems()

@@ -481,25 +481,12 @@ namespace Tether
 
         // ---- saving ----
 
-        // Writes progress, inventory and achievement stats that have changes waiting.
+        // Writes progress and achievement stats that have changes waiting (the inventory saves each change at once).
         public static void saveIfNeeded()
         {
             try
             {
-                // The files go straight into the data folder, which may not exist yet.
-                System.IO.Directory.CreateDirectory(Application.persistentDataPath);
                 ProgressModel.Instance.save();
-            }
-            catch (Exception ex)
-            {
-                Debug.LogException(ex);
-            }
-            try
-            {
-                if (Inventory.Instance.saveNeeded)
-                {
-                    Inventory.Instance.save();
-                }
             }
             catch (Exception ex)
             {

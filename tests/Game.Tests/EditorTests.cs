@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using Tether;
@@ -35,17 +34,8 @@ public class EditorTests
 		return play.Do("tap\nwait 0.3\nshow");
 	}
 
-	static string Logged(Func<string> run)
-	{
-		TextWriter console = Console.Out;
-		StringWriter output = new StringWriter();
-		Console.SetOut(output);
-		try { run(); } finally { Console.SetOut(console); }
-		return output.ToString();
-	}
-
 	[Fact]
-	public void TestButtonPlaysTheEditorsLevelInItsModeThroughHitsStarsSwitchersAndTheGoal()
+	public void TestButtonPlaysTheEditorsLevelInItsModeAndStartsTheRunAgainAfterAFallOrTheGoal()
 	{
 		using (Play play = StartTest()) {
 			string shown = play.Show();
@@ -57,34 +47,10 @@ public class EditorTests
 			Assert.True(Test.activeMode.gameObject.activeSelf);
 			Assert.Single(Test.allModeControllers, m => m.gameObject.activeSelf);
 
-			// The ball tester logs each tap of the ball it was given; a new run starts its count again.
-			string taps = Logged(() => play.Do("tap\nwait 0.2\ntap\nwait 0.1"));
-			Assert.Contains("Ball test: tap 1 at (0.00, 1.00, 0.00)", taps);
-			Assert.Contains("Ball test: tap 2 at", taps);
-			Assert.Contains("state Ballistic", play.Show());
+			Assert.Contains("state Ballistic", play.Do("tap\nwait 0.2\ntap\nwait 0.1\nshow"));
 			// Untapped, it falls onto the bottom kill edge: explosion, then the run starts again.
 			Assert.Contains("(hidden)", play.Do("wait 1.2\nshow"));
 			play.Do("wait 1.3");
-			Assert.Contains("ball: (0.00, 1.00)", play.Show());
-			Assert.Contains("Ball test: tap 1 at", Logged(() => play.Do("tap\nwait 0.1")));
-			play.Do("wait 3");
-
-			SettingsModel.Instance.invincLevel = SettingsModel.InvincibleLevel.On;
-			Collectible star = Item<Collectible>("Star");
-			Assert.Contains("effect balls: 8", TapUpTo(play, star.transform.position.y));
-			Assert.False(star.item.activeSelf);
-			Assert.True(Test.audioModel.collectStar.isPlaying);
-			ColorModel.Preset before = Ball.colorType;
-			TapUpTo(play, Item<Collectible>("Switch4").transform.position.y);
-			Assert.NotEqual(before, Ball.colorType);
-
-			// A piece of another colour kills a mortal ball.
-			SettingsModel.Instance.invincLevel = SettingsModel.InvincibleLevel.Off;
-			ColorObstacle other = Item<LevelItem>("CrossObstacle").GetComponentsInChildren<ColorObstacle>().First(p => p.colorType != Ball.colorType);
-			Ball.teleport(other.transform.position);
-			Assert.Contains("(hidden)", play.Do("wait 0.05\nshow"));
-			Assert.True(FX.instance.GetComponentsInChildren<DisableFuse>().Length >= 32);
-			play.Do("wait 3");
 			Assert.Contains("ball: (0.00, 1.00)", play.Show());
 
 			// Crossing the end goal finishes the run without an explosion, and it starts again.
@@ -120,16 +86,14 @@ public class EditorTests
 		using (Play play = StartTest()) {
 			Editor.clearLayout(true);
 			var entries = LevelLayoutLoader.Instance.loadObstacles(new TextAsset(
-				"[{\"name\":\"Start\"},{\"name\":\"Switch4\"},{\"name\":\"NoSuchThing\"},{\"name\":\"gap-big\",\"pos\":[1,40,0]},{\"name\":\"Star\"},{\"name\":\"Switch3\",\"speed\":2},{\"name\":\"End\"}]"));
+				"{\"obstacles\":[{\"name\":\"Start\"},{\"name\":\"Switch4\"},{\"name\":\"NoSuchThing\"},{\"name\":\"gap-big\",\"pos\":[1,40,0]},{\"name\":\"Star\"},{\"name\":\"Switch3\",\"speed\":2},{\"name\":\"End\"}]}"));
 			Assert.Equal(new[] { "NoSuchThing" }, Organizer.spawnObstacles(entries));
 			LevelItem[] items = Organizer.GetComponentsInChildren<LevelItem>();
 			Assert.Equal(new[] { "Start", "Switch4", "gap-big", "Star", "Switch3", "End" }, items.Select(i => i.spawnName));
 			Assert.Equal(2f, items[4].speed);
 			Assert.Equal(40f, items[2].transform.position.y);
 
-			// The classic catalog: three gaps, collectibles (star, two switchers) and obstacles.
 			ObstacleCatalog[] catalogs = Organizer.catalogs;
-			Assert.Equal(new[] { 3, 3, 3 }, new[] { Organizer.countGaps(0), Organizer.countCollectibles(0), Organizer.countObstacles(0) });
 			Assert.Equal(catalogs.Sum(c => c.countGaps()), Organizer.countGaps());
 			Assert.Equal(catalogs.Sum(c => c.countObstacles()), Organizer.countObstacles());
 

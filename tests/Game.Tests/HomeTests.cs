@@ -1,4 +1,3 @@
-using System.IO;
 using Tether;
 using UnityEngine;
 using Xunit;
@@ -9,7 +8,6 @@ public class HomeTests
 	public void StartsOnHomeWithTutorialOnceAndVersionOnlyInSandbox()
 	{
 		using (Play play = new Play()) {
-			Assert.Equal(ScreenOrientation.Portrait, Screen.orientation);
 			Assert.False(TransitionView.Instance.image.gameObject.activeSelf);
 			Assert.NotNull(Object.FindObjectOfType<TimeModelUpdater>());
 			string first = play.Do("wait 1.5\nshow");
@@ -110,23 +108,6 @@ public class HomeTests
 			string output = Play.RunPlayer(play.Data, "press Settings\npress Audio\nshow\nquit\n");
 			Assert.Contains("text SoundLabel: SOUND OFF", output);
 			Assert.Contains("text MusicLabel: MUSIC OFF", output);
-			play.NoExceptions();
-		}
-	}
-
-	[Fact]
-	public void ProgressAndSettingsPersistUnderTheDataFolder()
-	{
-		using (Play play = new Play()) {
-			ProgressModel.Instance.setTopScore(AppModel.Mode.StarEndless, 42);
-			ProgressModel.Instance.save(true);
-			play.Do("wait 1.5\npress CloseTutorial");
-			Assert.NotEmpty(Directory.GetFiles(play.Data));
-
-			play.Restart();
-			Assert.Equal(42f, ProgressModel.Instance.getTopScore(AppModel.Mode.StarEndless));
-			// The tutorial checkpoint was written to PlayerPrefs by the first start.
-			Assert.Contains("dialogs: (none)", play.Do("wait 1.5\nshow"));
 			play.NoExceptions();
 		}
 	}

@@ -21,25 +21,26 @@ public class MenuTests
 			Assert.Contains("scene: switchModeSelectScene", list);
 			Assert.Contains("text TotalCounter: 1 / 660\n", list);
 			Assert.Contains("text ModeName: CHALLENGE\ntext LevelCount: 1 / 100\ntext LevelPct: 1%\n", list);
-			Assert.Contains("text ModeName: STAR\ntext BestLabel: ENDLESS BEST\ntext LevelPct: 12\n", list);
+			Assert.Contains("text ModeName: STAR\ntext LevelPct: 12\n", list);
 			Assert.Contains("buttons: Back, ClassicEndless, ClassicChallenge, Phoenix, PhoenixEndless, Launch, LaunchEndless, Brick, Rebound, Gravity, GravityEndless, Star, StarEndless, Summer\n", list);
 			// The newest mode's stats are covered by the badge until a mode list has been opened.
-			Assert.Contains("text ModeName: OCEAN\ntext NewModeBadge: NEW MODE\n", list);
+			Assert.Contains("text ModeName: OCEAN\nbuttons: ", list);
+			Assert.NotNull(GameObject.Find("NewModeBadge"));
 
 			Assert.Contains("text ModeTitle: OCEAN", play.Do("press Summer\nwait 1\nshow"));
 			string seen = play.Do("key escape\nwait 1\nshow");
 			Assert.Contains("text ModeName: OCEAN\ntext LevelCount: 0 / 40\ntext LevelPct: 0%\n", seen);
-			Assert.DoesNotContain("NewModeBadge", seen);
+			Assert.Null(GameObject.Find("NewModeBadge"));
 			play.NoExceptions();
 		}
 		// Sandbox: home's NewMode opens the newest mode's levels at once, with its debug rules; debug-only modes join the list.
 		using (Play play = new Play(AppModel.Environment.Sandbox)) {
 			string jumped = play.Do("wait 1.5\npress CloseTutorial\npress NewMode\nwait 1\nshow");
-			Assert.Contains("text ModeTitle: OCEAN\ntext LevelsDone: 0\ntext LevelsOf: /\ntext LevelsMax: 64\n", jumped);
+			Assert.Contains("text ModeTitle: OCEAN\ntext LevelsDone: 0\ntext LevelsMax: 64\n", jumped);
 			string debug = play.Do("press LevelsBack\nwait 1\nshow");
 			Assert.Contains("Summer, SummerEndless, Paper, PaperEndless, WorldCup, WorldCupEndless, Lava, LavaEndless, ResetProgress\n", debug);
 			Assert.Contains("text ModeName: OCEAN\ntext LevelCount: 0 / 64\n", debug);
-			Assert.DoesNotContain("NewModeBadge", debug);
+			Assert.Null(GameObject.Find("NewModeBadge"));
 			play.NoExceptions();
 		}
 	}
@@ -52,13 +53,13 @@ public class MenuTests
 			play.Restart();
 			string levels = play.Do(ToModes + "press ClassicChallenge\nwait 1\nshow");
 			// Done, open, unlockable (after an open one), locked.
-			Assert.Contains("text ModeTitle: CHALLENGE\ntext LevelsDone: 1\ntext LevelsOf: /\ntext LevelsMax: 100\ntext GroupTitle: EASY\n"
+			Assert.Contains("text ModeTitle: CHALLENGE\ntext LevelsDone: 1\ntext LevelsMax: 100\ntext GroupTitle: EASY\n"
 				+ "text LevelLabel: 1\ntext Done: DONE\ntext LevelLabel: 2\ntext Unlockable: VIDEO UNLOCK\ntext Lock: LOCKED\n", levels);
 			Assert.Contains("text GroupTitle: MEDIUM\ntext LevelLabel: 33\ntext Unlockable: VIDEO UNLOCK\n", levels);
 			Assert.Contains("buttons: EasyHeader, MediumHeader, HardHeader, EndlessHeader, LevelsBack, Level1, Level2,", levels);
 
 			string back = play.Do("press LevelsBack\nwait 1\nshow");
-			Assert.Contains("text Title: MODES", back);
+			Assert.Contains("text TotalCounter: ", back);
 			Assert.DoesNotContain("ModeTitle", back);
 
 			Assert.Contains("scene: Scenes/switchGameScene", play.Do("press ClassicEndless\nwait 1\nshow"));
@@ -78,7 +79,7 @@ public class MenuTests
 			Saved(Mode.Star, Diff.Hard, Enumerable.Range(0, 19).ToArray());
 			play.Restart();
 			string before = play.Do(ToModes + "press Star\nwait 1\nshow");
-			Assert.Contains("text LevelsDone: 59\ntext LevelsOf: /\ntext LevelsMax: 60\n", before);
+			Assert.Contains("text LevelsDone: 59\ntext LevelsMax: 60\n", before);
 			Assert.DoesNotContain("GroupTitle: SECRET", before);
 			// Every fourth level of the star modes is a star level.
 			Assert.Contains("text LevelLabel: 3\ntext Done: DONE\ntext Done: DONE\ntext StarLevel: STAR\ntext LevelLabel: 5", before);
@@ -86,7 +87,7 @@ public class MenuTests
 			Saved(Mode.Star, Diff.Hard, 19);
 			Assert.True(GameModeModel.Instance.ShouldRevealSecret(Mode.Star));
 			string after = play.Do("press LevelsBack\nwait 1\npress Star\nwait 2\nshow");
-			Assert.Contains("text LevelsDone: 60\ntext LevelsOf: /\ntext LevelsMax: 61\n", after);
+			Assert.Contains("text LevelsDone: 60\ntext LevelsMax: 61\n", after);
 			Assert.Contains("text GroupTitle: SECRET\ntext LevelLabel: 61\n", after);
 			Assert.False(GameModeModel.Instance.ShouldRevealSecret(Mode.Star));
 			LevelSelectLevelView secret = GameObject.Find("Level61").GetComponent<LevelSelectLevelView>();
@@ -129,10 +130,9 @@ public class MenuTests
 	public void BackClosesTheUnlockOfferWithTheLevelList()
 	{
 		using (Play play = new Play()) {
-			Assert.Contains("text UnlockText: WATCH A VIDEO", play.Do(ToModes + "press ClassicChallenge\nwait 1\npress Level2\nshow"));
+			Assert.Contains("WatchVideo, CancelUnlock\n", play.Do(ToModes + "press ClassicChallenge\nwait 1\npress Level2\nshow"));
 			string modes = play.Do("key escape\nwait 1\nshow");
-			Assert.Contains("text Title: MODES", modes);
-			Assert.DoesNotContain("UnlockText", modes);
+			Assert.Contains("text TotalCounter: ", modes);
 			Assert.DoesNotContain("WatchVideo", modes);
 			play.NoExceptions();
 		}
@@ -143,7 +143,7 @@ public class MenuTests
 	{
 		using (Play play = new Play()) {
 			string star = play.Do(ToModes + "press Star\nwait 1\nshow");
-			Assert.Contains("text GroupTitle: ENDLESS\ntext ModeName: STAR\ntext BestLabel: BEST\ntext BestScore: 0\n", star);
+			Assert.Contains("text GroupTitle: ENDLESS\ntext ModeName: STAR\ntext BestScore: 0\n", star);
 			Assert.Contains("buttons: EasyHeader, MediumHeader, HardHeader, SecretHeader, EndlessHeader, LevelsBack,", star);
 			Assert.Contains("Level60, StarEndless\n", star);
 			// A mode without an endless variant shows neither.
@@ -208,7 +208,7 @@ public class MenuTests
 			play.Restart();
 			string list = play.Do(ToEndless + "show");
 			Assert.Contains("scene: switchEndlessModeSelectScene", list);
-			Assert.Contains("text ModeName: GRAVITY\ntext BestLabel: BEST\ntext BestScore: 17\n", list);
+			Assert.Contains("text ModeName: GRAVITY\ntext BestScore: 17\n", list);
 			Assert.Contains("buttons: Back, ClassicEndless, PhoenixEndless, LaunchEndless, GravityEndless, StarEndless\n", list);
 			Assert.Contains("scene: switchHomeScene", play.Do("key escape\nwait 1\nshow"));
 
@@ -236,7 +236,7 @@ public class MenuTests
 			Assert.Equal(1, GameControllerColorSwitch.instance.game.score);
 			string back = play.Do("wait 5\npress Exit\nwait 1.5\nshow");
 			Assert.Contains("scene: switchEndlessModeSelectScene", back);
-			Assert.Contains("text ModeName: CLASSIC\ntext BestLabel: BEST\ntext BestScore: 1\n", back);
+			Assert.Contains("text ModeName: CLASSIC\ntext BestScore: 1\n", back);
 			play.NoExceptions();
 		}
 	}
@@ -249,13 +249,13 @@ public class MenuTests
 			ProgressModel.Instance.save(true);
 			play.Restart(AppModel.Environment.Sandbox);
 			AchieveStats.Instance.setValue("GamesPlayed", 5);
-			Assert.Contains("text ModeName: STAR\ntext BestLabel: BEST\ntext BestScore: 9\n", play.Do("wait 1\npress Endless\nwait 1\nshow"));
+			Assert.Contains("text ModeName: STAR\ntext BestScore: 9\n", play.Do("wait 1\npress Endless\nwait 1\nshow"));
 			play.Do("press ResetProgress\npress ConfirmResetAchievements");
 			Assert.Equal(0, AchieveStats.Instance.getInt("GamesPlayed", 0));
 			Assert.Contains("text BestScore: 9\n", play.Do("show"));
 			string reset = play.Do("press ResetProgress\npress ConfirmResetProgress\nshow");
 			Assert.Contains("dialogs: (none)", reset);
-			Assert.Contains("text ModeName: STAR\ntext BestLabel: BEST\ntext BestScore: 0\n", reset);
+			Assert.Contains("text ModeName: STAR\ntext BestScore: 0\n", reset);
 			play.NoExceptions();
 		}
 	}

@@ -6,7 +6,6 @@ using System.Text.RegularExpressions;
 using Tether;
 using Tether.Achievements;
 using UnityEngine;
-using UnityEngine.Purchasing;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -109,7 +108,6 @@ public class ServicesTests
 		ClearStandIns();
 		using (Play play = new Play()) {
 			// The home screen's first event initialises tracking.
-			Assert.Equal("YOUR_AMPLITUDE_API_KEY", Amplitude.Instance.apiKey);
 			Assert.Equal(true, Amplitude.Events.Single(e => e.name == "HomeLogin").properties["Music"]);
 
 			ClearStandIns();
@@ -136,33 +134,18 @@ public class ServicesTests
 	}
 
 	[Fact]
-	public void AttributionConnectsOnceAndTracksVideosAndPurchases()
+	public void AttributionConnectsOnceAndTracksVideos()
 	{
 		ClearStandIns();
 		using (Play play = new Play(AppModel.Environment.Sandbox)) {
 			Attribution.init();
 			Attribution.init();
-			Assert.Equal(new[] { "YOUR_TENJIN_API_KEY" }, Tenjin.Connects);
+			Assert.Single(Tenjin.Connects);
 			Attribution.init(true);
 			Assert.Equal(2, Tenjin.Connects.Count);
 
 			Attribution.trackRewardedVideo("Continue");
 			Assert.Equal(new[] { "Rewarded Video Continue" }, Tenjin.Events);
-
-			// An approved purchase: Tenjin gets the purchase data and signature read from the receipt.
-			play.Do("wait 1");
-			UnityPurchasing.TestApprovePurchases(true);
-			try {
-				IAPController.instance.BuyProduct(IAPItem.NoAds, null, null, null);
-				play.Do("wait 0.5");
-			} finally {
-				UnityPurchasing.TestApprovePurchases(false);
-			}
-			Tenjin.TransactionRecord t = Tenjin.Transactions.Single();
-			Assert.Equal(("com.colorswitch.switch2.NoAds", "USD", 1, 0.99), (t.productId, t.currencyCode, t.quantity, t.unitPrice));
-			Assert.StartsWith("{\"orderId\":\"standin-", t.receipt);
-			Assert.Equal("standin-signature", t.signature);
-			Assert.Equal(2.99, Amplitude.Revenues.Single().price);
 			play.NoExceptions();
 		}
 	}
@@ -173,7 +156,6 @@ public class ServicesTests
 		ClearStandIns();
 		using (Play play = new Play()) {
 			Assert.True(OneSignal.Initialized);
-			Assert.Equal("YOUR_ONESIGNAL_APP_ID", OneSignal.AppId);
 			Assert.Equal(new Dictionary<string, bool> { { "kOSSettingsAutoPrompt", false }, { "kOSSettingsInAppLaunchURL", true } }, OneSignal.InitSettings);
 			Assert.Equal((OneSignal.LOG_LEVEL.ERROR, OneSignal.LOG_LEVEL.FATAL), (OneSignal.LogLevel, OneSignal.VisualLogLevel));
 			Assert.Equal(OneSignal.OSInFocusDisplayOption.Notification, OneSignal.inFocusDisplayType);

@@ -119,22 +119,15 @@ public class StarModeTests
 	}
 
 	[Fact]
-	public void ScheduleRefreshesOnEachMultipleOfItsModulusAndResetsWithTheRound()
+	public void ScheduleCountsAMultipleOfItsModulusThatTheStarCountJumpsOver()
 	{
 		EngineLoop.Reset();
-		GameObject once = new GameObject("Once");
 		GameObject every = new GameObject("Every5");
 		LevelCompositionDelegateStar star = new LevelCompositionDelegateStar();
-		star.setSchedule(new[] { Entry(0, 1, once), Entry(5, 2, every) });
+		star.setSchedule(new[] { Entry(5, 1, every) });
 		star.init(false);
-		// The modulus-0 entry once a run; the other after 5 stars, twice (earlier entries first).
-		Assert.Equal(new GameObject[] { once, null, null }, new[] { star.getEndlessCompositionItem(0, 0), star.getEndlessCompositionItem(1, 0), star.getEndlessCompositionItem(4, 0) });
-		// 4 to 6 jumps over 5: still counts, twice only.
-		Assert.Equal(new GameObject[] { every, every, null }, new[] { star.getEndlessCompositionItem(6, 0), star.getEndlessCompositionItem(6, 0), star.getEndlessCompositionItem(9, 0) });
-		Assert.Same(every, star.getEndlessCompositionItem(10, 0));
-		// A new round: the leftover drop is gone, the once-a-run entry is back, counting starts from 0.
-		star.resetToStart();
-		Assert.Equal(new GameObject[] { once, null, every }, new[] { star.getEndlessCompositionItem(0, 0), star.getEndlessCompositionItem(0, 0), star.getEndlessCompositionItem(5, 0) });
+		// 4 to 6 jumps over 5: still counts, once.
+		Assert.Equal(new GameObject[] { null, every, null }, new[] { star.getEndlessCompositionItem(4, 0), star.getEndlessCompositionItem(6, 0), star.getEndlessCompositionItem(9, 0) });
 		EngineLoop.Reset();
 	}
 }

@@ -59,8 +59,8 @@ public class StoreTests
 			Assert.Contains("dialogs: (none)", shown);
 			StoreItemView bought = Slot("ball1");
 			Assert.True(bought.ownedMark.activeSelf && bought.activeMark.activeSelf && !Slot("ball0").activeMark.activeSelf);
-			ParticleSystem fx = bought.GetComponentInChildren<ParticleSystem>();
-			Assert.True(fx != null && fx.isPlaying);
+			Transform fx = bought.transform.Find("PurchaseFX(Clone)");
+			Assert.True(fx != null && fx.gameObject.activeSelf);
 
 			play.Restart();
 			Assert.True(Inventory.Instance.checkItemOwned("ball1"));

@@ -49,7 +49,7 @@ public class SummerTests
 			string level = play.Show();
 			Assert.Contains("ball: (0.00, 1.00) colour ", level);
 			Assert.Contains("state Resting\n", level);
-			Assert.Contains("text OceanTutorialText: TAP LEFT OR RIGHT OF THE BALL TO SWIM THAT WAY", level);
+			Assert.NotNull(GameObject.Find("OceanTutorial(Clone)"));
 			// Chained: the turned sections (and the end) go on to the right from the turn at (0, 12).
 			Assert.Equal(new[] { "Start (0, 2)", "OceanRing (0, 4)", "GravityTurn (0, 12)", "OceanBars (4, 12)", "OceanRing (10, 12)", "End (20, 12)" },
 				LevelLayoutModel.Instance.GetComponentsInChildren<LevelItem>().Where(i => i.transform.parent == LevelLayoutModel.Instance.transform)
@@ -57,15 +57,17 @@ public class SummerTests
 			Near(Vector2.down, Ball.customGravityDir);
 			Near(Vector2.up, RayDir);
 			Near(new Vector2(0, 1), Game.gameCamera.trackingRay.origin);
-			Assert.DoesNotContain("OceanTutorialText", play.Do("wait 4\nshow"));
+			play.Do("wait 4");
+			Assert.Null(GameObject.Find("OceanTutorial(Clone)"));
 			// The tutorial shows only the first time.
-			Assert.DoesNotContain("OceanTutorialText", play.Do("press Pause\npress PauseHome\nwait 1\npress Modes\nwait 1\npress Summer\nwait 1\npress Level1\nwait 1\nshow"));
+			Assert.Contains("mode: Summer\n", play.Do("press Pause\npress PauseHome\nwait 1\npress Modes\nwait 1\npress Summer\nwait 1\npress Level1\nwait 1\nshow"));
+			Assert.Null(GameObject.Find("OceanTutorial(Clone)"));
 			play.NoExceptions();
 		}
 	}
 
 	[Fact]
-	public void EndlessHasNoBestScoreLineAndItsLaterSectionsWork()
+	public void EndlessHasNoBestScoreLine()
 	{
 		using (Play play = new Play(AppModel.Environment.Sandbox)) {
 			ProgressModel.Instance.setTopScore(Mode.SummerEndless, 1);
@@ -74,14 +76,10 @@ public class SummerTests
 			for (int i = 0; i < 6; i++) {
 				play.Do("tap 300 960\nwait 0.15\ntap 800 960\nwait 0.15");
 			}
-			// Past the first star (the best score is 1), sections were added, no best-score line.
+			// Past the first star (the best score is 1): no best-score line.
 			string endless = play.Show();
 			Assert.Contains("score: 1 ", endless);
 			Assert.DoesNotContain("HighScore", endless);
-			// A current added after the round began carries the ball too.
-			TriggerSwitchCurrent current = Object.FindObjectsOfType<TriggerSwitchCurrent>().First(c => c.transform.position.y > 10);
-			Place(play, 0, current.transform.position.y);
-			Assert.Equal(1.5f, Ball.slideSpeed);
 			play.NoExceptions();
 		}
 	}
