@@ -128,12 +128,10 @@ public class GameModeControllerBrick : GameModeController, ICollideGameDelegate,
 	public void ballHitBoundary(ColorBall ball, LevelItemBrick brick) {
 		// Walls only turn the ball, which ColorBall does itself; they take no damage. An internal
 		// boundary goes on to report the brick hit as well.
-		keepBallOutside(ball, brick);
 	}
 
 	// ICollideGameDelegate
 	public void ballHitBrick(ColorBall ball, LevelItemBrick brick) {
-		keepBallOutside(ball, brick);
 		if (isSameContact(brick)) {
 			return;
 		}
@@ -159,26 +157,6 @@ public class GameModeControllerBrick : GameModeController, ICollideGameDelegate,
 	/// </summary>
 	private bool isSameContact(LevelItemBrick brick) {
 		return brick == lastHitBrick && (Time.time - lastHitTime) < sameContactTime;
-	}
-
-	/// <summary>
-	/// A ball that bounced off a brick (it now moves away from it) is set just outside the brick,
-	/// so its next sweep starts clear of it; a ball passing through (invincible) is left alone.
-	/// </summary>
-	private void keepBallOutside(ColorBall ball, LevelItemBrick brick) {
-		Collider2D col = brick.GetComponentInChildren<Collider2D>();
-		if (col == null || ball.mRB == null) {
-			return;
-		}
-		Vector2 centre = ball.mRB.position;
-		Vector2 closest = col.bounds.ClosestPoint(centre);
-		Vector2 away = centre - closest;
-		float dist = away.magnitude;
-		float radius = ball.getSize();
-		if (dist < 1e-5f || dist >= radius || Vector2.Dot(ball.mRB.velocity, away) < 0f) {
-			return;
-		}
-		ball.mRB.position = closest + away / dist * (radius + 0.001f);
 	}
 
 	private void applyHit(LevelItemBrick brick, int damage, bool kill) {

@@ -124,19 +124,17 @@ public static partial class SceneBuilders {
 			body.gravityScale = 0f;
 			body.drag = 1f;
 			body.mass = 1f;
-			block.AddComponent<CircleCollider2D>().radius = 0.4f;
-			block.AddComponent<PhysicalObstacle>().bounciness = 0.5f;
+			CircleCollider2D col = block.AddComponent<CircleCollider2D>();
+			col.radius = 0.4f;
+			col.sharedMaterial = new PhysicsMaterial2D { bounciness = 0.5f };
+			block.AddComponent<PhysicalObstacle>();
 			return item.gameObject;
 		});
 	}
 
 	/// <summary>The goal ending the level: the ball or a pushed block entering its mouth scores.</summary>
 	static GameObject GoalPrefab() {
-		return GamePrefab("WorldCup/Goal", () => {
-			LevelItemEnd item = EndItem<TriggerScoreGoal>("Goal", "Mouth", new Vector2(3f, 1f));
-			SpriteChild(item.transform, "Net", new Vector3(0, 1f, 0));
-			return item.gameObject;
-		});
+		return GamePrefab("WorldCup/Goal", () => EndItem<TriggerScoreGoal>("Goal", "Mouth", new Vector2(3f, 1f)).gameObject);
 	}
 
 	/// <summary>The line from the ball along the aim.</summary>
@@ -161,7 +159,6 @@ public static partial class SceneBuilders {
 			go.AddComponent<CanvasGroup>();
 			AlertDialog dialog = go.AddComponent<AlertDialog>();
 			dialog.dialogTransform = UiKit.Panel(go.transform, "Panel", 0, 0, 900, 1100).transform;
-			UiKit.Label(dialog.dialogTransform, "TutorialText", "HOLD TO AIM AND POWER UP, RELEASE TO PASS. REACH EVERY PLAYER, THEN SCORE.", 0, 200);
 			UiKit.Button(dialog.dialogTransform, "CloseTutorial", 0, -400, () => {
 				MasterAudioModel.playButtonTap();
 				SettingsModel.markCheckpoint(AppModel.Mode.WorldCup);

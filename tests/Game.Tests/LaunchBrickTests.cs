@@ -169,6 +169,25 @@ public class LaunchBrickTests
 	}
 
 	[Fact]
+	public void BallDrivenIntoBothBrickRowsAtOnceStaysInsideTheWalls()
+	{
+		using (Play play = Level("Brick", 1)) {
+			play.Do("tap\nwait 0.1");
+			// Through the gap of a broken brick in the lower row (y 3.9) up into the row above (y 4.4).
+			Live<LevelItemBrick>().Where(b => !b.isBoundary).ElementAt(2).forceKill();
+			Place(-0.36f, 3.19f);
+			Ball.slideTo(new Vector3(1f, 1f, 0).normalized);
+			for (int frame = 0; frame < 240; frame++) {
+				EngineLoop.Frame();
+				Vector3 p = Ball.transform.position;
+				// The side walls' inner faces are at x -2.8 and 2.8, the top wall's at y 5.
+				Assert.True(p.x > -2.8f && p.x < 2.8f && p.y < 5f, "ball at " + p);
+			}
+			play.NoExceptions();
+		}
+	}
+
+	[Fact]
 	public void BrokenBrickLeavesItsPowerupForTheBallToCollect()
 	{
 		using (Play play = Level("Brick", 1)) {

@@ -4,5 +4,5 @@ using System;
 namespace AOT
 {
     [AttributeUsage(AttributeTargets.Method)]
-    public class MonoPInvokeCallbackAttribute : Attribute { public MonoPInvokeCallbackAttribute(Type type) { } }
+    public class MonoPInvokeCallbackAttribute : Attribute { }
 }

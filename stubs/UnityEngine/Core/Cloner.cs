@@ -15,7 +15,7 @@ namespace UnityEngine
         static readonly Dictionary<Type, bool> structHasRefs = new Dictionary<Type, bool>();
         static readonly Dictionary<Type, bool> deepClasses = new Dictionary<Type, bool>();
 
-        internal static Object Instantiate(Object original, Transform parent, bool worldSpace, Vector3? position, Quaternion? rotation)
+        internal static Object Instantiate(Object original, Transform parent)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
@@ -31,8 +31,7 @@ namespace UnityEngine
             var rt = root.transformRef;
             rt.CopyLocal(st);
             if (parent != null) rt.Attach(parent, -1);
-            if (position.HasValue) { rt.rotation = rotation ?? Quaternion.identity; rt.position = position.Value; }
-            else if (parent == null || worldSpace) { rt.rotation = st.rotation; rt.position = st.position; }
+            else { rt.rotation = st.rotation; rt.position = st.position; }
             EngineLoop.UpdateActive(root);
             return (Object)map[original];
         }

@@ -12,8 +12,6 @@ namespace UnityEngine
 
         public GameObject gameObject => go;
         public Transform transform => go?.transformRef;
-        public string tag { get => go.tag; set => go.tag = value; }
-        public bool CompareTag(string t) => go.tag == t;
 
         internal override string GetName() => go?.name ?? "";
         internal override void SetName(string value) { if (go != null) go.name = value; }
@@ -24,14 +22,10 @@ namespace UnityEngine
         internal virtual void OnEngineDisable() { }
 
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
-        public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => go.GetComponentsInChildren<T>(includeInactive);
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) => go.GetComponentsInChildren(includeInactive, result);
         public T GetComponentInParent<T>(bool includeInactive = false) => go.GetComponentInParent<T>(includeInactive);
-        public void SendMessage(string methodName, object value = null) => go.SendMessage(methodName, value);
     }
 
     public class Behaviour : Component
@@ -72,12 +66,6 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine)
         {
             if (routine != null && ReferenceEquals(routine.owner, this)) routine.Stop();
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (var co in EngineLoop.coroutines)
-                if (ReferenceEquals(co.owner, this) && !co.done && co.root == routine) co.Stop();
         }
 
         public void StopAllCoroutines() => Coroutines.StopAll(this);

@@ -13,7 +13,6 @@ namespace UnityEngine
         internal bool keepOnLoad;
         internal bool hiddenHolder;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, null) { }
 
         public GameObject(string name, params Type[] components)
@@ -44,7 +43,6 @@ namespace UnityEngine
         public bool activeInHierarchy => hierarchyActive;
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
-        public bool CompareTag(string t) => tag == t;
 
         public void SetActive(bool value)
         {
@@ -64,8 +62,7 @@ namespace UnityEngine
                 return transformRef;
             }
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var rt in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (rt != null && GetComponent(rt) == null) AddComponent(rt);
+                if (GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);
             var c = (Component)Activator.CreateInstance(type, true);
             c.go = this;
             components.Add(c);
@@ -84,13 +81,6 @@ namespace UnityEngine
         {
             foreach (var c in components) if (type.IsInstanceOfType(c)) return c;
             return null;
-        }
-
-        public T[] GetComponents<T>()
-        {
-            var list = new List<T>();
-            foreach (var c in components) if (c is T t) list.Add(t);
-            return list.ToArray();
         }
 
         public T GetComponentInChildren<T>(bool includeInactive = false) => FindInChildren<T>(this, includeInactive);
@@ -152,14 +142,6 @@ namespace UnityEngine
             foreach (var go in EngineLoop.objects)
                 if (!go.isDestroyed && go.hierarchyActive && go.tag == tag) return go;
             return null;
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var list = new List<GameObject>();
-            foreach (var go in EngineLoop.objects)
-                if (!go.isDestroyed && go.hierarchyActive && go.tag == tag) list.Add(go);
-            return list.ToArray();
         }
 
         // Active object by name, or by path "root/child/..." from an active root.

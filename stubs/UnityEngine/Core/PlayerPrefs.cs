@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.PlayerPrefs: int/float/string settings kept in playerprefs.json under persistentDataPath (written on every change).
+// Stand-in for UnityEngine.PlayerPrefs: int/string settings kept in playerprefs.json under persistentDataPath (written on every change).
 using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
@@ -10,7 +10,6 @@ namespace UnityEngine
         sealed class Store
         {
             public Dictionary<string, int> ints = new Dictionary<string, int>();
-            public Dictionary<string, float> floats = new Dictionary<string, float>();
             public Dictionary<string, string> strings = new Dictionary<string, string>();
         }
 
@@ -40,26 +39,15 @@ namespace UnityEngine
         static void Remove(Store s, string key)
         {
             s.ints.Remove(key);
-            s.floats.Remove(key);
             s.strings.Remove(key);
         }
 
         public static void SetInt(string key, int value) { var s = Data; Remove(s, key); s.ints[key] = value; Write(); }
-        public static void SetFloat(string key, float value) { var s = Data; Remove(s, key); s.floats[key] = value; Write(); }
         public static void SetString(string key, string value) { var s = Data; Remove(s, key); s.strings[key] = value ?? ""; Write(); }
 
         public static int GetInt(string key, int defaultValue = 0) => Data.ints.TryGetValue(key, out var v) ? v : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) => Data.floats.TryGetValue(key, out var v) ? v : defaultValue;
         public static string GetString(string key, string defaultValue = "") => Data.strings.TryGetValue(key, out var v) ? v : defaultValue;
 
-        public static bool HasKey(string key)
-        {
-            var s = Data;
-            return s.ints.ContainsKey(key) || s.floats.ContainsKey(key) || s.strings.ContainsKey(key);
-        }
-
-        public static void DeleteKey(string key) { Remove(Data, key); Write(); }
-        public static void DeleteAll() { var s = Data; s.ints.Clear(); s.floats.Clear(); s.strings.Clear(); Write(); }
         public static void Save() { var _ = Data; Write(); }
     }
 }

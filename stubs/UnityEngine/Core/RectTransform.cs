@@ -3,7 +3,7 @@ namespace UnityEngine
 {
     public sealed class RectTransform : Transform
     {
-        public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
+        public enum Edge { Right = 1, Top = 2, Bottom = 3 }
 
         Vector2 anchorMinValue = new Vector2(0.5f, 0.5f);
         Vector2 anchorMaxValue = new Vector2(0.5f, 0.5f);
@@ -13,9 +13,7 @@ namespace UnityEngine
 
         public Vector2 anchorMin { get => anchorMinValue; set { anchorMinValue = value; Invalidate(); } }
         public Vector2 anchorMax { get => anchorMaxValue; set { anchorMaxValue = value; Invalidate(); } }
-        public Vector2 anchoredPosition { get => anchoredPos; set { anchoredPos = value; Invalidate(); } }
         public Vector2 sizeDelta { get => sizeDeltaValue; set { sizeDeltaValue = value; Invalidate(); } }
-        public Vector2 pivot { get => pivotValue; set { pivotValue = value; Invalidate(); } }
 
         Rect ParentRect => parentRef is RectTransform p ? p.rect : new Rect(0, 0, 0, 0);
 

@@ -8,8 +8,6 @@ namespace UnityEngine.SceneManagement
     {
         public string name { get; internal set; }
         public int buildIndex { get; internal set; }
-        public bool isLoaded => IsValid();
-        public bool IsValid() => !string.IsNullOrEmpty(name);
     }
 
     public static class SceneManager

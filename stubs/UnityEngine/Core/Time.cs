@@ -10,14 +10,12 @@ namespace UnityEngine
         public static float time => (float)(inFixed ? fixedTimeD : timeD);
         public static float unscaledTime => (float)unscaledTimeD;
         public static float realtimeSinceStartup => (float)unscaledTimeD;
-        public static float fixedTime => (float)fixedTimeD;
         public static float timeSinceLevelLoad => (float)((inFixed ? fixedTimeD : timeD) - levelLoadTimeD);
         public static float deltaTime => inFixed ? fixedDeltaTime : frameDelta;
         public static float unscaledDeltaTime => frameUnscaledDelta;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
-        public static bool inFixedTimeStep => inFixed;
 
         internal static void BeginFrame(double seconds)
         {

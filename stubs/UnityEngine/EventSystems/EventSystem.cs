@@ -6,82 +6,37 @@ using UnityEngine.UI;
 namespace UnityEngine.EventSystems
 {
     public interface IEventSystemHandler { }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+    public interface IPointerClickHandler : IEventSystemHandler { }
 
-    public abstract class UIBehaviour : MonoBehaviour
-    {
-        public virtual bool IsActive() => isActiveAndEnabled;
-        public bool IsDestroyed() => this == null;
-    }
+    public abstract class UIBehaviour : MonoBehaviour { }
 
-    public abstract class BaseRaycaster : UIBehaviour
-    {
-        public virtual Camera eventCamera => null;
-        public virtual int sortOrderPriority => int.MinValue;
-        public virtual int renderOrderPriority => int.MinValue;
-    }
+    public abstract class BaseRaycaster : UIBehaviour { }
 
-    public abstract class AbstractEventData
-    {
-        protected bool m_Used;
-        public virtual bool used => m_Used;
-        public virtual void Use() { m_Used = true; }
-        public virtual void Reset() { m_Used = false; }
-    }
+    public abstract class AbstractEventData { }
 
     public class BaseEventData : AbstractEventData
     {
-        readonly EventSystem m_EventSystem;
-        public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-        public GameObject selectedObject
-        {
-            get => m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null;
-            set { if (m_EventSystem != null) m_EventSystem.SetSelectedGameObject(value); }
-        }
+        public BaseEventData(EventSystem eventSystem) { }
     }
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
-
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
-        public int pointerId { get; set; } = -1;
         public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
-        public Vector2 scrollDelta { get; set; }
-        public InputButton button { get; set; }
-        public int clickCount { get; set; }
-        public float clickTime { get; set; }
-        public bool eligibleForClick { get; set; }
-        public bool dragging { get; set; }
-        public bool useDragThreshold { get; set; } = true;
-        public GameObject pointerEnter { get; set; }
-        public GameObject pointerPress { get; set; }
-        public GameObject rawPointerPress { get; set; }
-        public GameObject pointerDrag { get; set; }
-        public RaycastResult pointerCurrentRaycast { get; set; }
-        public RaycastResult pointerPressRaycast { get; set; }
-        public List<GameObject> hovered = new List<GameObject>();
-        public bool IsPointerMoving() => delta.sqrMagnitude > 0f;
     }
 
     public struct RaycastResult
     {
         public GameObject gameObject;
         public BaseRaycaster module;
-        public float distance;
         public float index;
         public int depth;
-        public int sortingLayer;
         public int sortingOrder;
         public Vector3 worldPosition;
         public Vector3 worldNormal;
         public Vector2 screenPosition;
 
-        public bool isValid => gameObject != null;
-        public void Clear() { this = default; }
         public override string ToString() => "Name: " + (gameObject != null ? gameObject.name : "null") + "\nscreenPosition: " + screenPosition;
     }
 
@@ -93,8 +48,6 @@ namespace UnityEngine.EventSystems
         static readonly List<EventSystem> s_Enabled = new List<EventSystem>();
         static EventSystem s_Fallback, s_Current;
 
-        internal GameObject m_Selected;
-
         public static EventSystem current
         {
             get
@@ -105,14 +58,6 @@ namespace UnityEngine.EventSystems
             }
             set => s_Current = value;
         }
-
-        public bool sendNavigationEvents { get; set; } = true;
-        public int pixelDragThreshold { get; set; } = 10;
-        public GameObject firstSelectedGameObject { get; set; }
-        public GameObject currentSelectedGameObject => m_Selected;
-        public bool alreadySelecting => false;
-        public void SetSelectedGameObject(GameObject selected) { m_Selected = selected; }
-        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer) { m_Selected = selected; }
 
         internal override void OnEngineEnable() { s_Enabled.Remove(this); s_Enabled.Add(this); }
         internal override void OnEngineDisable() { s_Enabled.Remove(this); }

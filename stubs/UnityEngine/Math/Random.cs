@@ -46,28 +46,12 @@ namespace UnityEngine
             return (1f - t) * minInclusive + t * maxInclusive;
         }
 
-        public static int Range(int minInclusive, int maxExclusive)
-        {
-            if (minInclusive < maxExclusive) return (int)(minInclusive + Next() % (uint)((long)maxExclusive - minInclusive));
-            if (minInclusive > maxExclusive) return (int)(minInclusive - Next() % (uint)((long)minInclusive - maxExclusive));
-            return minInclusive;
-        }
-
         public static Vector2 insideUnitCircle
         {
             get
             {
                 float a = value * 2f * Mathf.PI, r = (float)Math.Sqrt(value);
                 return new Vector2(r * (float)Math.Cos(a), r * (float)Math.Sin(a));
-            }
-        }
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                float z = Range(-1f, 1f), a = value * 2f * Mathf.PI, r = (float)Math.Sqrt(1f - z * z);
-                return new Vector3(r * (float)Math.Cos(a), r * (float)Math.Sin(a), z);
             }
         }
     }

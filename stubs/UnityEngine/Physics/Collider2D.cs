@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Collider2D, CircleCollider2D and BoxCollider2D: world-space circles and rotated boxes.
+// Stand-in for UnityEngine's Collider2D, CircleCollider2D, BoxCollider2D and PhysicsMaterial2D: world-space circles and rotated boxes.
 using System;
 
 namespace UnityEngine
@@ -7,6 +7,7 @@ namespace UnityEngine
     {
         public bool isTrigger;
         public Vector2 offset;
+        public PhysicsMaterial2D sharedMaterial;
 
         public Rigidbody2D attachedRigidbody => go?.GetComponentInParent<Rigidbody2D>(true);
 
@@ -23,12 +24,16 @@ namespace UnityEngine
         // pointA lies on this collider, pointB on the other; the normal points from A toward B.
         public ColliderDistance2D Distance(Collider2D collider) => Shape2D.Distance(GetShape(), collider.GetShape());
 
-        public bool OverlapPoint(Vector2 point) => GetShape().PointDistance(point, out _, out _) <= 0f;
 
         internal virtual Shape2D GetShape() => default;
 
         internal override void OnEngineEnable() => Physics2D.Register(this);
         internal override void OnEngineDisable() => Physics2D.Unregister(this);
+    }
+
+    public class PhysicsMaterial2D : Object
+    {
+        public float bounciness;
     }
 
     public class CircleCollider2D : Collider2D
@@ -250,7 +255,12 @@ namespace UnityEngine
                     }
                 }
             }
-            if (best == float.MaxValue || best > maxDist) return false;
+            if (best == float.MaxValue || best > maxDist)
+            {
+                // A sweep that ends touching the shape (as a body kept apart from it does) hits it there.
+                if (float.IsInfinity(maxDist) || PointDistance(o + dir * maxDist, out _, out bestN) - rad > Eps) return false;
+                best = maxDist;
+            }
             t = Math.Max(best, 0f);
             normal = bestN;
             point = o + dir * t - bestN * rad;

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Physics2D: gravity, the fixed step (integration, trigger and collision messages) and shape queries.
+// Stand-in for UnityEngine's Physics2D: gravity, the fixed step (integration, solid contacts kept apart, trigger and collision messages) and shape queries.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -9,7 +9,6 @@ namespace UnityEngine
     {
         public const int IgnoreRaycastLayer = 1 << 2;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = ~0;
 
         public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
         public static bool queriesHitTriggers { get; set; } = true;
@@ -52,14 +51,6 @@ namespace UnityEngine
 
         // ---------------------------------------------------------------- queries
 
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers)
-        {
-            Collider2D best = null;
-            foreach (var c in colliders)
-                if (QueryCandidate(c, layerMask) && c.GetShape().PointDistance(point, out _, out _) <= 0f) best = LowerZ(best, c);
-            return best;
-        }
-
         // When several colliders overlap, the one with the lowest z (as Unity documents).
         public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask = DefaultRaycastLayers)
         {
@@ -80,14 +71,6 @@ namespace UnityEngine
             return n;
         }
 
-        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = DefaultRaycastLayers)
-        {
-            var list = new List<Collider2D>();
-            foreach (var c in colliders)
-                if (OverlapsCircle(c, point, radius, layerMask)) list.Add(c);
-            return list.ToArray();
-        }
-
         static bool OverlapsCircle(Collider2D c, Vector2 point, float radius, int layerMask)
         {
             if (!QueryCandidate(c, layerMask)) return false;
@@ -98,15 +81,6 @@ namespace UnityEngine
 
         static Collider2D LowerZ(Collider2D best, Collider2D c)
             => best == null || c.transform.position.z < best.transform.position.z ? c : best;
-
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-            => CircleCast(origin, 0f, direction, distance, layerMask);
-
-        public static RaycastHit2D CircleCast(Vector2 origin, float radius, Vector2 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-        {
-            Cast(origin, radius, direction, distance, layerMask);
-            return castHits.Count > 0 ? castHits[0] : default;
-        }
 
         // Hits sorted by distance. Normals point from the hit surface toward the caster; a cast that
         // starts overlapping a collider reports distance 0 and the normal opposite the direction.
@@ -241,12 +215,53 @@ namespace UnityEngine
                     events.Add(new Message { target = p.b, name = "OnCollisionEnter2D", arg = MakeCollision(p.b, p.a) });
                 }
             }
+            Separate();
             // Handlers may switch colliders off or destroy them; the list is fixed before sending.
             foreach (var m in events)
                 if (m.target) m.target.gameObject.SendMessage(m.name, m.arg);
             events.Clear();
             return true;
         }
+
+        // A dynamic body is kept out of the solid colliders it moves into: set back to touching, each dynamic
+        // body of the pair by its share of the inverse masses (static and kinematic ones do not move), and two
+        // dynamic bodies exchange speed along the normal, with the larger bounciness of their colliders'
+        // materials. A body that is still (or moving away) is left where it is. Three passes, as the engine's
+        // default position iterations.
+        static void Separate()
+        {
+            int n = stepColliders.Count;
+            for (int pass = 0; pass < 3; pass++)
+                for (int i = 0; i < n; i++)
+                {
+                    var bi = stepOwners[i];
+                    var ci = stepColliders[i];
+                    if (bi == null || bi.bodyType != RigidbodyType2D.Dynamic || ci.isTrigger) continue;
+                    for (int j = 0; j < n; j++)
+                    {
+                        var bj = stepOwners[j];
+                        var cj = stepColliders[j];
+                        bool dynamic = bj != null && bj.bodyType == RigidbodyType2D.Dynamic;
+                        if (j == i || (dynamic && j < i) || ReferenceEquals(bi, bj) || cj.isTrigger) continue;
+                        var si = ci.GetShape();
+                        var sj = cj.GetShape();
+                        if (!si.BoundsOverlap(sj, 0f)) continue;
+                        var d = Shape2D.Distance(si, sj);
+                        float closing = Vector2.Dot(bi.velocity - (dynamic ? bj.velocity : Vector2.zero), d.normal);
+                        if (d.distance >= 0f || closing <= 0f) continue;
+                        float wi = 1f / bi.Mass, wj = dynamic ? 1f / bj.Mass : 0f;
+                        bi.position += d.normal * (d.distance * wi / (wi + wj));
+                        if (!dynamic) continue;
+                        bj.position -= d.normal * (d.distance * wj / (wi + wj));
+                        float e = Math.Max(Bounciness(ci), Bounciness(cj));
+                        var impulse = d.normal * ((1f + e) * closing / (wi + wj));
+                        bi.velocity -= impulse * wi;
+                        bj.velocity += impulse * wj;
+                    }
+                }
+        }
+
+        static float Bounciness(Collider2D c) => c.sharedMaterial != null ? c.sharedMaterial.bounciness : 0f;
 
         struct Message
         {

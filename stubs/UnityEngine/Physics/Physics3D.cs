@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's 3D physics (Physics, Rigidbody, ForceMode, Collider, SphereCollider, BoxCollider): bodies integrate velocity only.
+// Stand-in for UnityEngine's 3D physics (Physics, Rigidbody, ForceMode, Collider): bodies integrate velocity only.
 using System;
 using System.Collections.Generic;
 
@@ -47,18 +47,6 @@ namespace UnityEngine
 
         public void MovePosition(Vector3 p) { movePosition = p; hasMovePosition = true; }
 
-        public void AddForce(Vector3 f, ForceMode mode = ForceMode.Force)
-        {
-            switch (mode)
-            {
-                case ForceMode.Force: force += f / Mass; break;
-                case ForceMode.Acceleration: force += f; break;
-                case ForceMode.Impulse: velocity += f / Mass; break;
-                default: velocity += f; break;
-            }
-            sleeping = false;
-        }
-
         public void AddTorque(Vector3 t, ForceMode mode = ForceMode.Force)
         {
             switch (mode)
@@ -73,7 +61,6 @@ namespace UnityEngine
 
         public void Sleep() => sleeping = true;
         public void WakeUp() => sleeping = false;
-        public bool IsSleeping() => sleeping;
 
         float Mass => mass > 1e-6f ? mass : 1e-6f;
 
@@ -100,20 +87,5 @@ namespace UnityEngine
 
     public class Collider : Component
     {
-        public bool enabled = true;
-        public bool isTrigger;
-        public Rigidbody attachedRigidbody => go?.GetComponentInParent<Rigidbody>(true);
-    }
-
-    public class SphereCollider : Collider
-    {
-        public Vector3 center;
-        public float radius = 0.5f;
-    }
-
-    public class BoxCollider : Collider
-    {
-        public Vector3 center;
-        public Vector3 size = Vector3.one;
     }
 }

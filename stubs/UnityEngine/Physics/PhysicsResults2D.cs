@@ -9,10 +9,7 @@ namespace UnityEngine
         public Vector2 centroid { get; set; }
         public float distance { get; set; }
         public float fraction { get; set; }
-        public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody2D rigidbody => collider != null ? collider.attachedRigidbody : null;
 
-        public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 
     public struct ColliderDistance2D
@@ -34,6 +31,5 @@ namespace UnityEngine
         public Rigidbody2D otherRigidbody { get; internal set; }
         public Vector2 relativeVelocity { get; internal set; }
         public GameObject gameObject => collider != null ? collider.gameObject : null;
-        public Transform transform => collider != null ? collider.transform : null;
     }
 }

@@ -54,13 +54,6 @@ namespace UnityEngine
         public void MovePosition(Vector2 p) { movePosition = p; hasMovePosition = true; sleeping = false; }
         public void MoveRotation(float angle) { moveRotation = angle; hasMoveRotation = true; sleeping = false; }
 
-        public void AddForce(Vector2 f, ForceMode2D mode = ForceMode2D.Force)
-        {
-            if (bodyType != RigidbodyType2D.Dynamic) return;
-            if (mode == ForceMode2D.Impulse) linearVelocity += f / Mass; else force += f;
-            sleeping = false;
-        }
-
         public void AddTorque(float t, ForceMode2D mode = ForceMode2D.Force)
         {
             if (bodyType != RigidbodyType2D.Dynamic) return;
@@ -70,10 +63,8 @@ namespace UnityEngine
 
         public void Sleep() => sleeping = true;
         public void WakeUp() => sleeping = false;
-        public bool IsSleeping() => sleeping;
-        public bool IsAwake() => !sleeping;
 
-        float Mass => mass > 1e-6f ? mass : 1e-6f;
+        internal float Mass => mass > 1e-6f ? mass : 1e-6f;
 
         internal override void OnEngineEnable() => Physics2D.Register(this);
         internal override void OnEngineDisable() => Physics2D.Unregister(this);

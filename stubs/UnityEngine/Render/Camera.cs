@@ -4,8 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-
     // View space: x right, y up, z along the camera's forward (depth). Viewport (0,0) bottom-left to (1,1) top-right.
     public sealed class Camera : Behaviour
     {
@@ -17,16 +15,11 @@ namespace UnityEngine
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
         public Color backgroundColor { get; set; } = new Color(0.1921569f, 0.3019608f, 0.4745098f, 0f);
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-        public int cullingMask { get; set; } = -1;
-        public float depth { get; set; }
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
 
         public float aspect { get => m_Aspect > 0f ? m_Aspect : (float)pixelWidth / pixelHeight; set => m_Aspect = value; }
-        public void ResetAspect() { m_Aspect = -1f; }
         public int pixelWidth => Math.Max(1, (int)(Screen.width * rect.width));
         public int pixelHeight => Math.Max(1, (int)(Screen.height * rect.height));
-        public Rect pixelRect => new Rect(rect.x * Screen.width, rect.y * Screen.height, pixelWidth, pixelHeight);
 
         // First (in creation order) enabled camera on an active object tagged "MainCamera".
         public static Camera main
@@ -37,15 +30,12 @@ namespace UnityEngine
                 return null;
             }
         }
-        public static Camera[] allCameras => Array.FindAll(FindObjectsOfType<Camera>(), c => c.enabled);
-        public static int allCamerasCount => allCameras.Length;
 
         Vector3 Pos => transform.position;
         Quaternion Rot => transform.rotation;
         float TanHalf => (float)Math.Tan(fieldOfView * Mathf.Deg2Rad * 0.5f);
 
         public Matrix4x4 worldToCameraMatrix => Matrix4x4.Scale(new Vector3(1, 1, -1)) * Matrix4x4.TRS(Pos, Rot, Vector3.one).inverse;
-        public Matrix4x4 cameraToWorldMatrix => worldToCameraMatrix.inverse;
         public Matrix4x4 projectionMatrix
         {
             get
@@ -80,7 +70,6 @@ namespace UnityEngine
         public Vector3 ScreenToViewportPoint(Vector3 p) => new Vector3((p.x - rect.x * Screen.width) / pixelWidth, (p.y - rect.y * Screen.height) / pixelHeight, p.z);
 
         public Vector3 WorldToScreenPoint(Vector3 position) => ViewportToScreenPoint(WorldToViewportPoint(position));
-        public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
 
         // The ray starts on the near plane; perspective rays point away from the camera position.
         public Ray ViewportPointToRay(Vector3 position)
@@ -104,8 +93,6 @@ namespace UnityEngine
             return planes;
         }
 
-        public static void CalculateFrustumPlanes(Camera camera, Plane[] planes) => CalculateFrustumPlanes(camera.projectionMatrix * camera.worldToCameraMatrix, planes);
-
         public static void CalculateFrustumPlanes(Matrix4x4 m, Plane[] planes)
         {
             Vector4 r0 = m.GetRow(0), r1 = m.GetRow(1), r2 = m.GetRow(2), r3 = m.GetRow(3);
@@ -123,18 +110,6 @@ namespace UnityEngine
             float len = n.magnitude;
             return new Plane(n, v.w / len);
         }
-
-        public static bool TestPlanesAABB(Plane[] planes, Bounds bounds)
-        {
-            Vector3 c = bounds.center, e = bounds.extents;
-            foreach (var p in planes)
-            {
-                Vector3 n = p.normal;
-                float r = e.x * Math.Abs(n.x) + e.y * Math.Abs(n.y) + e.z * Math.Abs(n.z);
-                if (p.GetDistanceToPoint(c) + r < 0f) return false;
-            }
-            return true;
-        }
     }
 
     public struct BoundingSphere
@@ -142,23 +117,16 @@ namespace UnityEngine
         public Vector3 position;
         public float radius;
         public BoundingSphere(Vector3 pos, float rad) { position = pos; radius = rad; }
-        public BoundingSphere(Vector4 packedSphere) { position = new Vector3(packedSphere.x, packedSphere.y, packedSphere.z); radius = packedSphere.w; }
     }
 
     public struct CullingGroupEvent
     {
-        int m_Index;
         bool m_IsVisible, m_WasVisible;
 
-        internal CullingGroupEvent(int index, bool wasVisible, bool isVisible) { m_Index = index; m_WasVisible = wasVisible; m_IsVisible = isVisible; }
+        internal CullingGroupEvent(bool wasVisible, bool isVisible) { m_WasVisible = wasVisible; m_IsVisible = isVisible; }
 
-        public int index => m_Index;
-        public bool isVisible => m_IsVisible;
-        public bool wasVisible => m_WasVisible;
         public bool hasBecomeVisible => m_IsVisible && !m_WasVisible;
         public bool hasBecomeInvisible => !m_IsVisible && m_WasVisible;
-        public int currentDistance => 0;
-        public int previousDistance => 0;
     }
 
     // Spheres start invisible; each frame (EngineLoop calls UpdateAllGroups after LateUpdate) they are tested
@@ -202,15 +170,6 @@ namespace UnityEngine
             m_Count = count;
         }
 
-        public bool IsVisible(int index) => index >= 0 && index < m_Count && m_Visible[index];
-
-        public int QueryIndices(bool visible, int[] result, int firstIndex)
-        {
-            int n = 0;
-            for (int i = firstIndex; i < m_Count && n < result.Length; i++) if (m_Visible[i] == visible) result[n++] = i;
-            return n;
-        }
-
         internal static void UpdateAllGroups()
         {
             foreach (var g in s_Groups.ToArray()) g.Update();
@@ -230,7 +189,7 @@ namespace UnityEngine
                 bool was = m_Visible[i];
                 if (vis == was) continue;
                 m_Visible[i] = vis;
-                onStateChanged?.Invoke(new CullingGroupEvent(i, was, vis));
+                onStateChanged?.Invoke(new CullingGroupEvent(was, vis));
                 if (m_Disposed || m_Spheres == null) return;
             }
         }

@@ -5,20 +5,14 @@ namespace UnityEngine
 {
     public class Shader : Object
     {
-        public static Shader Find(string name) => new Shader { name = name };
     }
 
     public class Texture : Object
     {
-        internal int m_Width, m_Height;
-        protected Texture() { }
-        public virtual int width { get => m_Width; set => m_Width = value; }
-        public virtual int height { get => m_Height; set => m_Height = value; }
     }
 
     public class Texture2D : Texture
     {
-        public Texture2D(int width, int height) { m_Width = width; m_Height = height; }
     }
 
     public class Material : Object
@@ -34,7 +28,6 @@ namespace UnityEngine
             shader = source.shader; color = source.color; mainTexture = source.mainTexture; renderQueue = source.renderQueue;
             name = source.name;
         }
-        public void CopyPropertiesFromMaterial(Material m) { color = m.color; mainTexture = m.mainTexture; }
     }
 
     // A placeholder sprite (new Sprite()) is 100x100 pixels at 100 pixels per unit, pivot in the centre.
@@ -47,13 +40,6 @@ namespace UnityEngine
 
         public Sprite() { name = "Sprite"; }
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => new Sprite
-        {
-            texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
-            pixelsPerUnit = pixelsPerUnit, name = texture != null ? texture.name : "Sprite"
-        };
-
         public Bounds bounds
         {
             get
@@ -63,7 +49,6 @@ namespace UnityEngine
                 return new Bounds(centre, size);
             }
         }
-        public Rect textureRect => rect;
     }
 
     public class Renderer : Component
@@ -72,12 +57,7 @@ namespace UnityEngine
         internal int m_InstancedFor; // instance id of the renderer that owns m_SharedMaterial as its own copy
 
         public bool enabled { get; set; } = true;
-        public bool isVisible => enabled && gameObject != null && gameObject.activeInHierarchy;
         public string sortingLayerName { get; set; } = "Default";
-        public int sortingLayerID { get; set; }
-        public int sortingOrder { get; set; }
-
-        public Material sharedMaterial { get => m_SharedMaterial; set { m_SharedMaterial = value; m_InstancedFor = 0; } }
 
         // As in Unity, reading material gives this renderer its own copy of the shared material.
         public Material material
@@ -93,8 +73,6 @@ namespace UnityEngine
             }
             set { m_SharedMaterial = value; m_InstancedFor = GetInstanceID(); }
         }
-        public Material[] sharedMaterials { get => new[] { m_SharedMaterial }; set => sharedMaterial = value != null && value.Length > 0 ? value[0] : null; }
-        public Material[] materials { get => new[] { material }; set => material = value != null && value.Length > 0 ? value[0] : null; }
 
         internal virtual Bounds LocalBounds => new Bounds(Vector3.zero, Vector3.one);
 
@@ -119,14 +97,12 @@ namespace UnityEngine
 
     public class MeshRenderer : Renderer { }
 
-    public enum SpriteDrawMode { Simple = 0, Sliced = 1, Tiled = 2 }
+    public enum SpriteDrawMode { Simple = 0 }
 
     public sealed class SpriteRenderer : Renderer
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
         public SpriteDrawMode drawMode { get; set; }
         public Vector2 size { get; set; } = Vector2.one;
 
@@ -159,16 +135,6 @@ namespace UnityEngine
         internal Gradient m_Gradient = new Gradient();
 
         public Gradient colorGradient { get => LineColors.Copy(m_Gradient); set => m_Gradient = value == null ? new Gradient() : LineColors.Copy(value); }
-        public Color startColor { get => m_Gradient.Evaluate(0f); set => m_Gradient = LineColors.Ends(value, endColor); }
-        public Color endColor { get => m_Gradient.Evaluate(1f); set => m_Gradient = LineColors.Ends(startColor, value); }
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
-        public float time { get; set; } = 5f;
-        public float minVertexDistance { get; set; } = 0.1f;
-        public bool emitting { get; set; } = true;
-        public bool autodestruct { get; set; }
-        public int positionCount => 0;
         public void Clear() { }
     }
 
@@ -180,11 +146,7 @@ namespace UnityEngine
         public Gradient colorGradient { get => LineColors.Copy(m_Gradient); set => m_Gradient = value == null ? new Gradient() : LineColors.Copy(value); }
         public Color startColor { get => m_Gradient.Evaluate(0f); set => m_Gradient = LineColors.Ends(value, endColor); }
         public Color endColor { get => m_Gradient.Evaluate(1f); set => m_Gradient = LineColors.Ends(startColor, value); }
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
         public bool useWorldSpace { get; set; } = true;
-        public bool loop { get; set; }
 
         public int positionCount
         {
@@ -194,8 +156,6 @@ namespace UnityEngine
 
         public void SetPosition(int index, Vector3 position) { m_Positions[index] = position; }
         public Vector3 GetPosition(int index) => m_Positions[index];
-        public void SetPositions(Vector3[] positions) { int n = Math.Min(positions.Length, m_Positions.Length); Array.Copy(positions, m_Positions, n); }
-        public int GetPositions(Vector3[] positions) { int n = Math.Min(positions.Length, m_Positions.Length); Array.Copy(m_Positions, positions, n); return n; }
 
         internal override Bounds WorldBounds
         {

@@ -22,8 +22,6 @@ public class Amplitude
         Debug.Log("Amplitude: init " + apiKey);
     }
 
-    public void logEvent(string evt) => logEvent(evt, null);
-
     public void logEvent(string evt, IDictionary<string, object> properties)
     {
         var copy = properties != null ? new Dictionary<string, object>(properties) : new Dictionary<string, object>();

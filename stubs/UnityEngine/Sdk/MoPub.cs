@@ -5,7 +5,7 @@ using UnityEngine;
 
 public static class MoPub
 {
-    public enum AdPosition { TopLeft, TopCenter, TopRight, Centered, BottomLeft, BottomCenter, BottomRight }
+    public enum AdPosition { TopCenter, BottomCenter }
 
     public class MediationSetting : Dictionary<string, object> { }
 

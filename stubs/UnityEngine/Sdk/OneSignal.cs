@@ -4,8 +4,8 @@ using UnityEngine;
 
 public static class OneSignal
 {
-    public enum LOG_LEVEL { NONE, FATAL, ERROR, WARN, INFO, DEBUG, VERBOSE }
-    public enum OSInFocusDisplayOption { None, InAppAlert, Notification }
+    public enum LOG_LEVEL { FATAL, ERROR }
+    public enum OSInFocusDisplayOption { InAppAlert, Notification }
 
     public delegate void NotificationOpened(OSNotificationOpenedResult result);
 
@@ -92,8 +92,6 @@ public class OSNotification
 
 public class OSNotificationPayload
 {
-    public string notificationID;
-    public string title;
     public string body;
     public Dictionary<string, object> additionalData;
 }

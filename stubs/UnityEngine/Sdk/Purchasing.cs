@@ -5,10 +5,10 @@ using Newtonsoft.Json;
 
 namespace UnityEngine.Purchasing
 {
-    public enum ProductType { Consumable, NonConsumable, Subscription }
-    public enum PurchaseProcessingResult { Complete, Pending }
-    public enum PurchaseFailureReason { PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid, UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown }
-    public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
+    public enum ProductType { NonConsumable }
+    public enum PurchaseProcessingResult { Complete }
+    public enum PurchaseFailureReason { ProductUnavailable, PaymentDeclined, DuplicateTransaction }
+    public enum InitializationFailureReason { }
 
     public interface IStoreListener
     {
@@ -22,8 +22,6 @@ namespace UnityEngine.Purchasing
     {
         ProductCollection products { get; }
         void InitiatePurchase(Product product);
-        void InitiatePurchase(string productId);
-        void ConfirmPendingPurchase(Product product);
     }
 
     public interface IStoreExtension { }
@@ -75,16 +73,13 @@ namespace UnityEngine.Purchasing
         public bool availableToPurchase { get; internal set; }
         public string transactionID { get; internal set; }
         public string receipt { get; internal set; }
-        public bool hasReceipt => !string.IsNullOrEmpty(receipt);
     }
 
     public class ProductCollection
     {
         readonly List<Product> list;
         internal ProductCollection(List<Product> products) { list = products; }
-        public Product[] all => list.ToArray();
         public Product WithID(string id) => list.Find(p => p.definition.id == id);
-        public Product WithStoreSpecificID(string id) => list.Find(p => p.definition.storeSpecificId == id);
     }
 
     public class PurchaseEventArgs
@@ -133,8 +128,6 @@ namespace UnityEngine.Purchasing
 
             public Store(IStoreListener listener, ProductCollection products) { this.listener = listener; this.products = products; }
 
-            public void InitiatePurchase(string productId) => InitiatePurchase(products.WithID(productId));
-
             public void InitiatePurchase(Product product)
             {
                 string id = product?.definition.id ?? "";
@@ -155,8 +148,6 @@ namespace UnityEngine.Purchasing
                     listener.ProcessPurchase(new PurchaseEventArgs(product));
                 });
             }
-
-            public void ConfirmPendingPurchase(Product product) { }
 
             public T GetExtension<T>() where T : IStoreExtension => this is T t ? t : default;
 

@@ -1,16 +1,4 @@
-// Stand-in for the ZPlayerPrefs plugin (encrypted PlayerPrefs): the same members, handed on to PlayerPrefs unencrypted.
-using UnityEngine;
-
+// Stand-in for the ZPlayerPrefs plugin (encrypted PlayerPrefs): src only aliases the type, so it has no members.
 public static class ZPlayerPrefs
 {
-    public static void SetInt(string key, int value) => PlayerPrefs.SetInt(key, value);
-    public static void SetFloat(string key, float value) => PlayerPrefs.SetFloat(key, value);
-    public static void SetString(string key, string value) => PlayerPrefs.SetString(key, value);
-    public static int GetInt(string key, int defaultValue = 0) => PlayerPrefs.GetInt(key, defaultValue);
-    public static float GetFloat(string key, float defaultValue = 0f) => PlayerPrefs.GetFloat(key, defaultValue);
-    public static string GetString(string key, string defaultValue = "") => PlayerPrefs.GetString(key, defaultValue);
-    public static bool HasKey(string key) => PlayerPrefs.HasKey(key);
-    public static void DeleteKey(string key) => PlayerPrefs.DeleteKey(key);
-    public static void DeleteAll() => PlayerPrefs.DeleteAll();
-    public static void Save() => PlayerPrefs.Save();
 }
