@@ -414,6 +414,7 @@ public class GameModeLevelSelectController : MonoBehaviour {
 
 		// Set before the fade starts so repeated back presses during the 0.3 s fade are ignored.
 		hiding = true; // multiple backbutton presses could queue up
+		gameUnlockView.gameObject.Deactivate(); // an open offer goes with the list
 		StartCoroutine(Anim.fadeOut(gameObject, 0.3f, 0, Anim.Modes.EaseInOut, delegate
 		{
 			// callback

@@ -134,6 +134,7 @@ public class MenuTests
 			string modes = play.Do("key escape\nwait 1\nshow");
 			Assert.Contains("text TotalCounter: ", modes);
 			Assert.DoesNotContain("WatchVideo", modes);
+			Assert.DoesNotContain("WatchVideo", play.Do("press Star\nwait 1\nshow"));
 			play.NoExceptions();
 		}
 	}
