@@ -125,6 +125,7 @@ public static partial class SceneBuilders {
 	static void BuildIAPOffers(AlertDialog dialog, Button opener) {
 		Transform panel = dialog.dialogTransform;
 		Text result = UiKit.Label(panel, "IAPResult", "", 0, -310);
+		opener.onClick.AddListener(() => result.text = "");
 		float y = 280;
 		foreach (IAPItem item in System.Enum.GetValues(typeof(IAPItem))) {
 			Button buy = UiKit.Button(panel, "Buy" + item, 0, y, () => {
@@ -135,7 +136,7 @@ public static partial class SceneBuilders {
 					() => { duplicate = true; result.text = item + " IS OWNED ALREADY"; });
 			}, 600, 110);
 			Text price = UiKit.Label(buy.transform, "Price" + item, "", 0, 0, 400);
-			opener.onClick.AddListener(() => { price.text = IAPController.instance.GetLocalizedPriceString(item); result.text = ""; });
+			opener.onClick.AddListener(() => price.text = IAPController.instance.GetLocalizedPriceString(item));
 			y -= 120;
 		}
 		UiKit.Button(panel, "Restore", 0, y, () => {

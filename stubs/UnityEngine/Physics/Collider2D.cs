@@ -24,7 +24,6 @@ namespace UnityEngine
         // pointA lies on this collider, pointB on the other; the normal points from A toward B.
         public ColliderDistance2D Distance(Collider2D collider) => Shape2D.Distance(GetShape(), collider.GetShape());
 
-
         internal virtual Shape2D GetShape() => default;
 
         internal override void OnEngineEnable() => Physics2D.Register(this);

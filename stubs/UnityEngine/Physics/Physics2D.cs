@@ -237,13 +237,13 @@ namespace UnityEngine
                     var bi = stepOwners[i];
                     var ci = stepColliders[i];
                     if (bi == null || bi.bodyType != RigidbodyType2D.Dynamic || ci.isTrigger) continue;
+                    var si = ci.GetShape(); // only bi's moves below change it
                     for (int j = 0; j < n; j++)
                     {
                         var bj = stepOwners[j];
                         var cj = stepColliders[j];
                         bool dynamic = bj != null && bj.bodyType == RigidbodyType2D.Dynamic;
                         if (j == i || (dynamic && j < i) || ReferenceEquals(bi, bj) || cj.isTrigger) continue;
-                        var si = ci.GetShape();
                         var sj = cj.GetShape();
                         if (!si.BoundsOverlap(sj, 0f)) continue;
                         var d = Shape2D.Distance(si, sj);
@@ -251,6 +251,7 @@ namespace UnityEngine
                         if (d.distance >= 0f || closing <= 0f) continue;
                         float wi = 1f / bi.Mass, wj = dynamic ? 1f / bj.Mass : 0f;
                         bi.position += d.normal * (d.distance * wi / (wi + wj));
+                        si = ci.GetShape();
                         if (!dynamic) continue;
                         bj.position -= d.normal * (d.distance * wj / (wi + wj));
                         float e = Math.Max(Bounciness(ci), Bounciness(cj));
