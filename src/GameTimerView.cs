@@ -305,8 +305,7 @@ public class GameTimerView : MonoBehaviour
 				break;
 			default:
 				{
-					// Negative deltas still get a "+" prefix, so -30 reads "+-30".
-					string text = "+" + Mathf.RoundToInt(delta).ToString();
+					string text = ((intDelta > 0) ? "+" : "") + Mathf.RoundToInt(delta).ToString();
 					this.spawnDeltaEffect(text, fromPos);
 				}
 				break;
@@ -558,7 +557,7 @@ public class GameTimerView : MonoBehaviour
 			this.stopCollecting();
 		}
 
-		// Update display text
-		this.score.text = Formatter.commaSep(Mathf.RoundToInt(this.displayScore));
+		// Update display
+		this.assignSpriteScore(Mathf.RoundToInt(this.displayScore));
 	}
 }

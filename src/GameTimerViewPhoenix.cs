@@ -37,10 +37,25 @@ public class GameTimerViewPhoenix : MonoBehaviour
 	public Anim.Modes animModeRaise = Anim.Modes.EaseOut;
 	public Anim.Modes animModeLower = Anim.Modes.EaseIn;
 	private float sliderPos = 0f;
+	private bool defaultLayoutKept = false;				// Has the 3 fireball layout been kept below?
+	private float sliderHeightMax_3Ball;
+	private Vector3 iconPosMin_3Ball;
+	private Vector2 pip1AnchorMin_3Ball;
+	private Vector2 pip1AnchorMax_3Ball;
 	
 	// Assign the number of fireball steps and reorient size per the given number
 	public void configureSteps(int newSteps)
 	{
+		// Keep the default (3 fireball) layout before a smaller one overwrites it
+		if (!this.defaultLayoutKept)
+		{
+			this.defaultLayoutKept = true;
+			this.sliderHeightMax_3Ball = this.sliderHeightMax;
+			this.iconPosMin_3Ball = this.iconPosMin;
+			this.pip1AnchorMin_3Ball = this.pip1.anchorMin;
+			this.pip1AnchorMax_3Ball = this.pip1.anchorMax;
+		}
+
 		// Do different things depending on desired step amount
 		if (newSteps <= 1)
 		{
@@ -74,6 +89,21 @@ public class GameTimerViewPhoenix : MonoBehaviour
 			// Resize object
 			this.outerParent.sizeDelta = new Vector2(this.stepWidth.y, this.stepHeight.y);
 		}
+		else
+		{
+			// Show both
+			this.pip1.gameObject.Activate();
+			this.pip2.gameObject.Activate();
+			this.pip1.anchorMin = this.pip1AnchorMin_3Ball;
+			this.pip1.anchorMax = this.pip1AnchorMax_3Ball;
+
+			// Assign slider stats
+			this.sliderHeightMax = this.sliderHeightMax_3Ball;
+			this.iconPosMin = this.iconPosMin_3Ball;
+
+			// Resize object
+			this.outerParent.sizeDelta = new Vector2(this.stepWidth.z, this.stepHeight.z);
+		}
 		
 		// Reset slider position to zero
 		this.setSlidersToPos(0f);
@@ -82,7 +112,8 @@ public class GameTimerViewPhoenix : MonoBehaviour
 	// Signals
 	public void reset()
 	{
-		// Reset power meter slider position
+		// Stop a running setPower animation, then reset power meter slider position
+		this.StopAllCoroutines();
 		this.setSlidersToPos(0f);
 
 		// Reset transient slider visuals

@@ -207,13 +207,12 @@ public class GameTimerViewRebound : MonoBehaviour
 			// Animate scale in
 			const float bounceTime = 0.666f;
 			Anim.Modes bounceMode = Anim.Modes.Spring;
-			// Scales in from 0 with a spring; the non-animated path below sets the miss scale
-			// instead of the hit scale.
+			// Scales in from 0 with a spring
 			StartCoroutine(Anim.scale(parent.transform, 0f, this.ballScaleHit, bounceTime, 0f, bounceMode));
 		}
 		else
 		{
-			parent.transform.localScale = Vector3.one * this.ballScaleMiss;
+			parent.transform.localScale = Vector3.one * this.ballScaleHit;
 		}
 		imgL.color = Colors.alpha(imgL.color, 1f);
 		imgR.color = Colors.alpha(imgR.color, 1f);
@@ -228,8 +227,8 @@ public class GameTimerViewRebound : MonoBehaviour
 	{
 		if (goalPlayer)
 		{
-			// Slots outside the current color count are ignored rather than throwing.
-			if (slot < this.scoreCountPlayer.Length)
+			// Slots outside the current color count or the target objects are ignored rather than throwing.
+			if ((slot < this.scoreCountPlayer.Length) && (slot < this.scoreTargetPlayer.Length))
 			{
 				this.scoreCountPlayer[slot] = 1;
 				this.setHit(this.scoreTargetPlayer[slot], this.scoreTargetPlayerLeft[slot], this.scoreTargetPlayerRight[slot], animated, newColor);
@@ -237,7 +236,7 @@ public class GameTimerViewRebound : MonoBehaviour
 		}
 		else
 		{
-			if (slot < this.scoreCountAI.Length)
+			if ((slot < this.scoreCountAI.Length) && (getAISlot(slot) < this.scoreTargetAI.Length))
 			{
 				int j = getAISlot(slot);
 				this.scoreCountAI[j] = 1;
@@ -268,7 +267,7 @@ public class GameTimerViewRebound : MonoBehaviour
 		Transform moveTo = null;
 		if (goalPlayer)
 		{
-			if (slot < this.scoreCountPlayer.Length)
+			if ((slot < this.scoreCountPlayer.Length) && (slot < this.scoreTargetPlayer.Length))
 			{
 				// Marks the slot as taken in the count array even though the goal does not score.
 				this.scoreCountPlayer[slot] = 1;
@@ -277,7 +276,7 @@ public class GameTimerViewRebound : MonoBehaviour
 		}
 		else
 		{
-			if (slot < this.scoreCountAI.Length)
+			if ((slot < this.scoreCountAI.Length) && (getAISlot(slot) < this.scoreTargetAI.Length))
 			{
 				int j = getAISlot(slot);
 				this.scoreCountAI[j] = 1;
@@ -330,7 +329,7 @@ public class GameTimerViewRebound : MonoBehaviour
 			if (j < this.scoreTargetAI.Length)
 			{
 				// Reset
-				this.scoreCountAI[i] = 0;
+				this.scoreCountAI[j] = 0;
 				
 				// Show/miss
 				this.scoreTargetAI[j].gameObject.Activate();

@@ -266,4 +266,85 @@ public class GameTests
 			play.NoExceptions();
 		}
 	}
+
+	[Fact]
+	public void RolledScoreShowsOnTheDigitSpritesAndANegativeDeltaHasNoPlus()
+	{
+		using (Play play = StartRound()) {
+			GameTimerView timer = Game.timerView;
+			timer.animateScoreCollect = true;
+			timer.digitSprites = Enumerable.Range(0, 10).Select(d => new Sprite()).ToArray();
+			timer.scoreSprites = Enumerable.Range(0, 3).Select(d => UiKit.Node(timer.scoreSpriteParent.transform, "Digit" + d).AddComponent<UnityEngine.UI.Image>()).ToArray();
+			timer.setScore(7f, true);
+			play.Do("wait 0.5");
+			Assert.Same(timer.digitSprites[7], timer.scoreSprites[0].sprite);
+
+			timer.spawnScoreDeltaEffect(-30f, Vector3.zero);
+			string shown = play.Do("wait 0.3\nshow");
+			Assert.Contains(": -30", shown);
+			Assert.DoesNotContain("+-30", shown);
+			play.NoExceptions();
+		}
+	}
+
+	[Fact]
+	public void PowerMeterReturnsToThreeStepsAndResetStopsARunningFill()
+	{
+		using (Play play = new Play()) {
+			GameObject go = UiKit.Node(null, "Power");
+			GameTimerViewPhoenix meter = go.AddComponent<GameTimerViewPhoenix>();
+			meter.pip1 = (RectTransform)UiKit.Node(go.transform, "Pip1").transform;
+			meter.pip2 = (RectTransform)UiKit.Node(go.transform, "Pip2").transform;
+			meter.powerSlider = UiKit.Node(go.transform, "Slider").AddComponent<UnityEngine.UI.Image>();
+			meter.phoenixActive = UiKit.Node(go.transform, "Active").AddComponent<UnityEngine.UI.Image>();
+			meter.collectFlashPulse = UiKit.Node(go.transform, "Flash").AddComponent<AnimAutoPulse>();
+			meter.collectFlashPulse.sprites = new SpriteRenderer[0];
+			meter.collectFlashPulse.graphics = new UnityEngine.UI.Graphic[0];
+			meter.sliderIcon = UiKit.Node(go.transform, "Icon").transform;
+			meter.outerParent = (RectTransform)go.transform;
+			meter.sliderHeightMax = 300f;
+			meter.sliderHeightMax_1Ball = 100f;
+			meter.iconPosMax = new Vector3(0, 100, 0);
+
+			meter.configureSteps(1);
+			meter.configureSteps(3);
+			Assert.True(meter.pip1.gameObject.activeSelf && meter.pip2.gameObject.activeSelf);
+			Assert.Equal(new Vector2(150, 150), meter.outerParent.sizeDelta);
+			Assert.Equal(300f, meter.sliderHeightMax);
+
+			meter.setPower(1f, true);
+			play.Do("wait 0.1");
+			meter.reset();
+			play.Do("wait 0.6");
+			Assert.Equal(0f, meter.sliderIcon.localPosition.y);
+			play.NoExceptions();
+		}
+	}
+
+	[Fact]
+	public void ReboundGoalsBeyondTheTargetsAreIgnoredAndARestoredHitShowsAtHitScale()
+	{
+		using (Play play = new Play()) {
+			GameTimerViewRebound view = new GameObject("Rebound").AddComponent<GameTimerViewRebound>();
+			UnityEngine.UI.Image[] Balls() { return Enumerable.Range(0, 2).Select(i => new GameObject("Ball" + i).AddComponent<UnityEngine.UI.Image>()).ToArray(); }
+			view.scoreTargetPlayerLeft = Balls();
+			view.scoreTargetPlayerRight = Balls();
+			view.scoreTargetPlayer = view.scoreTargetPlayerLeft.Select(i => i.gameObject).ToArray();
+			view.scoreTargetAILeft = Balls();
+			view.scoreTargetAIRight = Balls();
+			view.scoreTargetAI = view.scoreTargetAILeft.Select(i => i.gameObject).ToArray();
+			view.scoreHighlightMiss = new GameObject("Miss");
+
+			ColorModel.Preset[] colors = { ColorModel.Preset.Blue, ColorModel.Preset.Gold, ColorModel.Preset.Blue };
+			view.show(colors);
+			view.setHit(0, true, false, Color.white);
+			Assert.Equal(Vector3.one * view.ballScaleHit, view.scoreTargetPlayer[0].transform.localScale);
+
+			// Three win colors, two balls a side: the third slot has no ball to show.
+			view.setHit(2, true, true, Color.white);
+			view.setHit(0, false, true, Color.white);
+			view.showNonScoringHit(2, true, Color.white);
+			view.showNonScoringHit(0, false, Color.white);
+		}
+	}
 }
