@@ -98,7 +98,9 @@ public class LevelEditorOrganizer : MonoBehaviour, ILevelItemManager
 		for (int i = 0; i < childCount; i++) {
 			Transform child = transform.GetChild(i);
 			LevelItem itm = child.gameObject.GetComponent<LevelItem>();
-			itm.setCullingGroup(playerCamera);
+			if (itm != null) {
+				itm.setCullingGroup(playerCamera);
+			}
 		}
 	}
 
@@ -116,7 +118,9 @@ public class LevelEditorOrganizer : MonoBehaviour, ILevelItemManager
 		for (int i = 0; i < childCount; ++i) {
 			Transform child = transform.GetChild(i);
 			LevelItem levelItem = child.gameObject.GetComponent<LevelItem>();
-			levelItem.checkVisibleBounds(playerCamera, camBounds, buffer);
+			if (levelItem != null) {
+				levelItem.checkVisibleBounds(playerCamera, camBounds, buffer);
+			}
 		}
 	}
 

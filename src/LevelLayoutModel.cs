@@ -405,7 +405,7 @@ public class LevelLayoutModel : MonoBehaviour, ILevelItemManager {
 				(levelItem.endlessForceSwitch != lastSwitcher)) {
 				if (levelItem.endlessStartEnd.y <= 0 ||
 				    levelItem.endlessStartEnd.y > difficulty) {
-				    if (levelItem.endlessForceSwitch != blockSpawningColor) {
+				    if (levelItem.endlessForceSwitch == blockSpawningColor) {
 				    	Debug.LogFormat("Skipping {0} due to color {1}", levelItem.name, blockSpawningColor);
 				    }
 				}

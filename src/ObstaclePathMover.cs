@@ -600,7 +600,7 @@ public class ObstaclePathMover : ObstacleAnimBase {
             float ang = Vector2.SignedAngle(Vector2.right, diff);
             children[i].localEulerAngles = new Vector3(0f, 0f, ang);
         }
-        if (!isValidMovement) {
+        if (diff.magnitude >= 1.0f) {
             foreach (var trail in childTrails[i]) {
                 trail.Clear();
             }

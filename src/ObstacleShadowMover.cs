@@ -92,8 +92,8 @@ public class ObstacleShadowMover :
             if (spriteRenderer.sprite != null) {
                 return;
             }
+            spr = customShadowParent.GetComponent<SpriteRenderer>().sprite;
         }
-        spr = customShadowParent.GetComponent<SpriteRenderer>().sprite;
         Tools.setSprite(this, spr);
     }
 

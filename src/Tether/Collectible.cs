@@ -183,7 +183,7 @@ namespace Tether
 			if (isActive()) {
 				if (!isOverriding)
 					ActiveSpawners.Add(this);
-			} else if (item.activeSelf) {
+			} else if (item == null || item.activeSelf) {
 				if (item != null) {
 					item.Deactivate();
 				}
@@ -521,7 +521,9 @@ namespace Tether
 			itemOverride = newItem;
 
 			// make the sprite disappear
-			sprite.enabled = false;
+			if (sprite != null) {
+				sprite.enabled = false;
+			}
 
 			// activate and parent the actual item
 			newItem.transform.SetParent(item.transform.parent, false);

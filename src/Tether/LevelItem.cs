@@ -355,11 +355,11 @@ public class LevelItem : MonoBehaviour {
 		case 1: baseDifficulty = ObstacleAnimBase.Difficulty.Medium; break;
 		case 2: baseDifficulty = ObstacleAnimBase.Difficulty.Hard; break;
 		}
-		// An unchanged tier returns early. Otherwise applyDifficulty sets localRandom back to 0.
-		if (difficulty == baseDifficulty) {
+		// An unchanged tier and random value return early.
+		if (difficulty == baseDifficulty && Mathf.Abs(localRandom - randomVal) < Mathf.Epsilon) {
 			return;
 		}
-		applyDifficulty(baseDifficulty);
+		applyDifficulty(baseDifficulty, randomVal);
 	}
 
 	public void setDifficulty(int difficultyLevel, float randomVal, float minEasyRange = 0f) {

@@ -113,6 +113,14 @@ public class EditorTests
 			Organizer.setExternalLayoutDelegate(new LevelLayoutDelegateGrid());
 			Assert.True(Organizer.forceSavePos());
 			Assert.Equal(40f, items[2].transform.position.y);
+
+			// A child without a LevelItem is passed over; the items after it still get their range.
+			Transform marker = new GameObject("Marker").transform;
+			marker.SetParent(Organizer.transform, false);
+			marker.SetSiblingIndex(0);
+			items[0].setOutOfRange();
+			Organizer.updateInRangeObstacles();
+			Assert.True(items[0].inRange);
 			play.NoExceptions();
 		}
 	}

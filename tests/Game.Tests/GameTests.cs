@@ -266,4 +266,75 @@ public class GameTests
 			play.NoExceptions();
 		}
 	}
+
+	[Fact]
+	public void ObstaclePartsTakeTheRandomizersShadowAndATiersRandomValue()
+	{
+		using (Play play = StartRound()) {
+			GameObject parent = new GameObject("Parent");
+			parent.SetActive(false);
+			parent.AddComponent<SpriteRenderer>();
+			ObstacleSpriteRandomizer rand = parent.AddComponent<ObstacleSpriteRandomizer>();
+			rand.sprites = new[] { new Sprite() };
+			rand.shadowSprites = new[] { new Sprite() };
+			GameObject shadow = new GameObject("Shadow");
+			shadow.transform.SetParent(parent.transform, false);
+			shadow.AddComponent<SpriteRenderer>();
+			shadow.AddComponent<ObstacleShadowMover>();
+			parent.SetActive(true);
+
+			// The tier's random value picks the cycle time between the tier's two bounds.
+			GameObject obstacle = new GameObject("Obstacle");
+			LevelItem item = obstacle.AddComponent<LevelItem>();
+			ObstacleAnimBase anim = obstacle.AddComponent<ObstacleAnimBase>();
+			anim.cycleTimeMed = new Vector2(1, 3);
+			item.setDifficultyTier(1, 0.5f);
+			play.Do("wait 0.1");
+			Assert.Same(rand.shadowSprites[0], shadow.GetComponent<SpriteRenderer>().sprite);
+			Assert.Equal(2f, typeof(ObstacleAnimBase).GetField("cycleTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(anim));
+			play.NoExceptions();
+		}
+	}
+
+	[Fact]
+	public void CollectibleWithoutItemOrSpriteEnablesOutOfItsModeAndTakesAnOverride()
+	{
+		using (Play play = StartRound()) {
+			GameObject go = new GameObject("Spawner");
+			go.SetActive(false);
+			Collectible spawner = go.AddComponent<Collectible>();
+			spawner.activeParticles = new ParticleSystem[0];
+			spawner.spawnMode = Collectible.SpawnMode.NotEndless;
+			go.SetActive(true);
+			play.NoExceptions();
+
+			spawner.item = new GameObject("Item");
+			GameObject other = new GameObject("Other");
+			Assert.True(spawner.setOverrideItem(other));
+			Assert.Same(other, spawner.itemOverride);
+		}
+	}
+
+	[Fact]
+	public void EndlessPickLogsAnObstacleSkippedForTheBlockedColour()
+	{
+		using (Play play = StartRound()) {
+			var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+			LevelLayoutModel model = LevelLayoutModel.Instance;
+			var obstacles = (System.Collections.Generic.List<LevelItem>)typeof(LevelLayoutModel).GetField("sortedObstacles", flags).GetValue(model);
+			ColorModel.Preset last = (ColorModel.Preset)typeof(LevelLayoutModel).GetField("lastSwitcher", flags).GetValue(model);
+			ColorModel.Preset blocked = last == ColorModel.Preset.Pink ? ColorModel.Preset.Blue : ColorModel.Preset.Pink;
+			obstacles.ForEach(o => o.endlessForceSwitch = blocked);
+			model.blockItemsWithColor(blocked);
+			System.IO.TextWriter console = System.Console.Out;
+			System.IO.StringWriter log = new System.IO.StringWriter();
+			System.Console.SetOut(log);
+			try {
+				Assert.Null(typeof(LevelLayoutModel).GetMethod("randomObstacle", flags).Invoke(model, new object[] { 0 }));
+			} finally {
+				System.Console.SetOut(console);
+			}
+			Assert.Contains("due to color " + blocked, log.ToString());
+		}
+	}
 }
