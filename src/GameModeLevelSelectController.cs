@@ -114,6 +114,7 @@ public class GameModeLevelSelectController : MonoBehaviour {
 			if (activeHeaders[i] != null) {
 				activeHeaders[i].transform.SetParent(prefabParent, false);
 				activeHeaders[i].Deactivate();
+				activeHeaders[i] = null;
 			}
 		}
 
@@ -148,8 +149,10 @@ public class GameModeLevelSelectController : MonoBehaviour {
 
 		if (GameModeLevelSelectController.jumpToEnd) {
 			GameModeLevelSelectController.jumpToEnd = false;
+			StartCoroutine(scrollToEndNextFrame());
 		} else if (GameModeLevelSelectController.jumpToLevel > 0) {
-			GameModeLevelSelectController.jumpToEnd = false;
+			StartCoroutine(scrollToEndNextFrame(GameModeLevelSelectController.jumpToLevel));
+			GameModeLevelSelectController.jumpToLevel = 0;
 		}
 
 		// The reveal runs once per mode; MarkRevealedSecret at the end of the coroutine stops it
@@ -171,7 +174,8 @@ public class GameModeLevelSelectController : MonoBehaviour {
 		// Waits one frame so the layout has placed the headers before their positions are read.
 		yield return null;
 
-		float targetPos = getHeaderPosition(GameModeModel.LevelDifficulty.BeyondLast);
+		// A level above zero scrolls to that level's group instead of the end.
+		float targetPos = getHeaderPosition(level > 0 ? GameModeModel.Instance.getDifficultyForLevel(currentMode, level) : GameModeModel.LevelDifficulty.BeyondLast);
 		levelParent.localPosition = Vector3.up * targetPos;
 	}
 
@@ -456,8 +460,8 @@ public class GameModeLevelSelectController : MonoBehaviour {
 	}
 
 	public void scrollToEnd() {
-		float height = ((RectTransform)levelParent.parent).rect.height * 0.5f;
-		levelParent.localPosition = Vector3.up * height;
+		float targetPos = getHeaderPosition(GameModeModel.LevelDifficulty.BeyondLast);
+		levelParent.localPosition = Vector3.up * targetPos;
 	}
 
 	// -----------------------------------------------------------
@@ -471,7 +475,7 @@ public class GameModeLevelSelectController : MonoBehaviour {
 				diffIx = activeHeaders.Length - 1;
 			}
 
-			if (activeHeaders[diffIx] == null) {
+			if (activeHeaders[diffIx] == null && diffIx > 0) {
 				diffIx--;
 			} else {
 				break;

@@ -41,13 +41,14 @@ public class GameModeOutroDialog : AlertDialog {
         // The balance shown is the total before this level's stars, floored at 0.
         starBalance.text = Formatter.commaSep(Mathf.Max(0, starsCurrent - starsEarned));
         
-        // Only an animated show with stars earned uses the star sequence; anything else uses the
-        // base dialog show.
+        // Only an animated show with stars earned uses the star sequence; anything else shows the
+        // new total with the base dialog show.
         if (animated && starsEarned > 0) {
             shown = true;
             StartCoroutine(showWithStars(isLast));
         }
         else {
+            starBalance.text = Formatter.commaSep(starsCurrent);
             base.show(animated);
         }
     }

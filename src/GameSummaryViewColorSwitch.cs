@@ -188,6 +188,7 @@ public class GameSummaryViewColorSwitch : MonoBehaviour {
     public void saveGame() {
         if (interactable) {
             hide(true);
+            interactable = false;
             if (gameDelegate != null) {
                 gameDelegate.saveGame();
             }

@@ -86,10 +86,13 @@ public class LevelSelectLevelView : MonoBehaviour {
                 // A star level shows the star icon in place of the lock or unlockable icon.
                 if (star) {
                     starIcon.Activate();
+                    unlockableIcon.Deactivate();
+                    lockIcon.Deactivate();
                 }
                 else {
                     unlockableIcon.Activate();
                     lockIcon.Deactivate();
+                    starIcon.Deactivate();
                 }
             }
             else {
@@ -99,10 +102,13 @@ public class LevelSelectLevelView : MonoBehaviour {
 
                 if (star) {
                     starIcon.Activate();
+                    lockIcon.Deactivate();
+                    unlockableIcon.Deactivate();
                 }
                 else {
                     lockIcon.Activate();
                     unlockableIcon.Deactivate();
+                    starIcon.Deactivate();
                 }
             }
 
@@ -118,9 +124,11 @@ public class LevelSelectLevelView : MonoBehaviour {
 
             if (star) {
                 starIcon.Activate();
+                levelLabel.gameObject.Deactivate();
             }
             else {
                 levelLabel.gameObject.Activate();    
+                starIcon.Deactivate();
             }
 
             if (done) {

@@ -25,6 +25,7 @@ public class ModeTitleView : MonoBehaviour
 	public void show(string title, int level)
 	{
 		this.hasShown = true;
+		StopAllCoroutines();
 
 		// Set level digits
 		string info = Formatter.padLeft(level+1, 3);
@@ -63,6 +64,7 @@ public class ModeTitleView : MonoBehaviour
 	public void unhide()
 	{
 		this.hasShown = true;
+		StopAllCoroutines();
 		this.setAlpha(1f);
 	}
 	public void hide(bool animated)

@@ -122,6 +122,8 @@ namespace Tether
             {
                 AdThreadingHelper.PublishAdReadyState(MoPub.hasRewardedVideo(adUnitId));
             }));
+            activity.Dispose();
+            activityClass.Dispose();
         }
         public override void showReward(string placementName)
         {
@@ -200,7 +202,6 @@ namespace Tether
         }
         public void onInterstitialClicked(string adUnit)
         {
-          AdModel.Instance.adHidden();
           Analytics.track("InterstitialClicked", "Placement", currentPlacementName);
         }
         public void onInterstitialExpired(string adUnit)

@@ -393,9 +393,13 @@ public class ProgressModel
             // FileMode.Create truncates any existing file before writing.
             FileStream file = File.Open(progressFilename(entry.id), FileMode.Create);
             if (file != null) {
-                saveData.copyFrom(entry);
-                bf.Serialize(file, saveData);
-                file.Close();
+                try {
+                    saveData.copyFrom(entry);
+                    bf.Serialize(file, saveData);
+                }
+                finally {
+                    file.Close();
+                }
                 file = null;
             }
         }
