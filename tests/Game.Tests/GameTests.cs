@@ -266,4 +266,16 @@ public class GameTests
 			play.NoExceptions();
 		}
 	}
+
+	[Fact]
+	public void SummarySaveTakesNoSecondTap()
+	{
+		using (Play play = StartRound()) {
+			Die(play);
+			play.Do("wait 1");
+			Object.FindObjectOfType<GameSummaryViewColorSwitch>().saveGame();
+			Assert.Contains("scene: Scenes/switchGameScene", play.Do("press Exit\nwait 1.5\nshow"));
+			play.NoExceptions();
+		}
+	}
 }

@@ -81,4 +81,30 @@ public class LevelPlayTests
 			play.NoExceptions();
 		}
 	}
+
+	[Fact]
+	public void TitleShownAgainDuringItsFadeStaysAndTheOutroShownAtOnceHasTheNewBalance()
+	{
+		using (Play play = new Play()) {
+			play.Do(ToLevels + "press Level1\nwait 1.5");
+			ModeTitleView title = Titles()[0];
+			title.hide(true);
+			play.Do("wait 1.2");
+			title.unhide();
+			play.Do("wait 1");
+			Assert.True(title.gameObject.activeSelf);
+			Assert.Equal(1f, title.digits[0].color.a);
+
+			// The level-complete dialog shown without its star animation.
+			Inventory.Instance.earn(Inventory.Currency.Stars, 5);
+			GameModeOutroDialog outro = new GameObject("Outro").AddComponent<GameModeOutroDialog>();
+			outro.animStar = new GameObject("AnimStar").transform;
+			outro.starTrail = outro.animStar.gameObject.AddComponent<TrailRenderer>();
+			outro.goalSummary = new GameObject("Goal").AddComponent<UnityEngine.UI.Text>();
+			outro.starBalance = new GameObject("Balance").AddComponent<UnityEngine.UI.Text>();
+			outro.show(false, false, 5, "GOAL");
+			Assert.Equal(Formatter.commaSep(Inventory.Instance.getCurrency(Inventory.Currency.Stars)), outro.starBalance.text);
+			play.NoExceptions();
+		}
+	}
 }

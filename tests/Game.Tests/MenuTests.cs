@@ -260,4 +260,44 @@ public class MenuTests
 			play.NoExceptions();
 		}
 	}
+
+	[Fact]
+	public void LevelListScrollsToTheLevelItIsSentBackToAndToItsEnd()
+	{
+		using (Play play = new Play()) {
+			GameModeSelectController.requestJumpTo(Mode.ClassicChallenge, 5);
+			play.Do(ToModes);
+			GameModeLevelSelectController levels = GameModeLevelSelectController.instance;
+			float jumped = levels.levelParent.localPosition.y;
+			levels.scrollToStart(false);
+			float start = levels.levelParent.localPosition.y;
+			Assert.NotEqual(start, jumped);
+			Assert.Equal(0, GameModeLevelSelectController.jumpToLevel);
+			levels.scrollToEnd();
+			Assert.NotEqual(start, levels.levelParent.localPosition.y);
+			// With the list closed no group header is left; scrolling to the first group still works.
+			play.Do("press LevelsBack\nwait 1");
+			Assert.Null(Record.Exception(() => levels.scrollToHeader(0)));
+			play.NoExceptions();
+		}
+	}
+
+	[Fact]
+	public void ALevelTileShowsOnlyTheIconsOfItsNewLevel()
+	{
+		using (Play play = new Play()) {
+			play.Do(ToModes + "press Star\nwait 1");
+			LevelSelectLevelView open = GameObject.Find("Level1").GetComponent<LevelSelectLevelView>();
+			LevelSelectLevelView unlockable = GameObject.Find("Level2").GetComponent<LevelSelectLevelView>();
+			LevelSelectLevelView star = GameObject.Find("Level4").GetComponent<LevelSelectLevelView>();
+			// The open tile becomes an open star level, the star tile a plain open one, the unlockable a locked star.
+			open.setLevel(Diff.Easy, 3, 3, false, false, false);
+			star.setLevel(Diff.Easy, 2, 2, false, false, false);
+			unlockable.setLevel(Diff.Easy, 7, 7, true, false, false);
+			Assert.False(open.levelLabel.gameObject.activeSelf);
+			Assert.False(star.starIcon.activeSelf);
+			Assert.False(unlockable.unlockableIcon.activeSelf);
+			play.NoExceptions();
+		}
+	}
 }

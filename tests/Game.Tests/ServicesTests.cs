@@ -192,4 +192,23 @@ public class ServicesTests
 			play.NoExceptions();
 		}
 	}
+
+	[Fact]
+	public void ClickingAnInterstitialDoesNotEndIt()
+	{
+		using (Play play = new Play()) {
+			play.Do("wait 1");
+			AdModel.Instance.adsNewUser = false;
+			AdModel.Instance.loadVideo();
+			play.Do("wait 0.2");
+			int done = 0;
+			AdModel.Instance.showVideo("Test", ok => done++);
+			var clicked = (System.Action<string>)typeof(MoPubManager).GetField("onInterstitialClickedEvent", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+			clicked(AdVideoControlMoPub.interstitialAdUnits[0]);
+			Assert.Equal(0, done);
+			play.Do("wait 0.5");
+			Assert.Equal(1, done);
+			play.NoExceptions();
+		}
+	}
 }
