@@ -418,4 +418,16 @@ public class GameTests
 			Assert.Contains("due to color " + blocked, log.ToString());
 		}
 	}
+
+	[Fact]
+	public void SummarySaveTakesNoSecondTap()
+	{
+		using (Play play = StartRound()) {
+			Die(play);
+			play.Do("wait 1");
+			Object.FindObjectOfType<GameSummaryViewColorSwitch>().saveGame();
+			Assert.Contains("scene: Scenes/switchGameScene", play.Do("press Exit\nwait 1.5\nshow"));
+			play.NoExceptions();
+		}
+	}
 }
