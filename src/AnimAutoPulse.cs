@@ -88,7 +88,7 @@ public class AnimAutoPulse : AnimAutoBase, IColorControl
 		{
 			// Yields before advancing so the first frame shows the reset state.
 			yield return null;
-			localTime += TimeModel.Instance.deltaTime (TimeModel.Channel.Level);
+			localTime += TimeModel.Instance.deltaTime (timeChannel);
 
 			var pct = Anim.getPct (localTime, animTime, animMode, animCurve);
 			setAllColors (Color.LerpUnclamped (colorMin, colorMax, pct));

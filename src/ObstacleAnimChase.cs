@@ -241,16 +241,16 @@ public class ObstacleAnimChase : ObstacleAnimBase
     }
 
     /// <summary>
-    /// Moves at most speedMax times the level step toward pos, e.g. 2 units/s over 0.02 s gives
+    /// Moves at most speedMax times the timeChannel step toward pos, e.g. 2 units/s over 0.02 s gives
     /// 0.04. Returns true when pos was reached this step.
     /// </summary>
     bool moveTo(Vector3 pos, float speedMax)
     {
-        float dist = speedMax * TimeModel.Instance.fixedDeltaTime(TimeModel.Channel.Level);
+        float dist = speedMax * TimeModel.Instance.fixedDeltaTime(timeChannel);
         if (controlRB != null)
         {
             Vector2 target = (Vector2)pos;
-            Vector2 delta = target - mRB2D.position;
+            Vector2 delta = target - controlRB.position;
             float ddist = delta.magnitude;
             if (ddist < dist)
             {
@@ -260,7 +260,7 @@ public class ObstacleAnimChase : ObstacleAnimBase
             else
             {
                 Vector2 unitVector = delta.normalized;
-                Vector2 newPos = mRB2D.position + unitVector * dist;
+                Vector2 newPos = controlRB.position + unitVector * dist;
                 controlRB.MovePosition(newPos);
                 return false;
             }
@@ -301,9 +301,9 @@ public class ObstacleAnimChase : ObstacleAnimBase
         if (controlRB != null)
         {
             // Rigidbody2D rotation is in degrees about z; sin/cos give the rotated up axis, e.g.
-            // 90 degrees gives (1, 0).
+            // 90 degrees gives (-1, 0).
             float theta = controlRB.rotation * Mathf.Deg2Rad;
-            return new Vector3(Mathf.Sin(theta), Mathf.Cos(theta), 0f);
+            return new Vector3(-Mathf.Sin(theta), Mathf.Cos(theta), 0f);
         }
         else if (controlTransform != null)
         {

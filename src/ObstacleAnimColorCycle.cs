@@ -58,7 +58,7 @@ public class ObstacleAnimColorCycle : ObstacleAnimBase
                 {
                     // The offset wraps around the colour list, e.g. index 2 plus offset 3 over 4
                     // colours gives 1.
-                    int newOffsetColor = (newColor + cct.offset) % colors.Length;
+                    int newOffsetColor = ((newColor + cct.offset) % colors.Length + colors.Length) % colors.Length;
                     var preset = colors[newOffsetColor];
                     // The Kill preset hides the obstacle instead of colouring it.
                     if (preset == ColorModel.Preset.Kill)

@@ -19,7 +19,7 @@ public class ObstacleAnimScale : ObstacleAnimBase
     {
         if (!manualUpdates)
         {
-            performUpdate();
+            performManualUpdate();
         }
     }
 

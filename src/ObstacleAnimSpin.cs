@@ -157,7 +157,7 @@ public class ObstacleAnimSpin : ObstacleAnimBase
     /// </summary>
     private float getRotationFromLocalAngle()
     {
-        float parentAngle = mTransform.parent.eulerAngles.z;
+        float parentAngle = mTransform.parent != null ? mTransform.parent.eulerAngles.z : 0f;
         return parentAngle + localAngle;
     }
 }

@@ -73,7 +73,7 @@ public class AnimAutoColorCycle : AnimAutoBase
 	public override void reset ()
 	{
 		base.reset ();
-		localTime = periodOffsetTime;
+		localTime = 0;
 		colorIndex = startIndex;
 	}
 
@@ -161,7 +161,7 @@ public class AnimAutoColorCycle : AnimAutoBase
 			return;
 		}
 
-		localTime += controlSpeed * TimeModel.Instance.deltaTime (TimeModel.Channel.Level);
+		localTime += controlSpeed * TimeModel.Instance.deltaTime (timeChannel);
 
 		var result = getColorForTime (localTime + periodOffsetTime);
 		setAllColors (result);

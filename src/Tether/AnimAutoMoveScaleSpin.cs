@@ -32,7 +32,7 @@ public class AnimAutoMoveScaleSpin : AnimAutoBase
 	public float spinPeriodOffset;
 
 	public Vector3 spinMin = Vector3.zero;
-	public Vector3 spinMax = Vector3.one * Mathf.PI;
+	public Vector3 spinMax = Vector3.one * 180f;
 	public Vector3 spinSpeed = Vector3.zero;
 
 	Vector3 startAngles;

@@ -14,7 +14,7 @@ public class AnimAutoSpin : AnimAutoBase
 	public float animPeriodOffset;
 
 	public Vector3 animMin = Vector3.zero;
-	public Vector3 animMax = Vector3.one * Mathf.PI;
+	public Vector3 animMax = Vector3.one * 180f;
 	public Vector3 spinSpeed = Vector3.zero;
 
 	Vector3 startAngles;
@@ -36,7 +36,7 @@ public class AnimAutoSpin : AnimAutoBase
 	{
 		if (!playing) { return; }
 
-		if (spinSpeed.sqrMagnitude > Mathf.Epsilon)
+		if (spinActive && spinSpeed.sqrMagnitude > Mathf.Epsilon)
 		{
 			// The base clock still advances unreflected so timing stays consistent during
 			// continuous spin.

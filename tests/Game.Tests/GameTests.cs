@@ -266,4 +266,88 @@ public class GameTests
 			play.NoExceptions();
 		}
 	}
+
+	[Fact]
+	public void ObstacleAnimationsRunOnTheirOwnChannelAndSettings()
+	{
+		using (Play play = StartRound()) {
+			// A chaser around the jumping ball pushes a body facing left (90 degrees) along its own up.
+			Rigidbody2D body = new GameObject("Body").AddComponent<Rigidbody2D>();
+			body.isKinematic = true;
+			body.rotation = 90f;
+			GameObject chaser = new GameObject("Chaser");
+			chaser.transform.position = Ball.transform.position;
+			chaser.AddComponent<CircleCollider2D>().radius = 3f;
+			chaser.GetComponent<CircleCollider2D>().isTrigger = true;
+			ObstacleAnimChase chase = chaser.AddComponent<ObstacleAnimChase>();
+			chase.moveUpOnly = true;
+			chase.timeChannel = TimeModel.Channel.UI;
+			chase.controlRB = body;
+			// A spinner at the scene root, a fading flip, a colour cycle shifted back a whole round.
+			new GameObject("Spinner").AddComponent<Rigidbody2D>().gameObject.AddComponent<ObstacleAnimSpin>();
+			GameObject flip = new GameObject("Flip");
+			SpriteRenderer flipSprite = new GameObject("Shade").AddComponent<SpriteRenderer>();
+			flipSprite.transform.SetParent(flip.transform, false);
+			flip.AddComponent<ObstacleAnimFlip>();
+			ColorObstacle piece = new GameObject("Piece").AddComponent<ColorObstacle>();
+			ObstacleAnimColorCycle cycle = new GameObject("Cycle").AddComponent<ObstacleAnimColorCycle>();
+			cycle.colors = new[] { ColorModel.Preset.Blue, ColorModel.Preset.Gold, ColorModel.Preset.Pink };
+			cycle.cycleTimeOffset = 0.5f;
+			cycle.targets = new[] { new ColorCycleTarget { obstacle = piece, offset = -3 } };
+			play.Do("tap\nwait 0.3");
+			float x = body.position.x;
+			Assert.True(x < -0.1f, "body at " + body.position);
+			Assert.True(flipSprite.color.a < 0.9f, "alpha " + flipSprite.color.a);
+			Assert.Equal(ColorModel.Preset.Pink, piece.colorType);
+			// The pause ends the chase; on UI time the body goes back to its leash point.
+			play.Do("press Pause\nwait 0.2");
+			Assert.True(body.position.x > x + 0.05f, "body at " + body.position);
+			play.NoExceptions();
+		}
+	}
+
+	[Fact]
+	public void AutoAnimationsRunOnTheirOwnChannelAndSettings()
+	{
+		using (Play play = StartRound()) {
+			// Oscillation when spinActive is off, and the default spin range is half a turn.
+			AnimAutoSpin spin = new GameObject("Spin").AddComponent<AnimAutoSpin>();
+			spin.spinActive = false;
+			spin.spinSpeed = new Vector3(0, 0, 360);
+			spin.animMax = new Vector3(0, 0, 90);
+			AnimAutoMoveScaleSpin turn = new GameObject("Turn").AddComponent<AnimAutoMoveScaleSpin>();
+			turn.moveActive = turn.scaleActive = false;
+			play.Do("wait 0.25");
+			Assert.InRange(spin.transform.localEulerAngles.z, 10f, 40f);
+			Assert.True(turn.transform.localRotation.w < 0.95f, "rotation " + turn.transform.localRotation);
+
+			// With the level paused, a pulse and a colour cycle on UI time still run.
+			play.Do("press Pause\nwait 0.5");
+			AnimAutoPulse pulse = new GameObject("Pulse").AddComponent<AnimAutoPulse>();
+			pulse.sprites = new SpriteRenderer[0];
+			pulse.graphics = new UnityEngine.UI.Graphic[0];
+			pulse.scaleMinMax = new Vector2(1, 2);
+			pulse.timeChannel = TimeModel.Channel.UI;
+			pulse.play();
+			AnimAutoColorCycle colors = new GameObject("Colors").AddComponent<AnimAutoColorCycle>();
+			colors.sprites = new[] { colors.gameObject.AddComponent<SpriteRenderer>() };
+			colors.colors = new[] { Color.red, Color.green, Color.black };
+			colors.startIndex = 1;
+			colors.timeChannel = TimeModel.Channel.UI;
+			// Reset, a cycle from its second colour shows that colour, then the third.
+			play.Do("wait 0.1");
+			colors.reset();
+			play.Do("wait 0.05");
+			Assert.Equal(Color.green, colors.sprites[0].color);
+			play.Do("wait 0.4");
+			Assert.Equal(Color.black, colors.sprites[0].color);
+			Assert.InRange(pulse.transform.localScale.x, 1.4f, 1.7f);
+			// Global time: a reset with its start offset past the blend keeps playing.
+			colors.useGlobalTime = true;
+			colors.reset();
+			play.Do("wait 0.1");
+			Assert.True(colors.playing);
+			play.NoExceptions();
+		}
+	}
 }
