@@ -139,9 +139,9 @@ public class GameController : MonoBehaviour, IGameControllerDelegate {
 
     protected virtual void timerReset()
     {
-        // The clock is reset to timeMax whichever direction it counts, and the start buffer is
-        // refilled.
-        timeNow = timeMax;
+        // The clock is reset to zero when counting up and to timeMax when counting down, and the
+        // start buffer is refilled.
+        timeNow = timeCountingUp ? 0 : timeMax;
         timeBuffer = timeBufferMax;
         inputDelayTime = 0.0f;
     }
@@ -163,7 +163,9 @@ public class GameController : MonoBehaviour, IGameControllerDelegate {
 
                 if (timeBuffer < 0)
                 {
-                    timeNow += timeBuffer + Time.deltaTime;
+                    // This offsets the full frame applied below, so the clock moves by the
+                    // overflow past the buffer alone.
+                    timeNow += timeCountingUp ? -timeBuffer - Time.deltaTime : timeBuffer + Time.deltaTime;
                     timeBuffer = 0;
                 }
             }

@@ -117,10 +117,10 @@ public class GameControllerColorSwitch : GameController, IGameControllerDelegate
 			}
 		}
 
-		// With no match, this logs and falls back to the first listed controller.
+		// With no match, this logs and falls back to a copy of the first listed controller.
 		if (activeMode == null) {
 			Debug.LogFormat ("Unable to load mode controller for mode {0}", AppModel.ActiveMode);
-			activeMode = allModeControllers [0];
+			activeMode = (Instantiate (allModeControllers [0].gameObject) as GameObject).GetComponent<GameModeController> ();
 		} 
 
 		activeMode.gameObject.Activate ();
@@ -151,8 +151,8 @@ public class GameControllerColorSwitch : GameController, IGameControllerDelegate
 	}
 
 	/// <summary>
-	/// This replaces the base Update. Escape toggles pause based on timeFlowing. Pausing is ignored
-	/// while input is inactive.
+	/// This replaces the base Update. Escape pauses while time flows and resumes only while the
+	/// pause menu is shown. Pausing is ignored while input is inactive.
 	/// </summary>
 	void Update(){
 		if (timeFlowing) {
@@ -163,7 +163,7 @@ public class GameControllerColorSwitch : GameController, IGameControllerDelegate
 		if (Input.GetKeyDown (KeyCode.Escape)){
 			if (timeFlowing){
 				requestPauseGame ();
-			} else {
+			} else if (pauseMenu.shown) {
 				requestUnpauseGame ();
 			}
 		}

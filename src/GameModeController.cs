@@ -216,10 +216,9 @@ public class GameModeController : MonoBehaviour
 		if (firstBall)
 		{
 			lastCollectedItem = null;
-			// lastSafePos is seeded from wherever the ball object currently is, before the
-			// teleport below. Taps only move it forward with isNewPositionFurther, so a seed above
-			// the start point would hold until the ball passes it.
-			lastSafePos = activeBall.mTransform.position;
+			// lastSafePos is seeded with the start point the ball is teleported to below. Taps only
+			// move it forward with isNewPositionFurther.
+			lastSafePos = getBallStartPosition();
 			// In endless this overwrites startColor with the layout's next color, so later calls
 			// without look-ahead also return that color until setupStartItem runs again.
 			lastSafeColor = getStartColorWithLookAhead();

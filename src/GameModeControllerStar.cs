@@ -179,9 +179,9 @@ public class GameModeControllerStar : GameModeController
             }
         }
 
-        // Assume default icons are as you'd expect:
-        bool activeActive = false;
-        bool collectedActive = false;
+        // A big-star level shows the active icon until its star is collected, then the collected one:
+        bool activeActive = isBigStarLevel() && !hasCollectedBigStar();
+        bool collectedActive = isBigStarLevel() && hasCollectedBigStar();
 
         foreach (var curA in activeStars)
         {

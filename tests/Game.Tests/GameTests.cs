@@ -266,4 +266,26 @@ public class GameTests
 			play.NoExceptions();
 		}
 	}
+
+	[Fact]
+	public void BackAfterTheRoundEndedResumesNothingARestartContinuesFromTheStartAndAnUnplayedModeRunsOnACopy()
+	{
+		using (Play play = StartRound()) {
+			PlaceBall(30f);
+			Die(play);
+			Assert.Contains("input off, timer off", play.Do("wait 1\nkey escape\nwait 1\nshow"));
+
+			// Restarted with the same ball: a continue puts it back near the start, not up where it died.
+			play.Do("press Restart\nwait 1");
+			Game.game.score = 5;
+			Die(play);
+			play.Do("press Continue\nwait 3.5");
+			Assert.Equal(1.2f, Ball.transform.position.y, 2);
+
+			play.Do("press Pause\npress PauseHome\nwait 1.5\npress Endless\nwait 1\npress PhoenixEndless\nwait 1");
+			Assert.NotSame(Game.allModeControllers[0], Game.activeMode);
+			Assert.False(Game.allModeControllers[0].gameObject.activeSelf);
+			play.NoExceptions();
+		}
+	}
 }

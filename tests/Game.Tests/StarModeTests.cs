@@ -28,11 +28,9 @@ public class StarModeTests
 			Assert.Contains("mode: Star\n", level);
 			Assert.Contains("items: Start@2.0, BigStar@5.0, gap@5.0, Star@9.0", level);
 			Assert.NotNull(Camera.main.transform.Find("StarBackground(Clone)"));
-			// Both titles read STAR 004; their star icons are found and switched off.
+			// Both titles read STAR 004 and show the big star still to collect.
 			Assert.Equal(2, Count(level, "text TitleLetter: R\ntext TitleDigit: 0\ntext TitleDigit: 0\ntext TitleDigit: 4\n"));
-			ModeTitleView[] titles = Object.FindObjectsOfType<ModeTitleView>();
-			Assert.Equal(2, titles.Length);
-			Assert.All(titles, t => Assert.False(t.transform.Find("Canvas/stars-active").gameObject.activeSelf || t.transform.Find("Canvas/stars-collected").gameObject.activeSelf));
+			TitleStars(true, false);
 
 			Assert.Contains("score: 1  stars: 1", play.Do(ThreeTaps + "show"));
 			Assert.True(ProgressModel.Instance.getLevelFlag(Mode.Star, Diff.Easy, 3, ProgressModel.LevelStatus.Star));
@@ -40,6 +38,9 @@ public class StarModeTests
 			string again = play.Do("wait 3\npress Retry\nwait 1\nshow");
 			Assert.Contains("items: Start@2.0, StarCollected@5.0, BigStar@5.0, gap@5.0", again);
 			Assert.Contains("score: 0  stars: 0", play.Do(ThreeTaps + "show"));
+			// Opened again, the titles show it collected.
+			play.Do("wait 3\npress Exit\nwait 1.5\npress Modes\nwait 1\npress Star\nwait 1\npress Level4\nwait 1");
+			TitleStars(false, true);
 
 			// The secret level: each star taken counts into the mode's cookie count, and that many show collected.
 			Saved(Mode.Star, Diff.Easy, Enumerable.Range(0, 20).ToArray());
@@ -54,6 +55,15 @@ public class StarModeTests
 			Assert.Single(LiveNames(), n => n == "StarCollected");
 			play.NoExceptions();
 		}
+	}
+
+	/// <summary>Both titles' big-star icons: the one to collect, the collected one.</summary>
+	static void TitleStars(bool active, bool collected)
+	{
+		ModeTitleView[] titles = Object.FindObjectsOfType<ModeTitleView>();
+		Assert.Equal(2, titles.Length);
+		Assert.All(titles, t => Assert.Equal(new[] { active, collected },
+			new[] { t.transform.Find("Canvas/stars-active").gameObject.activeSelf, t.transform.Find("Canvas/stars-collected").gameObject.activeSelf }));
 	}
 
 	static int Count(string text, string part)
