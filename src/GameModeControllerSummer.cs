@@ -365,6 +365,8 @@ public class GameModeControllerSummer : GameModeController, IGravityGameDelegate
 			slideDir = Vector2.right;
 			gravityScale = 1.0f;
 			slideSpeed = 0.0f;
+			activeFlow = null;
+			updateBackgroundTargetAngle();
 			
 			// Need to reset tracking back:
 			gameCamera.setTrackingRay(lastMoveToPos, cameraDir);
@@ -391,8 +393,9 @@ public class GameModeControllerSummer : GameModeController, IGravityGameDelegate
 
 	private void setDefaultCurrent()
 	{
-		slideDir = startItemSummer.slideDirection;
-		slideSpeed = startItemSummer.slideSpeed;
+		// Without a start item, the default is a right slide with no speed, as in resetGravity.
+		slideDir = (startItemSummer != null) ? startItemSummer.slideDirection : Vector2.right;
+		slideSpeed = (startItemSummer != null) ? startItemSummer.slideSpeed : 0.0f;
 		activeFlow = null;
 
 		if (activeBall != null)

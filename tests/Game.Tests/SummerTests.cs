@@ -183,4 +183,22 @@ public class SummerTests
 			play.NoExceptions();
 		}
 	}
+
+	[Fact]
+	public void WithoutASummerStartLeavingACurrentAndARetryFallBackToTheDefaults()
+	{
+		using (Play play = new Play()) {
+			PlayLevel(play, Diff.Medium, 0, "Level25");
+			Summer.setupStartItem(new GameObject("NoStart"));
+			Place(play, 0, 12.5f);
+			Place(play, 7, 12);
+			Place(play, 5, 12);
+			Assert.Equal(0f, Ball.slideSpeed);
+			Assert.Contains("ResultLabel: FAILED", play.Do("wait 5\nshow"));
+			// The background turns back for the default gravity.
+			play.Do("press Retry\nwait 1");
+			Assert.Equal(0f, Mathf.DeltaAngle(0f, Summer.transform.Find("OceanBackground(Clone)").eulerAngles.z), 1);
+			play.NoExceptions();
+		}
+	}
 }
