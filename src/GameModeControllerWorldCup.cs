@@ -253,8 +253,8 @@ public class GameModeControllerWorldCup : GameModeController, IBallMoveDelegate,
 		origCamPos.y = activeBall.mTransform.position.y;
 		gameCamera.snapToPosition(origCamPos);
 
-		// Re-aims at the target that was active before the failed shot.
-		trackItem(lastTarget);
+		// Re-aims at the item after the player the ball respawns on.
+		trackNextItem(lastTarget);
 
 		setState(State.Ready);
 	}
@@ -703,6 +703,9 @@ public class GameModeControllerWorldCup : GameModeController, IBallMoveDelegate,
 	}
 
     private void resetAimLine()	{
+        if (aimLine == null) {
+            return;
+        }
         Vector3 startPos = activeBall.mTransform.position;
 
         int count = aimLine.positionCount;
@@ -714,7 +717,7 @@ public class GameModeControllerWorldCup : GameModeController, IBallMoveDelegate,
     }
 
 	void updateAimLine() {
-		if (activeBall == null) {
+		if (activeBall == null || aimLine == null) {
 			return;
 		}
 		if (controlMode == ControlMode.TapHold) {
@@ -752,9 +755,9 @@ public class GameModeControllerWorldCup : GameModeController, IBallMoveDelegate,
 				aimLine.SetPosition(1, endPos);
 			} else {
 				for (int i = 0; i < lineCount; i++) {
-					// Dividing by lineCount rather than lineCount - 1 spreads the points over [0,
-					// 1). With 4 points the fractions are 0, 0.25, 0.5 and 0.75.
-					float pct = Mathf.Clamp01((float)i / lineCount);
+					// Dividing by lineCount - 1 spreads the points over [0, 1], so the last one
+					// reaches endPos. With 4 points the fractions are 0, 1/3, 2/3 and 1.
+					float pct = Mathf.Clamp01((float)i / Mathf.Max(1, lineCount - 1));
 					aimLine.SetPosition(i, Vector3.Lerp(startPos, endPos, pct));	// prefer this solution so it doesnt have to change index count
 				}
 			}

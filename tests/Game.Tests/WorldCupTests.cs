@@ -199,9 +199,27 @@ public class WorldCupTests
 			Assert.Contains("ball: (0.00, 6.00) colour ", back);
 			Assert.Contains("state Resting\n", back);
 			Assert.Contains("aim line: (0.00, 6.00) -> ", back);
+			Assert.Equal(new[] { players[1].targetNode }, ColorSwitchCamera.instance.secondaryTargets);
 			// And play goes on from there.
 			Shoot(play, players[1].targetNode.position, 0.5f);
 			Assert.Same(players[1], WorldCup.getItemToContinueFrom());
+			play.NoExceptions();
+		}
+	}
+
+	[Fact]
+	public void ALongerAimLineReachesItsFullLengthAndWithoutOneShotsGoOn()
+	{
+		using (Play play = StartLevel(1)) {
+			// Four points: the last is at the full length, 1 unit while the aim sweeps.
+			AimLine.positionCount = 4;
+			play.Do("wait 0.05");
+			Assert.Equal(1f, (AimLine.GetPosition(3) - AimLine.GetPosition(0)).magnitude, 2);
+
+			// No aim line assigned: aiming and shooting go on without one.
+			typeof(GameModeControllerWorldCup).GetField("aimLine", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(WorldCup, null);
+			play.Do("drag 540 960 540 960 0.5\nwait 3");
+			Assert.True(Ball.transform.position.y > 1f, Ball.transform.position.ToString());
 			play.NoExceptions();
 		}
 	}
