@@ -114,7 +114,10 @@ public class BallExplodeEffect : MonoBehaviour
             offset += new Vector3(offsetRange.x * RandomModel.Value(), offsetRange.y * RandomModel.Value(), offsetRange.z * RandomModel.Value());
 
             objTrans.position = pos + offset;
-            objTrans.localScale = Vector3.one * RandomModel.Range(scales.x, scales.y);
+            if (scaleOverride <= 0.0f)
+            {
+                objTrans.localScale = Vector3.one * RandomModel.Range(scales.x, scales.y);
+            }
 
             Rigidbody bodyA = obj.GetComponent<Rigidbody>();
             if (bodyA != null)

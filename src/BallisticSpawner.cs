@@ -199,8 +199,8 @@ public class BallisticSpawner : Collectible
 		// spawner's plane.
 		float toSpawnDir = Vector3.Dot(Vector3.forward, spawnDist);
 
-		// get vector to spawner from the cannon
-		Vector3 camToFireDir = cameraPos - firePos;
+		// get vector to the cannon from the camera
+		Vector3 camToFireDir = firePos - cameraPos;
 
 		// negate proportional to cannon side of camera
 		float sign = Vector3.Dot(camXform.right, camToFireDir);

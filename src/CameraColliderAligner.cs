@@ -21,8 +21,7 @@ public class CameraColliderAligner : MonoBehaviour
 
 	// Use this for initialization
 	void Start () {
-		// Runs only once, so the walls stay where the camera was at Start and do not follow later
-		// moves.
+		// Runs only here and in enableBoundary, so the walls do not follow later camera moves.
 		updateBoundaries();
 	}
 
@@ -46,6 +45,7 @@ public class CameraColliderAligner : MonoBehaviour
 			boundaries[i].gameObject.Activate();
 			boundaries[i].gameObject.layer = layer;
 		}
+		updateBoundaries();
 	}
 	
 	/// <summary>

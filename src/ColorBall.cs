@@ -122,6 +122,7 @@ public class ColorBall : MonoBehaviour {
     RaycastHit2D[] rayCastResults1;
     RaycastHit2D[] rayCastResults2;
     int resHitsLast = 0;
+    int slideSteps = 0;
     Vector3 lastHitPos;
     Vector3 lastHitNorm;
     BallState state;
@@ -742,7 +743,7 @@ public class ColorBall : MonoBehaviour {
     /// </summary>
     public void moveTo(IBallMoveDelegate del, Vector3 pos, float delay, 
                        BallState endState = BallState.Ballistic, bool enableTrail = false) {
-        BallState tempState = state;
+        BallState tempState = moveEndState;
         if (state != BallState.MovingToPoint) {
             tempState = endState;
         }
@@ -1057,14 +1058,14 @@ public class ColorBall : MonoBehaviour {
 
         // Snap to slide speed
         if (Mathf.Abs(slideSpeed) > Mathf.Epsilon) {
-            var horizontalScale = Vector2.Dot(mRB.velocity, customGravitySlideDir);
-            var delta = horizontalScale - customGravitySlideSpeed;
+            var horizontalScale = Vector2.Dot(mRB.velocity, slideDir);
+            var delta = horizontalScale - slideSpeed;
             if (Mathf.Abs(delta) > 0.01f) {
                 // Get rid of velocity along the slide direction
-                mRB.velocity -= horizontalScale * customGravitySlideDir;
+                mRB.velocity -= horizontalScale * slideDir;
 
                 // Set horizontal velocity
-                mRB.velocity = mRB.velocity + (customGravitySlideSpeed * customGravitySlideDir);
+                mRB.velocity = mRB.velocity + (slideSpeed * slideDir);
             }
         }
     }
@@ -1239,10 +1240,10 @@ public class ColorBall : MonoBehaviour {
         var mask = LayerModel.MaskIn(LayerModel.Presets.Obstacles) | LayerModel.MaskIn(LayerModel.Presets.Boundary);
 
         RaycastHit2D[] res, last;
-        // Two hit buffers alternate by frame parity so the previous step's hits stay readable in
+        // Two hit buffers alternate by step parity so the previous step's hits stay readable in
         // "last" while this step fills "res"; resHitsLast counts only the entries in "last" that
         // are valid.
-        if ((Time.frameCount & 1) == 0) {
+        if ((slideSteps++ & 1) == 0) {
             res = rayCastResults2;
             last = rayCastResults1;
         } else {
@@ -1395,6 +1396,9 @@ public class ColorBall : MonoBehaviour {
     }
 
     bool bounceOffCollider(RaycastHit2D hit, Collider2D col, float ballRadius, bool reflectVel, bool applyNoise) {
+        if (!reflectVel) {
+            return false;
+        }
         Vector2 oldVel = mRB.velocity;
         if (applyNoise) {
             mRB.velocity = mRB.velocity.ReflectWithNoise(hit.normal, slideNoisePct);
@@ -1571,10 +1575,10 @@ public class ColorBall : MonoBehaviour {
             mRB.angularVelocity = 0;
         } else if (spinCCW) {
             // A cycle of 1.333 s gives about 270 degrees per second; counter-clockwise uses a
-            // negative sign.
-            mRB.angularVelocity = -360f / (spinCycle);
-        } else {
+            // positive sign.
             mRB.angularVelocity = 360f / (spinCycle);
+        } else {
+            mRB.angularVelocity = -360f / (spinCycle);
         }
     }
 

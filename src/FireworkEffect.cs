@@ -50,9 +50,8 @@ public class FireworkEffect : MonoBehaviour
             Rigidbody bodyA = obj.GetComponent<Rigidbody>();
             if (bodyA != null)
             {
-                // One lerp factor for all axes, so velocities lie on the line from forceMin to
-                // forceMax. For example, 0.5 gives (0, 5, 0).
-                Vector3 forces = Vector3.Lerp(forceMin, forceMax, RandomModel.Value());
+                // One lerp factor per axis, so velocities fill the box from forceMin to forceMax.
+                Vector3 forces = new Vector3(Mathf.Lerp(forceMin.x, forceMax.x, RandomModel.Value()), Mathf.Lerp(forceMin.y, forceMax.y, RandomModel.Value()), Mathf.Lerp(forceMin.z, forceMax.z, RandomModel.Value()));
                 bodyA.velocity = forces;
             }
         }

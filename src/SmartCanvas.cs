@@ -155,9 +155,8 @@ public class SmartCanvas : MonoBehaviour
 
     public static bool useSafeArea()
     {
-        // Safe area only applies at an exact pixel size, so the same screen rotated to 2436x1125
-        // does not match.
-        if (Screen.width == 1125 && Screen.height == 2436)
+        // Safe area only applies at an exact pixel size, in either orientation.
+        if ((Screen.width == 1125 && Screen.height == 2436) || (Screen.width == 2436 && Screen.height == 1125))
         {
             return true;
         }

@@ -56,8 +56,8 @@ public class SplineRenderer : MonoBehaviour
         // Populate LineRenderer positions
         for (int i = line.positionCount, t = 0; t < i; ++t)
         {
-            // With 5 positions, the points sample t = 0, 0.2, 0.4, 0.6 and 0.8.
-            float point = (float)t / (float)i;
+            // With 5 positions, the points sample t = 0, 0.25, 0.5, 0.75 and 1.
+            float point = (float)t / (float)Mathf.Max(i - 1, 1);
             Vector3 here = spline.GetPoint(point);
             line.SetPosition(t, here);
         }
