@@ -77,6 +77,7 @@ public class GameTests
 
 			play.Do("tap\nwait 0.15");
 			Assert.Equal(ColorBall.BallState.Ballistic, Ball.getState());
+			Assert.InRange(Ball.mRB.rotation, 1f, 180f);    // turned counter-clockwise
 			Assert.True(Ball.transform.position.y > 1.8f);
 
 			string fallen = play.Do("wait 1.5\nshow");
@@ -126,6 +127,9 @@ public class GameTests
 			Assert.Contains("score: 1  stars: 1", scored);
 			Assert.Contains("text Score: 1", scored);
 			Assert.Contains("effect balls: 8", scored);
+			// The burst spreads: the balls' velocities do not lie on one line.
+			Vector3[] v = FX.instance.GetComponentsInChildren<Rigidbody>().Select(b => b.velocity).ToArray();
+			Assert.Contains(v, a => Vector3.Cross(a - v[0], v[1] - v[0]).magnitude > 1f);
 			Assert.True(Game.audioModel.collectStar.isPlaying);
 			Assert.False(star.isAvailable());
 
@@ -138,6 +142,9 @@ public class GameTests
 			LevelItem next = Live<LevelItem>().First(i => i.transform.position.y > switcher.transform.position.y && i.GetComponentInChildren<ColorObstacle>() != null);
 			Assert.Contains(Ball.colorType, next.GetComponentsInChildren<ColorObstacle>().Select(p => p.colorType));
 			Assert.Equal(balanceBefore, Inventory.Instance.getCurrency(Inventory.Currency.Stars));
+			// An explosion with a scale of its own gives every ball that scale.
+			FX.instance.explodeEffect.spawnBalls(Vector3.zero, true, true, 0.3f);
+			Assert.Equal(32, FX.instance.GetComponentsInChildren<Rigidbody>().Count(b => b.transform.localScale.x == 0.3f));
 			play.NoExceptions();
 		}
 	}

@@ -222,12 +222,14 @@ public class LaunchBrickTests
 		public List<GameObject> Items = new List<GameObject>();
 		public List<Vector3> From = new List<Vector3>();
 		public List<float> Speeds = new List<float>();
+		public List<Vector2> Dirs = new List<Vector2>();
 
 		public void itemSpawned(BallisticSpawner spawner, GameObject item)
 		{
 			Items.Add(item);
 			From.Add(item.transform.position);
 			Speeds.Add(item.GetComponent<Rigidbody2D>().velocity.magnitude);
+			Dirs.Add(item.GetComponent<Rigidbody2D>().velocity);
 		}
 	}
 
@@ -246,6 +248,8 @@ public class LaunchBrickTests
 			Assert.Equal(Mathf.Sqrt(3.25f * 3.25f + 5.77f * 5.77f), from.magnitude, 1);
 			Assert.InRange(Mathf.Atan2(Mathf.Abs(from.x), from.y) * Mathf.Rad2Deg, 130f, 160f);
 			Assert.InRange(shots.Speeds[0], 8f, 10f);
+			// Aimed past the centre: its line crosses the camera's x below the top of the view.
+			Assert.InRange(from.y + shots.Dirs[0].y * -from.x / shots.Dirs[0].x, 0f, 5.77f);
 
 			// Taken by the ball, it goes back to the pool and the next shot waits 5 s instead of 2.5.
 			SettingsModel.Instance.invincLevel = SettingsModel.InvincibleLevel.On;
@@ -273,6 +277,24 @@ public class LaunchBrickTests
 			Assert.Equal(2, shots.Items.Count);
 			play.Do("wait 0.4");
 			Assert.Equal(3, shots.Items.Count);
+			play.NoExceptions();
+		}
+	}
+
+	[Fact]
+	public void KickerSendsTheSlidingBallItsWayThoughItIsAlsoAColourPiece()
+	{
+		using (Play play = Level("Brick", 1)) {
+			play.Do("tap\nwait 0.1");
+			GameObject kicker = new GameObject("Kicker");
+			kicker.transform.position = new Vector3(0, 2.6f, 0);
+			kicker.AddComponent<BoxCollider2D>().size = new Vector2(2f, 0.2f);
+			kicker.AddComponent<ObstacleForcedBounce>().bounceDirection = new Vector2(1f, 1f);
+			kicker.AddComponent<ColorObstacle>().colorType = ColorModel.Preset.None;
+			Place(0, 1.6f);
+			Ball.slideTo(Vector3.up);
+			play.Do("wait 0.15");
+			Assert.True(Ball.mRB.velocity.x > 0 && Ball.mRB.velocity.y > 0, Ball.mRB.velocity.ToString());
 			play.NoExceptions();
 		}
 	}

@@ -183,4 +183,16 @@ public class SummerTests
 			play.NoExceptions();
 		}
 	}
+
+	[Fact]
+	public void CustomGravityWithASlideSpeedCarriesTheBallAtThatSpeed()
+	{
+		using (Play play = new Play()) {
+			play.Do(ToSummer + "press Level1\nwait 1");
+			Ball.setCustomGravity(Vector3.down, 1f, Vector2.right, 2f);
+			play.Do("wait 0.1");
+			Assert.Equal(2f, Ball.mRB.velocity.x, 2);
+			play.NoExceptions();
+		}
+	}
 }

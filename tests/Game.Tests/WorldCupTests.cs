@@ -205,4 +205,18 @@ public class WorldCupTests
 			play.NoExceptions();
 		}
 	}
+
+	[Fact]
+	public void AMoveGivenWhileTheBallIsMovingEndsInTheFirstMovesEndState()
+	{
+		using (Play play = StartLevel(1)) {
+			Vector3 p = Ball.transform.position;
+			Ball.moveTo(WorldCup, p + Vector3.up, 0.5f, ColorBall.BallState.Resting);
+			Ball.moveTo(WorldCup, p + Vector3.right, 0f);
+			play.Do("wait 2");
+			Assert.Equal(ColorBall.BallState.Resting, Ball.getState());
+			Assert.Equal(p.x + 1f, Ball.transform.position.x, 2);
+			play.NoExceptions();
+		}
+	}
 }
