@@ -194,7 +194,7 @@ public class LevelEditorOrganizer : MonoBehaviour, ILevelItemManager
 		#if UNITY_EDITOR
 		var obj = (GameObject)UnityEditor.PrefabUtility.InstantiatePrefab(prefab);
 		#else
-		var obj = (GameObject)Instantiate(prefab);
+		var obj = Instantiate(prefab);
 		#endif
 		if (obj == null) {
 			Debug.LogWarningFormat("Failed to instantiate {0}", spawnName);

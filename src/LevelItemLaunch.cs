@@ -32,7 +32,7 @@ public class LevelItemLaunch : Tether.LevelItem {
         // The visible target node is instantiated only once, so restarting does not create
         // duplicates.
         if(targetVisibleNode == null && targetNodePrefab != null) {
-            targetVisibleNode = Instantiate(targetNodePrefab) as GameObject;
+            targetVisibleNode = Instantiate(targetNodePrefab);
             targetVisibleNode.transform.SetParent(targetNode, false);
             targetVisibleNode.transform.localPosition = Vector3.zero;
             targetVisibleNode.transform.localEulerAngles = Vector3.zero;

@@ -137,7 +137,7 @@ public class LevelLayoutModel : MonoBehaviour, ILevelItemManager {
 		
 		// Instantiate new catalogs
 		for(int i = 0; i < newCatalogPrefabs.Length; i++) {
-			GameObject catalogObject = GameObject.Instantiate(newCatalogPrefabs[i]) as GameObject;
+			GameObject catalogObject = GameObject.Instantiate(newCatalogPrefabs[i]);
 			catalogObject.transform.SetParent(transform, false);
 			ObstacleCatalog newCatalog = catalogObject.GetComponent<ObstacleCatalog>();
 			newArray[newArrayIndex++] = newCatalog;

@@ -249,7 +249,7 @@ public class ObstacleAnimChase : ObstacleAnimBase
         float dist = speedMax * TimeModel.Instance.fixedDeltaTime(timeChannel);
         if (controlRB != null)
         {
-            Vector2 target = (Vector2)pos;
+            Vector2 target = pos;
             Vector2 delta = target - controlRB.position;
             float ddist = delta.magnitude;
             if (ddist < dist)
