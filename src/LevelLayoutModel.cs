@@ -666,8 +666,6 @@ public class LevelLayoutModel : MonoBehaviour, ILevelItemManager {
 	}
 	
 	private IEnumerator spawnEndlessObstacles() {
-		Transform parent = this.transform;	// build in the object instance
-		
 		// Create segment sets in order from start to finish
 
 		// Pull segment sets from the endless catalog

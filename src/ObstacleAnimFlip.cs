@@ -27,7 +27,6 @@ public class ObstacleAnimFlip : ObstacleAnimScale
     protected override void init()
 	{
         base.init();
-        int childCt = transform.childCount;
 
 
         obstacleChildren = GetComponentsInChildren<ColorObstacle>();

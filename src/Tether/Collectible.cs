@@ -377,8 +377,7 @@ namespace Tether
 
 			if (sprites != null) {
 				foreach (SpriteRenderer s in sprites) {
-					SpriteRenderer ssr = s;
-					StartCoroutine(Anim.fadeOut(ssr, 1f, 0f, Anim.Modes.EaseInOut, null));
+					StartCoroutine(Anim.fadeOut(s, 1f, 0f, Anim.Modes.EaseInOut, null));
 				}
 			}
 
