@@ -508,7 +508,7 @@ public class ObstaclePathMover : ObstacleAnimBase {
             // The angle is tilted so that a segment of length segmentSize spans exactly xmind
             // horizontally. For example, if xmind = 0.5 and segmentSize = 1, then acos(0.5) = 60°.
             // A segment shorter than the spacing stays flat.
-            var ydegc = ydiff < xmind ? 0f : Mathf.Acos(xmind / ydiff) * 57.29578f; // convert from rad to degrees
+            var ydegc = ydiff < xmind ? 0f : Mathf.Acos(xmind / ydiff) * Mathf.Rad2Deg; // convert from rad to degrees
             var ydeg = ydegc;
             for (var ii = 0; ii < children.Length; ii++) {
                 var offPct = (curPct + curLocalTime) % 1f;
