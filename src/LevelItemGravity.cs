@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 
 /// <summary>
-/// Gravity-switch section. It owns the ColorChange collectibles and gravity triggers among its
+/// Gravity-switch section. It owns the ColorSwitch collectibles and gravity triggers among its
 /// children, and can turn them off all at once or near a point.
 /// </summary>
 public class LevelItemGravity : Tether.LevelItem {
@@ -94,12 +94,12 @@ public class LevelItemGravity : Tether.LevelItem {
         return mTransform.position;
     }
     public override void checkVisibleBounds(ColorSwitchCamera cam, Vector2 camBounds, float tolerance) {
-        // The name says squared, but this is a plain sum of radii and is compared against the
-        // plain magnitude. Z is zeroed so only the 2D distance counts.
-        float totalRadSqr = cam.getVisibleRadius() + size + tolerance;
+        // A plain sum of radii, compared against the plain magnitude. Z is zeroed so only the 2D
+        // distance counts.
+        float totalRad = cam.getVisibleRadius() + size + tolerance;
         Vector3 toPos = cam.transform.position - mTransform.position;
         toPos.z = 0f;
-        if(toPos.magnitude <= totalRadSqr) {
+        if(toPos.magnitude <= totalRad) {
             setInRange();
         } else {
             setOutOfRange();

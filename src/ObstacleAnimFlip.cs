@@ -22,7 +22,7 @@ public class ObstacleAnimFlip : ObstacleAnimScale
 	public float finalAlpha = .4f;
 	public float midpoint = .5f;
 	
-    private static Func<ColorObstacle, Transform> fx = co => co.transform;
+    private static Func<ColorObstacle, Transform> toTransform = co => co.transform;
 
     protected override void init()
 	{
@@ -32,7 +32,7 @@ public class ObstacleAnimFlip : ObstacleAnimScale
         obstacleChildren = GetComponentsInChildren<ColorObstacle>();
         // Sprites that belong to ColorObstacles are left out because those get their alpha through
         // setAlpha instead.
-        var obstacleTransforms = obstacleChildren.Select(fx);
+        var obstacleTransforms = obstacleChildren.Select(toTransform);
         spriteChildren = GetComponentsInChildren<SpriteRenderer>()
             .Where(sr => !obstacleTransforms.Contains(sr.transform))
             .ToArray();
