@@ -149,25 +149,25 @@ namespace Tether {
         void OnTriggerEnter2D(Collider2D other) {
             // Only colliders whose object carries a ColorBall count. The 2D and 3D callbacks share
             // the same logic.
-            var ball = other.gameObject.gameObject.GetComponent<ColorBall>();
+            var ball = other.gameObject.GetComponent<ColorBall>();
             if (ball != null) {
                 triggerAnimationEntry();
             }
         }
         void OnTriggerEnter(Collider other) {
-            var ball = other.gameObject.gameObject.GetComponent<ColorBall>();
+            var ball = other.gameObject.GetComponent<ColorBall>();
             if (ball != null) {
                 triggerAnimationEntry();
             }
         }
         void OnTriggerExit2D(Collider2D other) {
-            var ball = other.gameObject.gameObject.GetComponent<ColorBall>();
+            var ball = other.gameObject.GetComponent<ColorBall>();
             if (ball != null) {
                 triggerAnimationExit();
             }
         }
         void OnTriggerExit(Collider other) {
-            var ball = other.gameObject.gameObject.GetComponent<ColorBall>();
+            var ball = other.gameObject.GetComponent<ColorBall>();
             if (ball != null) {
                 triggerAnimationExit();
             }
