@@ -22,18 +22,17 @@ public class ObstacleAnimFlip : ObstacleAnimScale
 	public float finalAlpha = .4f;
 	public float midpoint = .5f;
 	
-    private static Func<ColorObstacle, Transform> fx = co => co.transform;
+    private static Func<ColorObstacle, Transform> toTransform = co => co.transform;
 
     protected override void init()
 	{
         base.init();
-        int childCt = transform.childCount;
 
 
         obstacleChildren = GetComponentsInChildren<ColorObstacle>();
         // Sprites that belong to ColorObstacles are left out because those get their alpha through
         // setAlpha instead.
-        var obstacleTransforms = obstacleChildren.Select(fx);
+        var obstacleTransforms = obstacleChildren.Select(toTransform);
         spriteChildren = GetComponentsInChildren<SpriteRenderer>()
             .Where(sr => !obstacleTransforms.Contains(sr.transform))
             .ToArray();
