@@ -34,10 +34,10 @@ public class CameraColliderAligner : MonoBehaviour
 	
 	public void enableBoundary(bool collideAll) {
 		
-		int layer = 9;
+		int layer = LayerModel.BoundaryLayer;
 		
 		if (!collideAll) {
-			layer = 18;
+			layer = LayerModel.BoundaryBallsOnlyLayer;
 		}
 		
 		boundaryEnabled = true;
