@@ -41,7 +41,7 @@ public class SplineRenderer : MonoBehaviour
         for(int i = 0; i < spriteCount; ++i)
         {
             // Start an instance
-            float t = (float)(1 * i) / (float)spriteCount;
+            float t = (float)i / (float)spriteCount;
             GameObject child = Instantiate(spritePrefab);
             children[i] = child;
             Transform childTrans = child.transform;
