@@ -111,7 +111,7 @@ public class GameControllerColorSwitch : GameController, IGameControllerDelegate
 		// ignored.
 		for (int i = 0; i < allModeControllers.Length; i++) {
 			if (allModeControllers [i].supportsMode (AppModel.ActiveMode)) {
-				GameObject newModeCont = Instantiate (allModeControllers [i].gameObject) as GameObject;
+				GameObject newModeCont = Instantiate (allModeControllers [i].gameObject);
 				activeMode = newModeCont.GetComponent<GameModeController> ();
 				break;
 			}
@@ -120,7 +120,7 @@ public class GameControllerColorSwitch : GameController, IGameControllerDelegate
 		// With no match, this logs and falls back to a copy of the first listed controller.
 		if (activeMode == null) {
 			Debug.LogFormat ("Unable to load mode controller for mode {0}", AppModel.ActiveMode);
-			activeMode = (Instantiate (allModeControllers [0].gameObject) as GameObject).GetComponent<GameModeController> ();
+			activeMode = Instantiate (allModeControllers [0].gameObject).GetComponent<GameModeController> ();
 		} 
 
 		activeMode.gameObject.Activate ();

@@ -153,7 +153,7 @@ public class GameModeController : MonoBehaviour
                 return;
             }
 
-            GameObject paddleObj = Instantiate(paddlePrefab) as GameObject;
+            GameObject paddleObj = Instantiate(paddlePrefab);
             activePaddle = paddleObj.GetComponent<ColorPaddle>();
         }
 
@@ -171,7 +171,7 @@ public class GameModeController : MonoBehaviour
 
 	public virtual ColorBall spawnNewBall()
 	{
-		GameObject newBallObj = Instantiate(ballPrefab) as GameObject;
+		GameObject newBallObj = Instantiate(ballPrefab);
 		// Layer 14 is assigned to every spawned ball, overriding whatever layer the prefab
 		// carries.
 		newBallObj.layer = 14;
@@ -423,7 +423,7 @@ public class GameModeController : MonoBehaviour
 		}
 		foreach (GameObject fxP in fxPrefabs)
 		{
-			GameObject fx = Instantiate(fxP) as GameObject;
+			GameObject fx = Instantiate(fxP);
 			fx.transform.SetParent (transform, false);
 		}
 	}
@@ -498,7 +498,7 @@ public class GameModeController : MonoBehaviour
         {
             if (showTitleStart)
             {
-                GameObject newTitle = Instantiate(levelTitlePrefab) as GameObject;
+                GameObject newTitle = Instantiate(levelTitlePrefab);
                 modeTitleStart = newTitle.GetComponent<ModeTitleView>();
                 modeTitleStart.show(AppModel.ModeName(AppModel.ActiveMode), AppModel.ActiveDisplayLevel);
                 if (startItem != null)
@@ -516,7 +516,7 @@ public class GameModeController : MonoBehaviour
 
             if (showTitleEnd)
             {
-                GameObject newTitle = Instantiate(levelTitlePrefab) as GameObject;
+                GameObject newTitle = Instantiate(levelTitlePrefab);
                 modeTitleEnd = newTitle.GetComponent<ModeTitleView>();
                 modeTitleEnd.show(AppModel.ModeName(AppModel.ActiveMode), AppModel.ActiveDisplayLevel);
                 if (endItem != null)
