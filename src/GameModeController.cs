@@ -174,7 +174,7 @@ public class GameModeController : MonoBehaviour
 		GameObject newBallObj = Instantiate(ballPrefab);
 		// Layer 14 is assigned to every spawned ball, overriding whatever layer the prefab
 		// carries.
-		newBallObj.layer = 14;
+		newBallObj.layer = LayerModel.BallsLayer;
 		ColorBall newBall = newBallObj.GetComponentInChildren<ColorBall>();
 
 		// Override the ball sprite.

@@ -387,7 +387,7 @@ public class GameModeControllerWorldCup : GameModeController, IBallMoveDelegate,
             // The constant converts degrees to radians. Sin gives x and cos gives y, so 0° points
             // straight up and positive angles lean toward +x. With bias 5 and a range of -30..30
             // at pct 0.5, the aim is 5° right of up.
-            float aimAngle = 0.0174532925f * (aimBiasAngle + Mathf.Lerp(aimReadyAngleMinMax.x, aimReadyAngleMinMax.y, pct));
+            float aimAngle = Mathf.Deg2Rad * (aimBiasAngle + Mathf.Lerp(aimReadyAngleMinMax.x, aimReadyAngleMinMax.y, pct));
             aimDir = new Vector2(Mathf.Sin(aimAngle), Mathf.Cos(aimAngle));
         }
 	}
