@@ -54,8 +54,8 @@ public class Analytics
 
     private static void selectCohort()
     {
-        string yo = "ColorSwitch" + SystemInfo.deviceUniqueIdentifier;
-        cohortBits = (uint)yo.GetHashCode();
+        string cohortSeed = "ColorSwitch" + SystemInfo.deviceUniqueIdentifier;
+        cohortBits = (uint)cohortSeed.GetHashCode();
 
         // Smaller values are more likely to be tracked:
         float bits = cohortBits & 0xffff;
@@ -114,25 +114,25 @@ public class Analytics
 
     public static void track(string evt, string label, object val, AnalyticsLevel minLevel=AnalyticsLevel.Minimal)
     {
-        Dictionary<string, object> wumbo = new Dictionary<string, object>();
-        wumbo.Add(label, val);
-        _track(evt, wumbo, minLevel);
+        Dictionary<string, object> props = new Dictionary<string, object>();
+        props.Add(label, val);
+        _track(evt, props, minLevel);
     }
 
     public static void track(string evt, string label1, object val1, string label2, object val2, AnalyticsLevel minLevel=AnalyticsLevel.Minimal)
     {
-        Dictionary<string, object> wumbo = new Dictionary<string, object>();
-        wumbo.Add(label1, val1);
-        wumbo.Add(label2, val2);
-        _track(evt, wumbo, minLevel);
+        Dictionary<string, object> props = new Dictionary<string, object>();
+        props.Add(label1, val1);
+        props.Add(label2, val2);
+        _track(evt, props, minLevel);
     }
 
     public static void track(string evt, string label1, object val1, string label2, object val2, string label3, object val3, AnalyticsLevel minLevel=AnalyticsLevel.Minimal)
     {
-        Dictionary<string, object> wumbo = new Dictionary<string, object>();
-        wumbo.Add(label1, val1);
-        wumbo.Add(label2, val2);
-        wumbo.Add(label3, val3);
-        _track(evt, wumbo, minLevel);
+        Dictionary<string, object> props = new Dictionary<string, object>();
+        props.Add(label1, val1);
+        props.Add(label2, val2);
+        props.Add(label3, val3);
+        _track(evt, props, minLevel);
     }
 }

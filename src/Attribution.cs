@@ -32,8 +32,8 @@ public class Attribution
         if (!didInit || reInit)
         {
             didInit = true;
-            Tenjin wumbo = Tenjin.getInstance(API_KEY);
-            wumbo.Connect();
+            Tenjin tenjin = Tenjin.getInstance(API_KEY);
+            tenjin.Connect();
         }
     }
     public static void trackPurchasedProduct(Product product)
@@ -67,10 +67,10 @@ public class Attribution
         UnifiedReceipt receipt = JsonUtility.FromJson<UnifiedReceipt>(jsonReceipt);
 
         // Parse the inner payload json object
-        var y = JsonUtility.FromJson<JsonAndroid>(receipt.Payload);
+        var payload = JsonUtility.FromJson<JsonAndroid>(receipt.Payload);
 
         // Get the signature
-        return y.signature;
+        return payload.signature;
     }
 
     static string GetPurchaseDataFromReceipt(string jsonReceipt)
@@ -79,10 +79,10 @@ public class Attribution
         UnifiedReceipt receipt = JsonUtility.FromJson<UnifiedReceipt>(jsonReceipt);
 
         // Parse the inner payload json object
-        var y = JsonUtility.FromJson<JsonAndroid>(receipt.Payload);
+        var payload = JsonUtility.FromJson<JsonAndroid>(receipt.Payload);
 
         // Get the purchase data
-        return y.json;
+        return payload.json;
     }
 
     public static void trackRewardedVideo(string placement)
