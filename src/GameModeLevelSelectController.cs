@@ -297,11 +297,11 @@ public class GameModeLevelSelectController : MonoBehaviour {
 		// Endless
 		const int numHeaderButtons = 5; // DRY
 		// The fifth button stands for endless and only shows when this mode has an endless row.
-		var headerIndex = headerBtns[numHeaderButtons - 1];
+		var endlessHeaderBtn = headerBtns[numHeaderButtons - 1];
 		if (endlessRow != null) {
-			headerIndex.Activate();
+			endlessHeaderBtn.Activate();
 		} else {
-			headerIndex.Deactivate();
+			endlessHeaderBtn.Deactivate();
 		}
 	}
 

@@ -81,9 +81,9 @@ public class GameModeSelectController : MonoBehaviour {
 		totalCounter.text = string.Format("{0} / {1}", Formatter.commaSep(totalComplete), Formatter.commaSep(totalPossible));
 	
 		// Place all non-game children to the absolute bottom
-		foreach (var attention in endSpacers) {
+		foreach (var spacer in endSpacers) {
 			// Spacers are moved after the mode views so they stay at the bottom.
-			attention.SetAsLastSibling();
+			spacer.SetAsLastSibling();
 		}
 			
 		// Position
