@@ -49,9 +49,9 @@ public class SettingsModel
         // memory, and the stored prefs stay as they are.
         if (debugFeaturesAllowed()) {
             invincLevel = (InvincibleLevel)PlayerPrefs.GetInt("Settings-invinciBall", (int)InvincibleLevel.Off);
-            showFpsCounter = (PlayerPrefs.GetInt("Settings-showFpsCounter", (int)0) != 0) ? true : false;
-            screenshotMode = (PlayerPrefs.GetInt("Settings-screenshot", (int)0) != 0) ? true : false;
-            lowGravity = (PlayerPrefs.GetInt("Settings-lowGravity", (int)0) != 0) ? true : false;
+            showFpsCounter = (PlayerPrefs.GetInt("Settings-showFpsCounter", 0) != 0) ? true : false;
+            screenshotMode = (PlayerPrefs.GetInt("Settings-screenshot", 0) != 0) ? true : false;
+            lowGravity = (PlayerPrefs.GetInt("Settings-lowGravity", 0) != 0) ? true : false;
         }
         else {
             disableDebugFeatures();

@@ -180,16 +180,16 @@ public class ProgressModel
             int whichFlag = (int)whichStatus;
 
             for (int i = 0; i < secret.Count; i++) {
-                answer += ((int)secret[i] & (int)whichFlag) > 0 ? 1 : 0;
+                answer += ((int)secret[i] & whichFlag) > 0 ? 1 : 0;
             }
             for (int i = 0; i < hard.Count; i++) {
-                answer += ((int)hard[i] & (int)whichFlag) > 0 ? 1 : 0;
+                answer += ((int)hard[i] & whichFlag) > 0 ? 1 : 0;
             }
             for (int i = 0; i < med.Count; i++) {
-                answer += ((int)med[i] & (int)whichFlag) > 0 ? 1 : 0;
+                answer += ((int)med[i] & whichFlag) > 0 ? 1 : 0;
             }
             for (int i = 0; i < easy.Count; i++) {
-                answer += ((int)easy[i] & (int)whichFlag) > 0 ? 1 : 0;
+                answer += ((int)easy[i] & whichFlag) > 0 ? 1 : 0;
             }
             return answer;
         }
