@@ -45,7 +45,7 @@ public class SettingsModel
     {
         customBallName = PlayerPrefs.GetString("Settings-customBall", "ball0");
 
-        // Debug prefs are read only in the Dev3 environment. Elsewhere the fields are reset in
+        // Debug prefs are read only in the Sandbox environment. Elsewhere the fields are reset in
         // memory, and the stored prefs stay as they are.
         if (debugFeaturesAllowed()) {
             invincLevel = (InvincibleLevel)PlayerPrefs.GetInt("Settings-invinciBall", (int)InvincibleLevel.Off);
